@@ -1,0 +1,41 @@
+using System;
+using Avalonia;
+using Avalonia.Data.Converters;
+using SyviVik.Resx;
+using JalvaRel.Wdm.DataModel;
+
+namespace SyviVik.Views
+{
+    /// <summary>
+    /// Formats a HostConnection as one line of text that always ends with its Modbus address.
+    /// </summary>
+    class ConnectionInfoConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            if (value is HostConnection rowIn)
+            {
+                // USB shows a label, IP shows address:port, serial shows the port name.
+                switch (rowIn.Type)
+                {
+                    case HostConnectionType.Usb:
+                        return string.Format("{0} ({1}: {2})", Resources.Usb, Resources.ModbusAddress, rowIn.ModbusAddress);
+                    case HostConnectionType.Ip:
+                        return string.Format("{0}:{1} ({2}: {3})", rowIn.Ip, rowIn.Port, Resources.ModbusAddress, rowIn.ModbusAddress);
+                    case HostConnectionType.Serial:
+                        return string.Format("{0} ({1}: {2})", rowIn.Serial, Resources.ModbusAddress, rowIn.ModbusAddress);
+                }
+            }
+            // Any other value, or an unlisted connection type, gives null and so shows nothing.
+            return null;
+        }
+
+        /// <summary>
+        /// One-way converter; binding back throws.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
