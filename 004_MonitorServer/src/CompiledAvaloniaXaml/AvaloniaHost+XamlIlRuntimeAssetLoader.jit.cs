@@ -343,7 +343,7 @@ namespace CompiledAvaloniaXaml
             }
         }
 
-        public partial class ab : IAvaloniaXamlIlXmlNamespaceInfoProvider
+        public partial class aa : IAvaloniaXamlIlXmlNamespaceInfoProvider
         {
             internal IReadOnlyDictionary<string, IReadOnlyList<AvaloniaXamlIlXmlNamespaceInfo>> _services;
             public static IAvaloniaXamlIlXmlNamespaceInfoProvider Singleton;

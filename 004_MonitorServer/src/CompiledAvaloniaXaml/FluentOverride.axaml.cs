@@ -142,7 +142,7 @@ namespace CompiledAvaloniaXaml
             {
                 var template = new ControlTemplate();
                 context.PushParent(template);
-                template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<IControl>(build, context);
+                template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(build, context);
                 context.PopParent();
                 return template;
             }
@@ -313,7 +313,6 @@ namespace CompiledAvaloniaXaml
                 SetWithParent(style, TemplatedControl.BorderThicknessProperty, () => DynamicResource("ExpanderBorderThickness"));
                 SetWithParent(style, TemplatedControl.BorderBrushProperty, () => DynamicResource("ExpanderBorderBrush"));
                 SetWithParent(style, TemplatedControl.CornerRadiusProperty, () => DynamicResource("ControlCornerRadius"));
-                SetWithParent(style, TemplatedControl.PaddingProperty, () => DynamicResource("ExpanderHeaderPadding"));
                 Set(style, Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
                 Set(style, ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Left);
                 Set(style, ContentControl.VerticalContentAlignmentProperty, VerticalAlignment.Top);
@@ -510,7 +509,7 @@ namespace CompiledAvaloniaXaml
                 // This template is not pushed as a parent, unlike CreateTemplate, but its content
                 // is still built lazily from the shared context.
                 var template = new ControlTemplate();
-                template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<IControl>(t.XamlClosure_4.Build, context);
+                template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(t.XamlClosure_4.Build, context);
                 Set(style, TemplatedControl.TemplateProperty, template);
             });
 
@@ -539,7 +538,7 @@ namespace CompiledAvaloniaXaml
                 Set(style, Visual.OpacityProperty, 0.8);
                 SetWithParent(style, TemplatedControl.ForegroundProperty, () => Brush("Blue"));
                 var template = new ControlTemplate();
-                template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<IControl>(t.XamlClosure_5.Build, context);
+                template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(t.XamlClosure_5.Build, context);
                 Set(style, TemplatedControl.TemplateProperty, template);
             });
 

@@ -108,7 +108,7 @@ namespace CompiledAvaloniaXaml
                 header.FontWeight = Avalonia.Media.FontWeight.Light;
                 // The TextBlock.Foreground attached property is inherited, so text inside the
                 // header content is dark blue unless the header template sets its own.
-                Avalonia.Controls.TextBlock.SetForeground(header, (Avalonia.Media.IBrush)new Avalonia.Media.BrushConverter().ConvertFrom(context, System.Globalization.CultureInfo.InvariantCulture, "DarkBlue"));
+                Avalonia.Controls.Documents.TextElement.SetForeground(header, (Avalonia.Media.IBrush)new Avalonia.Media.BrushConverter().ConvertFrom(context, System.Globalization.CultureInfo.InvariantCulture, "DarkBlue"));
                 // These TemplateBindings read HeaderedContentControl properties, so the header
                 // shows content only when the templated control is a HeaderedContentControl.
                 binding = new Avalonia.Data.TemplateBinding(Avalonia.Controls.Primitives.HeaderedContentControl.HeaderTemplateProperty).ProvideValue();

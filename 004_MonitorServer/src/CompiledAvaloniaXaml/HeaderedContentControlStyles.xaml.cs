@@ -289,7 +289,7 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
                             obj7.BeginInit();
                             // The Grid is attached as Child while still in its init phase, and is
                             // filled afterwards.
-                            obj5.Child = (global::Avalonia.Controls.IControl)obj6;
+                            obj5.Child = (global::Avalonia.Controls.Control)obj6;
                             {
                                 var obj8 = (global::Avalonia.Controls.Grid)(obj6);
                                 ctx.PushParent(obj8);
@@ -313,7 +313,7 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
                                 var obj14 = new global::Avalonia.Controls.ContentControl();
                                 global::System.ComponentModel.ISupportInitialize obj15 = (global::System.ComponentModel.ISupportInitialize)(obj14);
                                 obj15.BeginInit();
-                                global::Avalonia.Controls.IControl headerControl = (global::Avalonia.Controls.IControl)(obj14);
+                                global::Avalonia.Controls.Control headerControl = (global::Avalonia.Controls.Control)(obj14);
                                 // No row is set on the header control, so it falls in row 0 by
                                 // default.
                                 obj13.Children.Add(headerControl);
@@ -330,7 +330,7 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
                                     // header control only. Text inside the header inherits
                                     // DarkBlue, while the content row keeps the inherited
                                     // foreground.
-                                    global::Avalonia.Controls.TextBlock.SetForeground((global::Avalonia.Controls.Control)(obj16), (global::Avalonia.Media.IBrush)(new global::Avalonia.Media.BrushConverter().ConvertFrom(ctx, global::System.Globalization.CultureInfo.InvariantCulture, "DarkBlue")));
+                                    global::Avalonia.Controls.Documents.TextElement.SetForeground((global::Avalonia.Controls.Control)(obj16), (global::Avalonia.Media.IBrush)(new global::Avalonia.Media.BrushConverter().ConvertFrom(ctx, global::System.Globalization.CultureInfo.InvariantCulture, "DarkBlue")));
                                     global::Avalonia.Controls.ContentControl obj20 = (global::Avalonia.Controls.ContentControl)(obj16);
                                     global::Avalonia.Controls.ContentControl obj21 = (global::Avalonia.Controls.ContentControl)(obj16);
                                     // The panel's HeaderTemplate and Header are passed on to this
@@ -351,7 +351,7 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
                                 var obj24 = new global::Avalonia.Controls.Border();
                                 global::System.ComponentModel.ISupportInitialize obj25 = (global::System.ComponentModel.ISupportInitialize)(obj24);
                                 obj25.BeginInit();
-                                global::Avalonia.Controls.IControl contentBorder = (global::Avalonia.Controls.IControl)(obj24);
+                                global::Avalonia.Controls.Control contentBorder = (global::Avalonia.Controls.Control)(obj24);
                                 obj23.Children.Add(contentBorder);
                                 {
                                     var obj26 = (global::Avalonia.Controls.Border)(obj24);
@@ -367,7 +367,7 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
                                     var obj30 = new global::Avalonia.Controls.Presenters.ContentPresenter();
                                     global::System.ComponentModel.ISupportInitialize obj31 = (global::System.ComponentModel.ISupportInitialize)(obj30);
                                     obj31.BeginInit();
-                                    obj29.Child = (global::Avalonia.Controls.IControl)obj30;
+                                    obj29.Child = (global::Avalonia.Controls.Control)obj30;
                                     {
                                         var obj32 = (global::Avalonia.Controls.Presenters.ContentPresenter)(obj30);
                                         global::System.ComponentModel.ISupportInitialize obj33 = (global::System.ComponentModel.ISupportInitialize)(obj32);

@@ -1,5 +1,4 @@
 namespace CompiledAvaloniaXaml {
-    [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
     internal partial class t {
         /// <summary>
         /// Fills an existing Styles collection with the six theme includes. The order they are
@@ -94,8 +93,8 @@ namespace CompiledAvaloniaXaml {
             ;
             // This runs only when the root is a StyledElement, so a plain Styles root gets no name
             // scope attached.
-            if (_6 is global::Avalonia.StyledElement) {
-                global::Avalonia.Controls.NameScope.SetNameScope((global::Avalonia.StyledElement)_6, __context.AvaloniaNameScope);
+            if ((object)_6 is global::Avalonia.StyledElement) {
+                global::Avalonia.Controls.NameScope.SetNameScope((global::Avalonia.StyledElement)(object)_6, __context.AvaloniaNameScope);
             }
             
             // Completing the name scope ends registration, so later lookups see a fixed set of
@@ -194,8 +193,8 @@ namespace CompiledAvaloniaXaml {
                 __context.PopParent();
             }
             ;
-            if (_6 is global::Avalonia.StyledElement) {
-                global::Avalonia.Controls.NameScope.SetNameScope((global::Avalonia.StyledElement)_6, __context.AvaloniaNameScope);
+            if ((object)_6 is global::Avalonia.StyledElement) {
+                global::Avalonia.Controls.NameScope.SetNameScope((global::Avalonia.StyledElement)(object)_6, __context.AvaloniaNameScope);
             }
             
             __context.AvaloniaNameScope.Complete();
@@ -280,7 +279,7 @@ namespace CompiledAvaloniaXaml {
                     , new global::Avalonia.Thickness(10, 0, 30, 0));
                     var _35 = _19;
                     _35.Resources.Add("ComboBoxMinHeight"
-                    , new global::Avalonia.Thickness(24, 24, 24, 24));
+                    , (object) 24d);
                     var _36 = _19;
                     _36.Resources.Add("ComboBoxPadding"
                     , new global::Avalonia.Thickness(12, 1, 0, 3));
@@ -293,8 +292,8 @@ namespace CompiledAvaloniaXaml {
                 _11.Add(_19);
             }
             ;
-            if (_6 is global::Avalonia.StyledElement) {
-                global::Avalonia.Controls.NameScope.SetNameScope((global::Avalonia.StyledElement)_6, __context.AvaloniaNameScope);
+            if ((object)_6 is global::Avalonia.StyledElement) {
+                global::Avalonia.Controls.NameScope.SetNameScope((global::Avalonia.StyledElement)(object)_6, __context.AvaloniaNameScope);
             }
             
             __context.AvaloniaNameScope.Complete();

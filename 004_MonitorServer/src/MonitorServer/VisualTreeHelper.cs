@@ -75,19 +75,19 @@ namespace MonitorServer
         /// <typeparam name="T">Type to look for.</typeparam>
         /// <param name="control"></param>
         /// <returns>Object of type T or null.</returns>
-        public static T FindVisualParent<T>(this IControl control)
+        public static T FindVisualParent<T>(this Control control)
         {
 
             // Starts at the parent, so the control itself is never returned even if it is a T;
             // reaching the root returns default.
-            IControl parent = control?.Parent;
+            Control parent = control?.Parent as Control;
 
             if (parent is T correctlyTyped)
                 return correctlyTyped;
 
         
             if (control?.Parent != null)
-                return FindVisualParent<T>(control.Parent);
+                return FindVisualParent<T>(control.Parent as Control);
 
             return default;
         }
@@ -97,7 +97,7 @@ namespace MonitorServer
         /// Disposes every IDisposable in the tree, the control itself included; the first exception
         /// ends the loop and later items stay undisposed.
         /// </summary>
-        public static  void TryDisposeAllContent(this IControl control)
+        public static  void TryDisposeAllContent(this Control control)
         {
             try
             {
@@ -121,7 +121,7 @@ namespace MonitorServer
         /// <param name="control">The control to start from.</param>
         /// <param name="searchDeep">如果是真的，会一直找到所有的子类，如果是假的，找到当前结果就不搜索内部了</param>
         /// <returns></returns>
-        public static IEnumerable<T> FindVisualChildren<T>(this IControl control , bool searchDeep)
+        public static IEnumerable<T> FindVisualChildren<T>(this Control control , bool searchDeep)
         {
             // With searchDeep false, a match ends the descent, so matches nested inside it are not
             // returned. Results come parent first, depth first.
@@ -141,7 +141,7 @@ namespace MonitorServer
                 // Panels recurse into all children. Decorators, content controls and items
                 // controls return after their branch, so a control is searched only through the
                 // first kind it matches.
-                if (control is IPanel panel)
+                if (control is Panel panel)
                 {
                     foreach (var cChild in panel.Children.SelectMany(i => FindVisualChildren<T>(i , searchDeep)))
                         yield return cChild;
@@ -158,9 +158,9 @@ namespace MonitorServer
                     yield break;
 }
 
-                if (control is IContentControl contentControl)
+                if (control is ContentControl contentControl)
                 {
-                    if (contentControl.Content is IControl child)
+                    if (contentControl.Content is Control child)
                     {
                         foreach (var cChild in FindVisualChildren<T>(child, searchDeep))
                             yield return cChild;
@@ -175,7 +175,7 @@ namespace MonitorServer
                     // through templates are skipped.
                     if (itemsControl.Items is System.Collections.IEnumerable items)
                     {
-                        foreach (var cControl in items.OfType<IControl>())
+                        foreach (var cControl in items.OfType<Control>())
                         {
                             if (cControl != null)
                             {

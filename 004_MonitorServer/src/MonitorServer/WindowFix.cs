@@ -34,8 +34,8 @@ namespace MonitorServer
         private void SetPosition()
         {
             // The owner's scaling takes precedence, so the pixel size matches the owner's screen.
-            var scaling = this.PlatformImpl?.DesktopScaling ?? 1;
-            var owner = this.Owner?.PlatformImpl;
+            var scaling = this.DesktopScaling;
+            var owner = this.Owner as Window;
             if (owner != null)
             {
                 scaling = owner.DesktopScaling;

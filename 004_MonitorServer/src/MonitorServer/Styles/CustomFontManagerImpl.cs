@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Avalonia;
@@ -15,7 +16,7 @@ namespace MonitorServer.Styles
     /// Font manager for Chinese cultures: it reports a fixed family list and resolves missing
     /// glyphs through SkiaSharp's character fallback.
     /// </summary>
-    public class CustomFontManagerImpl : IFontManagerImpl
+    public class CustomFontManagerImpl
     {
         private readonly string _defaultFamilyName;
         private readonly string[] _customTypefaces;
@@ -30,14 +31,22 @@ namespace MonitorServer.Styles
         };
 
         /// <summary>
-        /// Replaces the font manager only when the current thread's culture language is "zh".
+        /// Sets the default family and fallbacks only when the current thread's culture language is
+        /// "zh".
         /// </summary>
-        public static void ApplyChineseFontFix()
+        public static AppBuilder ApplyChineseFontFix(AppBuilder builder)
         {
             if ("zh" == Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName?.ToLowerInvariant())
             {
-                AvaloniaLocator.CurrentMutable.Bind<IFontManagerImpl>().ToConstant<CustomFontManagerImpl>(new CustomFontManagerImpl());
+                // Avalonia 11 takes the default family and the fallbacks through FontManagerOptions.
+                var fix = new CustomFontManagerImpl();
+                builder.With(new FontManagerOptions
+                {
+                    DefaultFamilyName = fix.GetDefaultFontFamilyName(),
+                    FontFallbacks = fix._customTypefaces.Select(name => new FontFallback { FontFamily = new FontFamily(name) }).ToArray()
+                });
             }
+            return builder;
         }
 
         public CustomFontManagerImpl()
@@ -91,7 +100,7 @@ namespace MonitorServer.Styles
             return true;
         }
 
-        public IGlyphTypefaceImpl CreateGlyphTypeface(Typeface typeface)
+        public IGlyphTypeface CreateGlyphTypeface(Typeface typeface)
         {
             SKTypeface skTypeface = null;
 
@@ -114,7 +123,7 @@ namespace MonitorServer.Styles
                 skTypeface = SKTypeface.FromFamilyName(_defaultFamilyName);
             }
 
-            return new GlyphTypefaceImpl(skTypeface);
+            return new Typeface(skTypeface.FamilyName, typeface.Style, typeface.Weight).GlyphTypeface;
         }
     }
 }

@@ -12,10 +12,10 @@ namespace MonitorServer.Styles
     {
         private bool _isPendingRender;
 
-        protected override void OnPropertyChanged<T>(
-            AvaloniaPropertyChangedEventArgs<T> change)
+        protected override void OnPropertyChanged(
+            AvaloniaPropertyChangedEventArgs change)
         {
-            base.OnPropertyChanged<T>(change);
+            base.OnPropertyChanged(change);
 
             var name = change?.Property?.Name;
 
@@ -23,8 +23,8 @@ namespace MonitorServer.Styles
             // whether the control is visible.
             if (name == nameof(IsPointerOver) ||
                 name == nameof(Foreground) ||
-                name == nameof(TransformedBounds) ||
-                name == nameof(VisualParent) ||
+                name == nameof(Bounds) ||
+                name == VisualParentProperty.Name ||
                 name == nameof(IsEffectivelyEnabled))
             {
                 TriggerRender();

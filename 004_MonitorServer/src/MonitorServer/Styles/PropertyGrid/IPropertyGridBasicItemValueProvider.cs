@@ -2,7 +2,6 @@ using System;
 using Avalonia.Controls.Mixins;
 using Avalonia.Data;
 using Avalonia.Threading;
-using netExtensionLib.Standard;
 
 namespace MonitorServer.Styles.PropertyGrid;
 

@@ -27,7 +27,7 @@ namespace  MonitorServer.Styles.PropertyGrid
             Grid = this.Find<DataGrid>("grid");
             
             // The grid shows the same collection, so edits to Items appear without reassigning.
-            Grid.Items =Items;
+            Grid.ItemsSource =Items;
         }
       
         public DataGrid Grid { get; }

@@ -1,0 +1,29 @@
+using Avalonia;
+using Avalonia.Headless;
+using Avalonia.Markup.Xaml.Styling;
+using Avalonia.Themes.Fluent;
+
+[assembly: AvaloniaTestApplication(typeof(SyviVik.Tests.TestApp))]
+
+namespace SyviVik.Tests
+{
+    /// <summary>
+    /// The headless application the UI tests run in: Fluent and the DataGrid theme, as the
+    /// program loads them.
+    /// </summary>
+    public class TestApp : Application
+    {
+        public override void Initialize()
+        {
+            Styles.Add(new FluentTheme());
+            Styles.Add(new StyleInclude(new System.Uri("avares://SyviVik.Tests/"))
+            {
+                Source = new System.Uri("avares://Avalonia.Controls.DataGrid/Themes/Fluent.xaml")
+            });
+        }
+
+        public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<TestApp>()
+            .UseSkia()
+            .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
+    }
+}
