@@ -99,8 +99,8 @@ namespace FirmwareTools.Core
         }
 
         /// <summary>
-        /// Fills users and reserved devices from the service. Calling it twice appends duplicates,
-        /// because neither collection is cleared.
+        /// Fills users and reserved devices from the service, replacing what an earlier call
+        /// loaded.
         /// </summary>
         public async Task Load()
         {
@@ -110,6 +110,9 @@ namespace FirmwareTools.Core
                 {
                     return;
                 }
+                IsBusy = true;
+                Users.Clear();
+                Info.Clear();
 
                 foreach (var info in await ApiManager.Current.GetUsers())
                 {
@@ -131,9 +134,6 @@ namespace FirmwareTools.Core
                 // previous value.
                 if(Info.Count>0)
                 Selected = Info.OrderBy(i => i.Serial).FirstOrDefault();
-                // IsBusy is set just before the finally block resets it, so it stays false once
-                // Load returns.
-                IsBusy = true;
             }
             finally
             {

@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using FirmwareTools.Classes;
+using FirmwareTools.Core;
+using Xunit;
+
+namespace SyviVik.Tests
+{
+    [Collection("FactoryApi")]
+    public class FirmwareToolsTests
+    {
+        private readonly FactoryApiFixture _api;
+
+        public FirmwareToolsTests(FactoryApiFixture api)
+        {
+            _api = api;
+            ApiManager.Current.Address = api.Address;
+        }
+
+        private RemotePackageViewModel Packages() => new RemotePackageViewModel { Address = _api.Address + "files/fwinfo.xml" };
+
+        [Fact]
+        public async Task PackageTree_IsGroupedNewestFirst_AndCachedForLocalReload()
+        {
+            var packages = Packages();
+            File.Delete(Path.Combine(packages.Storge, "fwinfo.xml"));
+            await Assert.ThrowsAsync<Exception>(() => packages.Reload(false));
+
+            await packages.Reload(true);
+            Assert.Equal(new[] { "Hubs", "Sensors" }, packages.Groups.Select(g => g.Name));
+            var hubs = packages.Groups[0];
+            Assert.Equal(new[] { "1.3", "1.2" }, hubs.Items.Single().Items.Select(p => p.ToString()));
+            // The one log of the group's devices moves up to the group.
+            Assert.Equal(_api.Address + "files/notes/hubs.txt", hubs.Log);
+            Assert.Null(hubs.Items[0].Log);
+            Assert.Null(packages.Groups[1].Log);
+
+            var local = Packages();
+            await local.Reload(false);
+            Assert.Equal(new[] { "Hubs", "Sensors" }, local.Groups.Select(g => g.Name));
+            Assert.False(local.IsBusy);
+        }
+
+        [Fact]
+        public async Task Get_DownloadsOnce_ThenReusesTheFile_AndLogGoesToTemp()
+        {
+            var packages = Packages();
+            await packages.Reload(true);
+            var package = packages.Groups[0].Items[0].Items[0];
+            var path = package.Version.GetPackagePath(packages.Storge, "WDM");
+            File.Delete(path);
+            Assert.Equal(path, await packages.Get(package));
+            Assert.StartsWith("WDM firmware 1.3", File.ReadAllText(path));
+            File.WriteAllText(path, "cached");
+            Assert.Equal(path, await packages.Get(package));
+            Assert.Equal("cached", File.ReadAllText(path));
+
+            var log = await packages.Log(packages.Groups[0].Log);
+            Assert.Equal(Path.Combine(packages.Temp, "hubs.txt"), log);
+            Assert.StartsWith("Release notes", File.ReadAllText(log));
+            await Assert.ThrowsAsync<HttpRequestException>(() => packages.Log(_api.Address + "files/none.txt"));
+        }
+
+        [Theory]
+        [InlineData("1003", true)]
+        [InlineData("1002", false)]
+        [InlineData("1999", false)]
+        public async Task SerialPicker_AcceptsOnlyReservedSerials(string typed, bool accepted)
+        {
+            ApiManager.Current.CurrentUser = null;
+            var serial = new SerialWindowViewModel("WDM");
+            await serial.Load();
+            await serial.Load();
+            Assert.Equal(new[] { "assembler", "tester" }, serial.Users.Select(u => u.name));
+            Assert.Equal(new long[] { 1001, 1003 }, serial.Info.Select(d => d.Serial));
+            Assert.Equal("1001", serial.SerialNumber);
+            Assert.Equal("No user selected!", Assert.Throws<Exception>(() => serial.Verify()).Message);
+
+            serial.SelectedUser = serial.Users[1];
+            serial.SerialNumber = typed;
+            if (accepted)
+            {
+                serial.Verify();
+                Assert.Equal("tester", ApiManager.Current.CurrentUser);
+            }
+            else
+                Assert.Equal("Invalid S/N!", Assert.Throws<Exception>(() => serial.Verify()).Message);
+        }
+
+        [Fact]
+        public async Task ApiManager_ChecksTheUser_AndReportsVersionAndMac()
+        {
+            ApiManager.Current.CurrentUser = "tester";
+            Assert.True(await ApiManager.Current.CheckAvailableAsync());
+            ApiManager.Current.CurrentUser = "nobody";
+            Assert.False(await ApiManager.Current.CheckAvailableAsync());
+
+            await ApiManager.Current.SetVer(2001, "WS-T", "2.0");
+            await ApiManager.Current.SetMac(2001, "WS-T", 0xA1B2);
+            var device = _api.Server.Load().Devices.Single(d => d.Serial == 2001);
+            Assert.Equal("2.0", device.Version);
+            Assert.Equal(0xA1B2u, device.Mac);
+            await Assert.ThrowsAsync<HttpRequestException>(() => ApiManager.Current.SetVer(2001, "WDM", "1.0"));
+
+            ApiManager.Current.Address = "http://127.0.0.1:1/";
+            Assert.False(await ApiManager.Current.CheckAvailableAsync());
+        }
+
+        [Fact]
+        public void Keystore_RoundTrip_WrongPasswordRefused_OwnKeyPreferred()
+        {
+            var path = Path.GetTempFileName();
+            try
+            {
+                var keystore = new DeviceEncryptionInfo { Title = "Keys-test" };
+                keystore.Devices.Add(new DeciceTypeInfo { DeviceType = "WS-T", Key = new byte[] { 1 } });
+                keystore.Devices.Add(new DeciceTypeInfo { DeviceId = 7, DeviceType = "WS-T", Key = new byte[] { 2 } });
+                keystore.Devices.Add(new DeciceTypeInfo { DeviceId = 8, DeviceType = "WS-H", Key = new byte[] { 3 } });
+                keystore.SaveFile(path, "pass");
+                Assert.DoesNotContain("Keys-test", File.ReadAllText(path));
+
+                var read = DeviceEncryptionInfo.FromFile(path, "pass");
+                Assert.Equal("Keys-test", read.Title);
+                Assert.Equal(new byte[] { 2 }, read.GetKey(7, "WS-T").Key);
+                Assert.Null(read.GetKey(8, "WS-T"));
+                Assert.False(read.Devices[0].HasDeviceId);
+                Assert.ThrowsAny<CryptographicException>(() => DeviceEncryptionInfo.FromFile(path, "Pass"));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
