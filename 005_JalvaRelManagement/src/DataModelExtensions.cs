@@ -1,7 +1,5 @@
-using JalvaRel.IO.Exchange;
 using MySql.Data.MySqlClient;
 using netExtensionLib.Sql;
-using netExtensionLib.Strings;
 using netExtensionLib.Xml;
 using System;
 using System.Collections.Concurrent;
@@ -204,7 +202,7 @@ namespace JalvaRel.Management
             register.Units = reader.GetString("s_units");
             register.TrendColor = reader.GetString("trend_s_color");
             register.TrendGroup = reader.GetString("trend_s_group");
-            register.TrendWidth = reader.GetInt32("trend_line_width");
+            register.TrendWidth = reader.GetDouble("trend_line_width");
             register.TrendFigure = reader.GetInt32("trend_figure_point");
             if (reader.HasColumn("create_message"))
             {
@@ -305,7 +303,7 @@ namespace JalvaRel.Management
                     command.Parameters.AddWithValue("@addr", device.ModbusAddress);
                     command.Parameters.AddWithValue("@rate", device.QuerySecondInterval);
                     command.Parameters.AddWithValue("@online", 0);
-                    command.Parameters.AddWithValue("@time_offset", device.Offset);
+                    command.Parameters.AddWithValue("@time_offset", device.ManualOffset);
                     command.Parameters.AddWithValue("@unique_number", uniqueKey);
                     command.ExecuteNonQuery();
                     // The generated id must be set before the groups are inserted, because
@@ -437,7 +435,7 @@ namespace JalvaRel.Management
         /// This reloads one register's row, setpoints, function, block flag and settings from the
         /// database. Local edits are overwritten.
         /// </summary>
-        public static async Task RollbackRegister(ExportRegister register, string connectionString)
+        public static async Task RollbackRegister(this ExportRegister register, string connectionString)
         {
             using (var connection = new MySqlConnection(connectionString))
             {
@@ -469,7 +467,7 @@ namespace JalvaRel.Management
                     }
                 }
                 //function
-                using (var command = new MySqlCommand("SELECT complex_signal.function,  complex_signal_item.id_item, complex_signal_item.related_item_device_key,  complex_signal_item.related_item_address,  complex_signal_item.variable  FROM complex_signal_item  INNER JOIN complex_signal  ON complex_signal_item.id_complex_signal = complex_signal.id_complex_signal where complex_signal_item.id_item=@id_item", connection))
+                using (var command = new MySqlCommand("SELECT complex_signal.id_complex_signal, complex_signal.function,  complex_signal_item.id_item, complex_signal_item.related_item_device_key,  complex_signal_item.related_item_address,  complex_signal_item.variable  FROM complex_signal_item  INNER JOIN complex_signal  ON complex_signal_item.id_complex_signal = complex_signal.id_complex_signal where complex_signal_item.id_item=@id_item", connection))
                 {
                     command.Parameters.AddWithValue("@id_item", register.Id);
                     using (DataTable table = await command.ExecuteTableAsync())
@@ -478,7 +476,7 @@ namespace JalvaRel.Management
                         // cleared.
                         foreach (var group in table.Rows.OfType<DataRow>().GroupBy(r => Convert.ToUInt32(r["id_item"])))
                         {
-                            register.Function = new ExportFunction();
+                            register.Function = new ExportFunction { Id = Convert.ToUInt32(group.First()["id_complex_signal"]) };
                             foreach (var row in group)
                             {
                                 //function
@@ -567,10 +565,10 @@ namespace JalvaRel.Management
             }
         }
         /// <summary>
-        /// The delete of complex_signal_item runs synchronously on the given connection string. The
-        /// second query is built without it.
+        /// The delete of complex_signal_item runs synchronously, that of complex_signal on the
+        /// thread pool, both on the given connection string.
         /// </summary>
-        public static async Task ClearRegisterFunc(ExportRegister register, string connectionString)
+        public static async Task ClearRegisterFunc(this ExportRegister register, string connectionString)
         {
             if (register.Function != null)
             {
@@ -578,13 +576,13 @@ namespace JalvaRel.Management
                 query.AddWhere("id_item", register.Id);
                 query.Delete("complex_signal_item");
 
-                query = new QuickQuery();
+                query = new QuickQuery(connectionString);
                 query.AddWhere("id_complex_signal", register.Function.Id);
 
                 await Task.Run(() => { query.Delete("complex_signal"); });
             }
         }
-        public static async Task SaveRegisterFunc(ExportRegister register, string connectionString)
+        public static async Task SaveRegisterFunc(this ExportRegister register, string connectionString)
         {
             if (register.Function == null)
             {
@@ -785,12 +783,9 @@ namespace JalvaRel.Management
                     }
                 }
             }
-            // Replacement settings are saved through the register's own method on a separate
-            // connection.
-            if(register.HasFunctionReplacementOptions)
-            {
-                register.SetSettings(connectionString);
-            }
+            // Settings (AbsChange, Type104, replacement variants) are saved through the register's
+            // own method on a separate connection.
+            register.SetSettings(connectionString);
         }
         public static void ClearCache()
         {
@@ -803,7 +798,7 @@ namespace JalvaRel.Management
             string orderBy;
             // The SQL order and the cached order must follow the same key, otherwise cached and
             // fresh exports would list registers differently.
-            if (ExportRegister.SortOrder == ExportRegister.SortRegisterOrder.Address)
+            if (ExportRegister.SortOrder == ExportRegisterSortOrder.Address)
             {
                 orderBy = "dat_item.addr";
             }
@@ -818,7 +813,7 @@ namespace JalvaRel.Management
             // hit.
             if (registerCache != null && registerCache.TryGetValue(groupId,out groupCache))
             {
-                if (ExportRegister.SortOrder == ExportRegister.SortRegisterOrder.Address)
+                if (ExportRegister.SortOrder == ExportRegisterSortOrder.Address)
                 {
                     foreach (var c in groupCache.OrderBy(i => i.Address))
                     {
@@ -886,7 +881,7 @@ namespace JalvaRel.Management
                         }
                     }
                 }
-                var functionCommandString = "SELECT complex_signal.function,  complex_signal_item.id_item, complex_signal_item.related_item_device_key,  complex_signal_item.related_item_address,  complex_signal_item.variable  FROM complex_signal_item  INNER JOIN complex_signal  ON complex_signal_item.id_complex_signal = complex_signal.id_complex_signal   INNER JOIN dat_item ON complex_signal_item.id_item = dat_item.id_item  WHERE (dat_item.id_group = @id_group)";
+                var functionCommandString = "SELECT complex_signal.id_complex_signal, complex_signal.function,  complex_signal_item.id_item, complex_signal_item.related_item_device_key,  complex_signal_item.related_item_address,  complex_signal_item.variable  FROM complex_signal_item  INNER JOIN complex_signal  ON complex_signal_item.id_complex_signal = complex_signal.id_complex_signal   INNER JOIN dat_item ON complex_signal_item.id_item = dat_item.id_item  WHERE (dat_item.id_group = @id_group)";
                 // Without allFunctions, only function rows with no related device key are kept. A
                 // function that refers to another device's register is then dropped from the
                 // export.
@@ -908,7 +903,7 @@ namespace JalvaRel.Management
                             var register = group.Children.FirstOrDefault(c => c.Id == fr.Key);
                             if (register != null)
                             {
-                                register.Function = new ExportFunction();
+                                register.Function = new ExportFunction { Id = Convert.ToUInt32(fr.First()["id_complex_signal"]) };
                                 foreach (var row in fr)
                                 {
                                     //function

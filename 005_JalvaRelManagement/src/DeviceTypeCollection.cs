@@ -14,8 +14,7 @@ namespace JalvaRel.Management
 
         static string GetBaseDir()
         {
-            FileInfo info = new FileInfo(Assembly.GetEntryAssembly().Location);
-            return info.Directory.FullName;
+            return AppContext.BaseDirectory;
         }
 
         /// <summary>

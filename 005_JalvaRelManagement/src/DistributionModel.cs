@@ -161,11 +161,11 @@ namespace JalvaRel.Management
                 {
                     using (MySqlCommand command = new MySqlCommand("select * from distributed_segment", connection))
                     {
-                        segmentsTable.Load(command);
+                        segmentsTable.Load(command.ExecuteReader());
                     }
                     using (MySqlCommand command = new MySqlCommand("select * from distributed_segment_joint", connection))
                     {
-                        jointsTable.Load(command);
+                        jointsTable.Load(command.ExecuteReader());
                     }
 
                     using(MySqlCommand command = new MySqlCommand("select * from distributed_measure_object", connection))

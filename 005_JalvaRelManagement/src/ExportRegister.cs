@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using JalvaRel.Data;
-using JalvaRel.Management.Serialization;
 using MySql.Data.MySqlClient;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using JalvaRel.IO;                   
-using Modbus.Data;
-using JalvaRel.Data.Filtering;
-using JalvaRel.Data.Models;
-using Modbus.Device;
 
 namespace JalvaRel.Management {
     /// <summary>
@@ -303,7 +298,7 @@ namespace JalvaRel.Management {
                     var j = i.Trim().Split(new char[] { LN_SEPARATOR });
                     var n = ln.Split(LN_SEPARATOR);
                     var on = oldLn.Split(LN_SEPARATOR);
-                    if (j.Length > 1 && n.Length > 1 && on.Length > 0 && j[0] == on[0] && j[1] == on[1]) {
+                    if (j.Length > 1 && n.Length > 1 && on.Length > 1 && j[0] == on[0] && j[1] == on[1]) {
                         if (j[0] != n[0] || j[1] != n[1]) {
                             er = true;
                         }
@@ -436,7 +431,7 @@ namespace JalvaRel.Management {
 
         /// <summary>
         /// Counts other items with the same address whose root group belongs to any device that
-        /// this item's root group is linked to. A failing query or a null result is not reported as
+        /// this item's root group (or, before Insert, GroupId's) is linked to. A failing query or a null result is not reported as
         /// a conflict. Only a positive count throws.
         /// </summary>
         private void CheckAddress() {
@@ -445,8 +440,8 @@ namespace JalvaRel.Management {
                 count = SqlExpensions.ExecuteScalar(@"SELECT COUNT(addr) FROM dat_item INNER JOIN dic_group ON fn_getRootGroup(dat_item.id_group) = dic_group.id_group " +
                                 " INNER JOIN dat_device_group ON dat_device_group.id_group = dic_group.id_group " +
                                 "WHERE dat_item.addr=@addr and dat_item.id_item <> @id AND dat_device_group.id_device IN " +
-                                " (SELECT  dat_device_group.id_device FROM dat_device_group where  dat_device_group.id_group = fn_getRootGroup((select id_group from dat_item where id_item=@id limit 1)))",
-                                new SimpleParameter("@addr", Address), new SimpleParameter("@id", Id));
+                                " (SELECT  dat_device_group.id_device FROM dat_device_group where  dat_device_group.id_group = fn_getRootGroup(COALESCE((select id_group from dat_item where id_item=@id limit 1), @group)))",
+                                new SimpleParameter("@addr", Address), new SimpleParameter("@id", Id), new SimpleParameter("@group", GroupId));
             } catch {
                 return;
             }

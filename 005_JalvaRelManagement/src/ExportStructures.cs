@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Xml.Serialization;
 using JalvaRel.Data;
-using JalvaRel.Data.Virt;
 using netExtensionLib.Xml;
 
 namespace JalvaRel.Management
@@ -417,7 +416,7 @@ namespace JalvaRel.Management
                                     var variable = reg.Function.Variables.FirstOrDefault(j => j.Value == variant.Variable);
                                     // Only variables that already refer to a device are rebound.
                                     // The others are saved as they are.
-                                    if (variable.DeviceKey.HasValue)
+                                    if (variable?.DeviceKey.HasValue == true)
                                     {
                                         variable.DeviceKey = fr.Device.UniqueDeviceNumber;
                                         // The selected device comes from Devices, which Init fills
@@ -448,11 +447,11 @@ namespace JalvaRel.Management
                 foreach (ExportGroup group in Device.GetAllGroups())
                     foreach (var r in group.Children)
                     {
+                        // The register is rolled back before its settings are read, so the
+                        // lists are built from its stored state.
+                        await r.RollbackAsync();
                         if (r.HasFunctionReplacementOptions)
                         {
-                            // The register is rolled back before its settings are read, so the
-                            // lists are built from its stored state.
-                            await r.RollbackAsync();
                             var name = group.Name + "/" + r.Name;
                             // Registers whose group and register names join to the same text share
                             // one group entry.

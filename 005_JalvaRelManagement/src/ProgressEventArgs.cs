@@ -5,3 +5,13 @@ namespace JalvaRel.Management
      /// </summary>
      public delegate void ProgressEventHandler(object sender, ProgressEventArgs e);
 }
+
+namespace JalvaRel.Management
+{
+     /// <summary>
+     /// Arguments of ProgressEventHandler.
+     /// </summary>
+     public class ProgressEventArgs : System.EventArgs
+     {
+     }
+}

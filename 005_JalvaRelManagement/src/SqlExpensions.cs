@@ -85,7 +85,7 @@ namespace JalvaRel.Management
                 {
                     foreach (var item in parameters)
                         command.Parameters.AddWithValue(item.Name, item.Value);
-                    table.Load(command);
+                    table.Load(command.ExecuteReader());
                 }
             }
 
@@ -103,7 +103,7 @@ namespace JalvaRel.Management
                     command.CommandTimeout = timeout;
                     foreach (var item in parameters)
                         command.Parameters.AddWithValue(item.Name, item.Value);
-                    table.Load(command);
+                    table.Load(command.ExecuteReader());
                 }
             }
 

@@ -13,9 +13,8 @@ namespace JalvaRel.Management
 
         public static String GetBaseDir()
         {
-            FileInfo thisFile = new FileInfo(Assembly.GetEntryAssembly().Location);
-
-            return thisFile.Directory.FullName;
+            // The program folder; the entry assembly's Location is empty in single-file hosts.
+            return AppContext.BaseDirectory;
         }
 
         public static void Refresh()
@@ -46,7 +45,7 @@ namespace JalvaRel.Management
             try
             {
                 var result = new List<ExportDevice>();
-                // Templates are the *.set files in the Template folder beside the entry assembly,
+                // Templates are the *.set files in the Template folder of the program folder,
                 // including its subfolders.
                 String templatePath = Path.Combine(GetBaseDir(), TEMPLATEPATH);
                 if (Directory.Exists(templatePath))
