@@ -52,7 +52,7 @@ namespace SyviVik.Tests
             await packages.Reload(true);
             var package = packages.Groups[0].Items[0].Items[0];
             var path = package.Version.GetPackagePath(packages.Storge, "WDM");
-            File.Delete(path);
+            Assert.False(File.Exists(path));
             Assert.Equal(path, await packages.Get(package));
             Assert.StartsWith("WDM firmware 1.3", File.ReadAllText(path));
             File.WriteAllText(path, "cached");

@@ -11,10 +11,8 @@ namespace SyviVik.ViewModels
     /// </summary>
     public static class AppInfo
     {
-        private static IAssetLoader ResourceLoader { get; } = AvaloniaLocator.Current.GetService<IAssetLoader>();
-
         private static WindowIcon GetIcon(string resource)
-            => new WindowIcon(ResourceLoader.Open(new Uri(resource), null));
+            => new WindowIcon(AssetLoader.Open(new Uri(resource)));
 
         /// <summary>
         /// Each read opens the asset and builds a new icon.

@@ -1,5 +1,4 @@
 using JalvaRel.BLE.Mapping;
-using JalvaRel.IO.Base;
 using JalvaRel.Wdm.DataModel;
 using JalvaRel.Wdm.Plugins;
 using SyviVik.Resx;
