@@ -57,14 +57,14 @@ namespace DeviceSimulator
                     TcpClient client;
                     try { client = await _listener.AcceptTcpClientAsync(); }
                     catch { return; }
-                    _ = Task.Run(() => Serve(client));
+                    _ = Serve(client);
                 }
             });
         }
 
         public int Port { get; }
 
-        private void Serve(TcpClient client)
+        private async Task Serve(TcpClient client)
         {
             using (client)
             {
@@ -74,15 +74,15 @@ namespace DeviceSimulator
                     while (true)
                     {
                         var header = new byte[7];
-                        stream.ReadExactly(header);
+                        await stream.ReadExactlyAsync(header);
                         var pdu = new byte[(header[4] << 8 | header[5]) - 1];
-                        stream.ReadExactly(pdu);
+                        await stream.ReadExactlyAsync(pdu);
                         if (header[6] != Hub.Address)
                             continue;
                         var reply = Answer(pdu);
                         header[4] = (byte)((reply.Length + 1) >> 8);
                         header[5] = (byte)(reply.Length + 1);
-                        stream.Write(header.Concat(reply).ToArray());
+                        await stream.WriteAsync(header.Concat(reply).ToArray());
                     }
                 }
                 catch (Exception e) when (e is IOException || e is ObjectDisposedException)
@@ -102,7 +102,7 @@ namespace DeviceSimulator
         {
             _port = new SerialPort(path, 9600);
             _port.Open();
-            Task.Run(Serve);
+            new System.Threading.Thread(Serve) { IsBackground = true }.Start();
         }
 
         private byte[] Read(int count)
