@@ -6,7 +6,7 @@ using System.IO.Ports;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading.Tasks;
+using System.Threading;
 using Modbus.Utility;
 
 namespace DeviceSimulator
@@ -50,21 +50,22 @@ namespace DeviceSimulator
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
-            Task.Run(async () =>
+            // Own threads, not the thread pool, so the hub answers however busy its host process is.
+            new Thread(() =>
             {
                 while (true)
                 {
                     TcpClient client;
-                    try { client = await _listener.AcceptTcpClientAsync(); }
+                    try { client = _listener.AcceptTcpClient(); }
                     catch { return; }
-                    _ = Serve(client);
+                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
                 }
-            });
+            }) { IsBackground = true }.Start();
         }
 
         public int Port { get; }
 
-        private async Task Serve(TcpClient client)
+        private void Serve(TcpClient client)
         {
             using (client)
             {
@@ -74,15 +75,15 @@ namespace DeviceSimulator
                     while (true)
                     {
                         var header = new byte[7];
-                        await stream.ReadExactlyAsync(header);
+                        stream.ReadExactly(header);
                         var pdu = new byte[(header[4] << 8 | header[5]) - 1];
-                        await stream.ReadExactlyAsync(pdu);
+                        stream.ReadExactly(pdu);
                         if (header[6] != Hub.Address)
                             continue;
                         var reply = Answer(pdu);
                         header[4] = (byte)((reply.Length + 1) >> 8);
                         header[5] = (byte)(reply.Length + 1);
-                        await stream.WriteAsync(header.Concat(reply).ToArray());
+                        stream.Write(header.Concat(reply).ToArray());
                     }
                 }
                 catch (Exception e) when (e is IOException || e is ObjectDisposedException)
@@ -102,7 +103,7 @@ namespace DeviceSimulator
         {
             _port = new SerialPort(path, 9600);
             _port.Open();
-            new System.Threading.Thread(Serve) { IsBackground = true }.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
         }
 
         private byte[] Read(int count)

@@ -69,7 +69,7 @@ namespace SyviVik.DataModel
                                 if (!HostDevicePluginManager.Get(type.Replace("DEVICETYPE", string.Empty).Trim().Trim(';'), out var info))
                                     continue;
                                 device.Type = info.Type;
-                                device.Connection.Timeout = 1000;
+                                device.Connection.Timeout = 2000;
                                 found = true;
                                 onDeviceAdded(device);
                             }

@@ -47,7 +47,7 @@ namespace JalvaRel.Wdm.DataModel
         /// How long a reply is waited for, in milliseconds.
         /// </summary>
         [XmlIgnore]
-        public int Timeout { get; set; } = 1000;
+        public int Timeout { get; set; } = 2000;
 
         public async Task<IModbusMaster> CreateMasterAsync()
         {
