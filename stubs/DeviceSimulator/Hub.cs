@@ -2,10 +2,12 @@
 // way a hub does. Its registers: the hub's data at 0 (status, temperature x10, supply voltage as
 // a float, slaves online), each kept slave's values from its Modbus start address ("Ma") with a
 // data-valid register after them, and the mailbox of SyviVik's HostConnection (request at
-// 0xC000, reply at 0xE000: console text 'C', read settings 'R', write settings 'W').
+// 0xC000, reply at 0xE000: console text 'C', read settings 'R', write settings 'W', waveforms 'F',
+// PRPD maps 'P'; the waveforms and maps change over time).
 // The settings are a MultipurposeDataset: channel 65535 for the hub, one channel per slave.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using netExtensionLib.Dataset;
@@ -135,8 +137,73 @@ namespace DeviceSimulator
                 case 'W':
                     Apply(MultipurposeDataset.Parse(data));
                     return Encoding.ASCII.GetBytes("OK");
+                case 'F':
+                    return Waveforms();
+                case 'P':
+                    return Prpd();
                 default:
                     return Encoding.ASCII.GetBytes("ERROR;");
+            }
+        }
+
+        /// <summary>
+        /// Supply voltage (register 2) at 1 kHz for 0.2 s and temperature (register 1) at 5 kHz
+        /// for 0.05 s: time, count, then per waveform register, rate, count, float samples.
+        /// </summary>
+        private byte[] Waveforms()
+        {
+            using (var stream = new MemoryStream())
+            using (var writer = new BinaryWriter(stream))
+            {
+                var t = (DateTime.Now - _start).TotalSeconds;
+                var waves = Type == "WDM" ? new[] { (2, 1000.0, 200, 24.0, 2.0), (1, 5000.0, 250, 30.0, 0.5) } : new (int, double, int, double, double)[0];
+                writer.Write(DateTime.Now.Ticks);
+                writer.Write(waves.Length);
+                foreach (var (register, rate, count, mean, swing) in waves)
+                {
+                    writer.Write(register);
+                    writer.Write(rate);
+                    writer.Write(count);
+                    for (int i = 0; i < count; i++)
+                        writer.Write((float)(mean + swing * Math.Sin(2 * Math.PI * 50 * i / rate + t)));
+                }
+                writer.Flush();
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Two channels of 72 phase by 32 amplitude bins, with discharges near 45° and 225° that
+        /// grow over time.
+        /// </summary>
+        private byte[] Prpd()
+        {
+            using (var stream = new MemoryStream())
+            using (var writer = new BinaryWriter(stream))
+            {
+                var t = (DateTime.Now - _start).TotalSeconds;
+                var channels = Type == "WDM" ? 2 : 0;
+                writer.Write(channels);
+                for (ushort channel = 0; channel < channels; channel++)
+                {
+                    writer.Write(channel);
+                    writer.Write(-40.0 + 5 * channel + Math.Sin(t / 10));
+                    writer.Write(t);
+                    writer.Write(50.0);
+                    writer.Write(-80.0);
+                    writer.Write(-20.0);
+                    writer.Write(72);
+                    writer.Write(32);
+                    for (int i = 0; i < 72; i++)
+                        for (int j = 0; j < 32; j++)
+                        {
+                            var phase = Math.Min(Math.Abs(i - 9), Math.Abs(i - 45));
+                            var level = 8 + 6 * channel - j;
+                            writer.Write((byte)(phase < 6 && level >= 0 ? Math.Min(255, (10 + t) * (6 - phase) * (level + 1) / 10) : 0));
+                        }
+                }
+                writer.Flush();
+                return stream.ToArray();
             }
         }
 

@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using JalvaRel.BLE.Mapping;
+using JalvaRel.Wdm;
 using JalvaRel.Wdm.DataModel;
+using JalvaRel.Wdm.DataModel.Base;
 using JalvaRel.Wdm.Plugins;
 using Modbus.Device;
 using netExtensionLib.Dataset;
@@ -147,13 +151,27 @@ namespace SyviVik.DataModel
                     });
                 }
                 HasSettingsChanges = false;
+                SettingsItems = HostDeviceSettings.CreateItems(this);
                 OnPropertyChanged(nameof(CurrentSettings));
+                OnPropertyChanged(nameof(SettingsItems));
                 OnPropertyChanged(nameof(Serial));
             }
         }
 
         [XmlIgnore]
         public MultipurposeDataset OriginalSettings { get; set; }
+
+        /// <summary>
+        /// The hub's own settings as property grid rows.
+        /// </summary>
+        [XmlIgnore]
+        public List<MonitorServer.Styles.PropertyGrid.PropertyGridBasicItem> SettingsItems { get; private set; }
+
+        /// <summary>
+        /// The PRPD maps of the hub's channels, as last read with its data.
+        /// </summary>
+        [XmlIgnore]
+        public ObservableCollection<PrpdModel> Prpd { get; } = new ObservableCollection<PrpdModel>();
 
         [XmlIgnore]
         public SlaveDevice SelectedSlave
@@ -210,6 +228,27 @@ namespace SyviVik.DataModel
                 await CheckRegisters();
             if (this.GetTemplateByType(out var template) && Registers.Count > 0)
                 await ModbusRegisterModel.ReadAsync(master, Connection.ModbusAddress, template, Registers);
+            using (var reader = new BinaryReader(new MemoryStream(await Connection.TransferAsync(master, 'P', new byte[0]))))
+            {
+                for (int n = reader.ReadInt32(); n > 0; n--)
+                {
+                    var model = new PrpdModel { Prpd = MultipurposeDatasetPrpd.Read(reader) };
+                    model.Channel = model.Prpd.Channel;
+                    var index = Prpd.ToList().FindIndex(p => p.Channel == model.Channel);
+                    if (index < 0)
+                        Prpd.Add(model);
+                    else
+                        Prpd[index] = model;
+                }
+            }
+        }
+
+        public override async Task<WaveformDataCollection> ReadWaveformsAsync()
+        {
+            using (var master = await Connection.CreateMasterAsync())
+            {
+                return WaveformDataCollection.FromBytes(await Connection.TransferAsync(master, 'F', new byte[0]));
+            }
         }
 
         /// <summary>

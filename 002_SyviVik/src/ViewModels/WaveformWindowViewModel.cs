@@ -144,9 +144,9 @@ namespace SyviVik.ViewModels
                             {
                                 _color = RandomColor();
                             }
-                            if (info.Plot[Signals.Count].Color != null)
+                            if (info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color != null)
                             {
-                                _color = GetCololSignal(info.Plot[Signals.Count].Color);
+                                _color = GetCololSignal(info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color);
 
                             }
                             plot = new WaveformWindowSignal(this) { Color = _color, Id = w.Header.AddressReference, Info = info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference) };
@@ -300,9 +300,9 @@ namespace SyviVik.ViewModels
                         {
                             _color = RandomColor();
                         }
-                        if (info.Plot[Signals.Count].Color != null)
+                        if (info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color != null)
                         {
-                            _color = GetCololSignal(info.Plot[Signals.Count].Color);
+                            _color = GetCololSignal(info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color);
 
                         }
                         plot = new WaveformWindowSignal(this) { Color = _color, Id = w.Header.AddressReference, Info = info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference) };
@@ -415,10 +415,10 @@ namespace SyviVik.ViewModels
                 //
                 // Создать графики
                 //
-                foreach (var s in a.OrderBy(s => s.Title))
+                foreach (var s in a.OrderBy(s => s.Name))
                 {
                     var line = new LineSeries();
-                    line.Title = s.Title;
+                    line.Title = s.Name;
                     line.Decimator = Decimator.Decimate;
                     line.Color = s.Color;
                     line.YAxisKey = s.Info?.Units;
@@ -427,7 +427,7 @@ namespace SyviVik.ViewModels
                     double rate_us = 1 / s.Source.Header.SamplingRate;
                     if (rate_us * s.Source.Header.SampleCount < 0.1)
                     {
-                        rateuV = 0.001;
+                        rateuV = 1000;
                         xAxis.Title = SyviVik.Resx.Resources.MSec;
 					}
                     for (int i = 0; i < s.Source.Samples.Length; i++)

@@ -23,6 +23,7 @@ namespace SyviVik.Views
                     case HostConnectionType.Ip:
                         return string.Format("{0}:{1} ({2}: {3})", rowIn.Ip, rowIn.Port, Resources.ModbusAddress, rowIn.ModbusAddress);
                     case HostConnectionType.Serial:
+                    case HostConnectionType.RTUM:
                         return string.Format("{0} ({1}: {2})", rowIn.Serial, Resources.ModbusAddress, rowIn.ModbusAddress);
                 }
             }

@@ -20,7 +20,6 @@ using System.ComponentModel;
 using netExtensionLib.Dataset;
 using FirmwareTools.Classes;
 using FirmwareTools.Core;
-using netExtensionLib.String;
 
 namespace SyviVik.Views
 {
@@ -70,7 +69,7 @@ namespace SyviVik.Views
             AvaloniaXamlLoader.Load(this);
         }
 
-        protected override void OnClosing(CancelEventArgs e)
+        protected override void OnClosing(WindowClosingEventArgs e)
         {
             // Settings are saved synchronously so they are written before the window closes.
             Manager.Save();
@@ -105,7 +104,7 @@ namespace SyviVik.Views
         {
             try
             {
-                var window = new ConnectionWindow(new HostDevice(), true);
+                var window = new ConnectionWindow(new HostDevice() { Name = GetNewDeviceName() }, true);
                 await window.ShowDialog(this);
                 if (window.ViewModel.Success)
                 {
@@ -503,12 +502,11 @@ namespace SyviVik.Views
                 slave.Parent.Slaves.Remove(slave);
                 slave.Parent.HasSettingsChanges = true;
 
-                // The plugin is looked up by the selected device's type, not by slave.Parent, so
-                // it uses the settings of whichever host is selected. Slaves still marked IsNew
-                // are only dropped from the list.
-                if (!slave.IsNew && HostDevicePluginManager.Get(ViewModel.SelectedDevice.Type, out var pluginInfo) && pluginInfo.SlavesAvailable)
+                // The plugin and the settings are the slave's own host's. Slaves still marked
+                // IsNew are only dropped from the list.
+                if (!slave.IsNew && HostDevicePluginManager.Get(slave.Parent.Type, out var pluginInfo) && pluginInfo.SlavesAvailable)
                 {
-                    pluginInfo.RemoveSlave(slave, ViewModel.SelectedDevice.CurrentSettings);
+                    pluginInfo.RemoveSlave(slave, slave.Parent.CurrentSettings);
                 }
             }
         }
@@ -783,10 +781,10 @@ namespace SyviVik.Views
                 var item = sender as MenuItem;
                 if (item?.Tag is HostDevice device)
                 {
-                    // When no settings are loaded, a download of the selected device is tried. If
-                    // settings are still missing, the export stops without a message.
+                    // When no settings are loaded, a download of the device is tried. If settings
+                    // are still missing, the export stops without a message.
                     if (device.CurrentSettings == null)
-                        await ViewModel.Download();
+                        await ViewModel.Download(device);
 
                     if (device.CurrentSettings == null)
                         return;

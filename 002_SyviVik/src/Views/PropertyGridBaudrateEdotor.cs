@@ -20,7 +20,7 @@ namespace SyviVik.Views
                 ComboBox box = new ComboBox()
                 {
                     BorderThickness = new Thickness(0),
-                    Items = new[]{9600, 19200, 38400, 57600, 115200}
+                    ItemsSource = new[]{9600, 19200, 38400, 57600, 115200}
                 };
                 Binding b = new Binding(item.Property.Name)
                 {

@@ -20,7 +20,7 @@ namespace SyviVik.Views
                 ComboBox box = new ComboBox()
                 {
                     BorderThickness = new Thickness(0),
-                    Items = new[]{7, 8}
+                    ItemsSource = new[]{7, 8}
                 };
                 Binding b = new Binding(item.Property.Name)
                 {

@@ -25,7 +25,7 @@ namespace SyviVik.Views
                 ComboBox box = new ComboBox()
                 {
                     BorderThickness = new Thickness(0),
-                    Items = info.Enum.OrderBy(e => e.Value).Select(i => i.Name).ToArray()
+                    ItemsSource = info.Enum.OrderBy(e => e.Value).Select(i => i.Name).ToArray()
                 };
                 Binding b = new Binding(item.Property.Name)
                 {

@@ -20,7 +20,7 @@ namespace SyviVik.Views
                 ComboBox box = new ComboBox()
                 {
                     BorderThickness = new Thickness(0),
-                    Items = new[]{Resources.None, Resources.Even, Resources.Odd}
+                    ItemsSource = new[]{Resources.None, Resources.Even, Resources.Odd}
                 };
                 Binding b = new Binding(item.Property.Name)
                 {

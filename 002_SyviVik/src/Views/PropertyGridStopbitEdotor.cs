@@ -19,7 +19,7 @@ namespace SyviVik.Views
                 ComboBox box = new ComboBox()
                 {
                     BorderThickness = new Thickness(0),
-                    Items = new[]{1, 2}
+                    ItemsSource = new[]{1, 2}
                 };
                 Binding b = new Binding(item.Property.Name)
                 {

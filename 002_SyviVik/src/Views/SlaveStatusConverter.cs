@@ -19,7 +19,7 @@ namespace SyviVik.Views
         /// </summary>
         private IImage GetImage(string resource)
         {
-            return new Bitmap(AvaloniaLocator.Current.GetService<IAssetLoader>().Open(new Uri(resource), null));
+            return new Bitmap(AssetLoader.Open(new Uri(resource)));
         }
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -33,6 +33,7 @@ namespace SyviVik.Views
                     switch (rowIn)
                     {
                         case SlaveDeviceStatus.Ok:
+                        case SlaveDeviceStatus.Active:
                             return GetImage("avares://SyviVik/Assets/Check64.png");
                         case SlaveDeviceStatus.Unknown:
                             return GetImage("avares://SyviVik/Assets/question.png");
@@ -58,6 +59,8 @@ namespace SyviVik.Views
                             return SyviVik.Resx.Resources.StatusEncryptionFaulted;
                         case SlaveDeviceStatus.Added:
                             return SyviVik.Resx.Resources.StatusAdded;
+                        case SlaveDeviceStatus.Active:
+                            return SyviVik.Resx.Resources.StatusActive;
                     }
                 }
             }

@@ -54,15 +54,33 @@ namespace JalvaRel.Wdm.DataModel
         [XmlIgnore]
         public ObservableCollection<SlaveDevice> Slaves { get; } = new ObservableCollection<SlaveDevice>();
 
+        private string _type;
+
         public abstract string DisplayName { get; }
         public abstract string DisplayType { get; }
-        public string Type { get; set; }
+
+        public string Type
+        {
+            get => _type;
+            set
+            {
+                _type = value;
+                OnPropertyChanged(nameof(Type));
+                OnPropertyChanged(nameof(DisplayType));
+                OnPropertyChanged(nameof(DisplayName));
+            }
+        }
 
         [XmlIgnore]
         public abstract uint Serial { get; }
 
         [XmlIgnore]
         public ushort StartAddressModbus => 0;
+
+        /// <summary>
+        /// The waveforms the hub recorded last.
+        /// </summary>
+        public abstract Task<WaveformDataCollection> ReadWaveformsAsync();
 
         public event PropertyChangedEventHandler PropertyChanged;
 

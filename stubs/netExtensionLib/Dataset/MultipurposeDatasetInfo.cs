@@ -35,6 +35,9 @@ namespace netExtensionLib.Dataset
         [XmlAttribute]
         public string Name { get; set; }
 
+        [XmlAttribute]
+        public string Title { get; set; }
+
         public List<MultipurposeDatasetEnumValue> Enum { get; set; } = new List<MultipurposeDatasetEnumValue>();
 
         public bool IsEnum => Enum.Count > 0;
