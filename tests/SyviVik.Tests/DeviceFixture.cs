@@ -12,6 +12,11 @@ namespace SyviVik.Tests
     /// The hub stand-in in-process: Modbus TCP on a free loopback port, and Modbus RTU on one end
     /// of a socat pty pair whose other end the program opens.
     /// </summary>
+    [Xunit.CollectionDefinition("Device")]
+    public class DeviceCollection : Xunit.ICollectionFixture<DeviceFixture>
+    {
+    }
+
     public sealed class DeviceFixture : IDisposable
     {
         private Process _socat;

@@ -12,7 +12,8 @@ using Xunit;
 
 namespace SyviVik.Tests
 {
-    public class SyviVikDeviceTests : IClassFixture<DeviceFixture>
+    [Collection("Device")]
+    public class SyviVikDeviceTests
     {
         private readonly DeviceFixture _device;
         private readonly List<Exception> _errors = new List<Exception>();
