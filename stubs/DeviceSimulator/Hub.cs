@@ -147,8 +147,8 @@ namespace DeviceSimulator
         }
 
         /// <summary>
-        /// Supply voltage (register 2) at 1 kHz for 0.2 s and temperature (register 1) at 5 kHz
-        /// for 0.05 s: time, count, then per waveform register, rate, count, float samples.
+        /// Supply voltage (register 2) and temperature (register 1) at 5 kHz for 0.05 s: time,
+        /// count, then per waveform register, rate, count, float samples.
         /// </summary>
         private byte[] Waveforms()
         {
@@ -156,7 +156,7 @@ namespace DeviceSimulator
             using (var writer = new BinaryWriter(stream))
             {
                 var t = (DateTime.Now - _start).TotalSeconds;
-                var waves = Type == "WDM" ? new[] { (2, 1000.0, 200, 24.0, 2.0), (1, 5000.0, 250, 30.0, 0.5) } : new (int, double, int, double, double)[0];
+                var waves = Type == "WDM" ? new[] { (2, 5000.0, 250, 24.0, 2.0), (1, 5000.0, 250, 30.0, 0.5) } : new (int, double, int, double, double)[0];
                 writer.Write(DateTime.Now.Ticks);
                 writer.Write(waves.Length);
                 foreach (var (register, rate, count, mean, swing) in waves)

@@ -98,10 +98,12 @@ namespace DeviceSimulator
     public class ModbusRtuServer : ModbusServer
     {
         private readonly SerialPort _port;
+        private volatile bool _disposed;
 
         public ModbusRtuServer(Hub hub, string path) : base(hub)
         {
-            _port = new SerialPort(path, 9600);
+            // Reads wake up now and then, so Dispose never waits on a read that has no end.
+            _port = new SerialPort(path, 9600) { ReadTimeout = 200 };
             _port.Open();
             new Thread(Serve) { IsBackground = true }.Start();
         }
@@ -110,7 +112,15 @@ namespace DeviceSimulator
         {
             var buffer = new byte[count];
             for (int read = 0; read < count;)
-                read += _port.Read(buffer, read, count - read);
+            {
+                try
+                {
+                    read += _port.Read(buffer, read, count - read);
+                }
+                catch (TimeoutException) when (!_disposed)
+                {
+                }
+            }
             return buffer;
         }
 
@@ -136,11 +146,15 @@ namespace DeviceSimulator
                     _port.Write(reply.Concat(ModbusUtility.CalculateCrc(reply)).ToArray(), 0, reply.Length + 2);
                 }
             }
-            catch (Exception e) when (e is IOException || e is InvalidOperationException || e is OperationCanceledException)
+            catch (Exception e) when (e is IOException || e is InvalidOperationException || e is OperationCanceledException || e is TimeoutException)
             {
             }
         }
 
-        public override void Dispose() => _port.Dispose();
+        public override void Dispose()
+        {
+            _disposed = true;
+            _port.Dispose();
+        }
     }
 }

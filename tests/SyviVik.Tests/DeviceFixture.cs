@@ -19,7 +19,7 @@ namespace SyviVik.Tests
 
     public sealed class DeviceFixture : IDisposable
     {
-        private Process _socat;
+        private readonly System.Collections.Generic.List<Process> _socat = new System.Collections.Generic.List<Process>();
 
         public Hub Hub { get; private set; }
         public ModbusTcpServer Tcp { get; private set; }
@@ -55,7 +55,7 @@ namespace SyviVik.Tests
             var folder = Directory.CreateTempSubdirectory("pty").FullName;
             ProgramPort = Path.Combine(folder, "program");
             var device = Path.Combine(folder, "device");
-            _socat = Process.Start("socat", $"pty,raw,echo=0,link={ProgramPort} pty,raw,echo=0,link={device}");
+            _socat.Add(Process.Start("socat", $"pty,raw,echo=0,link={ProgramPort} pty,raw,echo=0,link={device}"));
             for (int i = 0; i < 50 && !(File.Exists(ProgramPort) && File.Exists(device)); i++)
                 Thread.Sleep(100);
             return new ModbusRtuServer(Hub, device);
@@ -64,8 +64,11 @@ namespace SyviVik.Tests
         public void Dispose()
         {
             Tcp.Dispose();
-            if (_socat != null && !_socat.HasExited)
-                _socat.Kill();
+            foreach (var socat in _socat)
+            {
+                if (!socat.HasExited)
+                    socat.Kill();
+            }
         }
     }
 }

@@ -35,6 +35,7 @@ namespace SyviVik.Tests
         public async Task Search_FindsTheHubOnTheSerialLink_Once()
         {
             using var rtu = _device.Serial();
+            await new HostConnection { Type = HostConnectionType.Serial, Serial = _device.ProgramPort }.ConsoleAsync("VER ?;");
             var model = Model();
             model.Searcher.Ports = new List<string> { _device.ProgramPort };
             model.Searcher.Baudrates = new List<int> { 9600, 19200 };

@@ -18,7 +18,7 @@ namespace SyviVik.DataModel
         private bool _isSearching;
 
         /// <summary>
-        /// The ports to search; all serial ports of the machine when null.
+        /// The ports to search; when null, the machine's serial ports and those of the settings.
         /// </summary>
         public List<string> Ports { get; set; }
 
@@ -47,7 +47,7 @@ namespace SyviVik.DataModel
             {
                 IsSearching = true;
                 IsAborted = false;
-                var ports = Ports ?? SerialPort.GetPortNames().ToList();
+                var ports = Ports ?? SerialPort.GetPortNames().Concat(Settings.Manager.Default.SerialPorts ?? new List<string>()).Distinct().ToList();
                 double total = ports.Count * Baudrates.Count * Addresses.Count, done = 0;
                 foreach (var port in ports)
                 {

@@ -29,6 +29,11 @@ namespace Settings
         public List<string> DlmTypeFilter { get; set; } = new List<string>();
 
         /// <summary>
+        /// Serial ports the RS-485 search tries besides those the system lists.
+        /// </summary>
+        public List<string> SerialPorts { get; set; } = new List<string>();
+
+        /// <summary>
         /// Base address of the factory web service.
         /// </summary>
         public string ApiAddress { get; set; } = "http://127.0.0.1:5080/";

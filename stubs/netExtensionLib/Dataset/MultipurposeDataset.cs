@@ -90,6 +90,8 @@ namespace netExtensionLib.Dataset
         public static MultipurposeDataset Parse(byte[] data)
         {
             var result = new MultipurposeDataset();
+            if (data.Length == 0)
+                return result;
             using (var reader = new BinaryReader(new MemoryStream(data)))
             {
                 for (int c = reader.ReadInt32(); c > 0; c--)
