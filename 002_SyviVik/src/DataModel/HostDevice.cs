@@ -152,8 +152,10 @@ namespace SyviVik.DataModel
                 }
                 HasSettingsChanges = false;
                 SettingsItems = HostDeviceSettings.CreateItems(this);
+                ThresholdControl = value != null && HasThresholds ? new SyviVik.ViewModels.ThresholdControlViewModel(Thresholds()) : null;
                 OnPropertyChanged(nameof(CurrentSettings));
                 OnPropertyChanged(nameof(SettingsItems));
+                OnPropertyChanged(nameof(ThresholdControl));
                 OnPropertyChanged(nameof(Serial));
             }
         }
@@ -166,6 +168,19 @@ namespace SyviVik.DataModel
         /// </summary>
         [XmlIgnore]
         public List<MonitorServer.Styles.PropertyGrid.PropertyGridBasicItem> SettingsItems { get; private set; }
+
+        /// <summary>
+        /// The thresholds kept in the hub's settings, for editing.
+        /// </summary>
+        [XmlIgnore]
+        public SyviVik.ViewModels.ThresholdControlViewModel ThresholdControl { get; private set; }
+
+        private MultipurposeDatasetThreholdCollection Thresholds()
+        {
+            var thresholds = CurrentSettings.GetThresholds(COMMON);
+            thresholds.Tag = this;
+            return thresholds;
+        }
 
         /// <summary>
         /// The PRPD maps of the hub's channels, as last read with its data.

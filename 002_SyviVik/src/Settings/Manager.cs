@@ -29,6 +29,11 @@ namespace Settings
         public List<string> DlmTypeFilter { get; set; } = new List<string>();
 
         /// <summary>
+        /// The user's threshold templates.
+        /// </summary>
+        public List<JalvaRel.Wdm.Plugins.SlaveThresholdTemplate> ThresholdTemplates { get; set; } = new List<JalvaRel.Wdm.Plugins.SlaveThresholdTemplate>();
+
+        /// <summary>
         /// Serial ports the RS-485 search tries besides those the system lists.
         /// </summary>
         public List<string> SerialPorts { get; set; } = new List<string>();

@@ -207,9 +207,9 @@ namespace SyviVik.ViewModels
                     {
                         IsGroup = true,
                         Group = group,
-                        Address = (ushort)first.Address,
+                        Address = (ushort)(first?.Address ?? 0),
                     };
-                    foreach (var d in model.Sensors.Where(s => s.GroupKey == sg.Name))
+                    foreach (var d in model.Sensors.Where(s => s.GroupKey == sg.Name && s.SelectedSlave != null))
                     {
                         d.SelectedSlave.Group = group;
                     }

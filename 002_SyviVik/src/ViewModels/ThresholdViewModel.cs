@@ -51,22 +51,32 @@ namespace SyviVik.ViewModels
         }
 
         ushort _address;
+        /// <summary>
+        /// The register referred to; kept as the threshold's reference when the type is Address.
+        /// </summary>
         public ushort Address
         {
-            get => _address;
+            get => WithAddress ? (ushort)Source.Reference : _address;
             set
             {
                 _address = value;
+                if (WithAddress)
+                    Source.Reference = value;
                 OnPropertyChanged(nameof(Address));
             }
         }
         ushort _group;
+        /// <summary>
+        /// The group referred to; kept as the threshold's reference when the type is Group.
+        /// </summary>
         public ushort Group
         {
-            get => _group;
+            get => WithGroup ? (ushort)Source.Reference : _group;
             set
             {
                 _group = value;
+                if (WithGroup)
+                    Source.Reference = value;
                 OnPropertyChanged(nameof(Group));
             }
         }

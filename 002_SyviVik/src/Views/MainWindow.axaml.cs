@@ -891,6 +891,40 @@ namespace SyviVik.Views
             }
         }
 
+        public async void ThresholdTemplates(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var device = ViewModel.SelectedDevice;
+                var window = new ThresholdTemplateWindow(device, Manager.Default.ThresholdTemplates);
+                await window.ShowDialog(this);
+                if (window.ViewModel.Success)
+                    device.ThresholdControl.Setup(window.ViewModel);
+            }
+            catch (Exception ex)
+            {
+                await MessageBoxUtils.ShowError(this, ex);
+            }
+        }
+
+        public async void ThresholdTemplateEditor(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var window = new ThresholdTemplateEditorWindow(Manager.Default.ThresholdTemplates, ViewModel.SelectedDevice);
+                await window.ShowDialog(this);
+                if (window.ViewModel.Success)
+                {
+                    Manager.Default.ThresholdTemplates = window.ViewModel.Templates.ToList();
+                    await Manager.SaveAsync();
+                }
+            }
+            catch (Exception ex)
+            {
+                await MessageBoxUtils.ShowError(this, ex);
+            }
+        }
+
         public async void Cleanup(object sender, RoutedEventArgs e)
         {
             try

@@ -56,7 +56,19 @@ namespace netExtensionLib.Dataset
             Channels.TryGetValue(channel, out var c) && c.Parameters.TryGetValue(name, out var p) ? p : null;
 
         /// <summary>
-        /// Stores the thresholds in the channel as one parameter "Th", 30 bytes each.
+        /// The thresholds kept in the channel (UpdateThresholds).
+        /// </summary>
+        public MultipurposeDatasetThreholdCollection GetThresholds(ushort channel)
+        {
+            var result = new MultipurposeDatasetThreholdCollection();
+            var data = GetParameter(channel, "Th")?.Data ?? new byte[0];
+            for (int i = 0; i + 26 <= data.Length; i += 26)
+                result.Thresholds.Add(MultipurposeDatasetThrehold.FromBytes(data, i));
+            return result;
+        }
+
+        /// <summary>
+        /// Stores the thresholds in the channel as one parameter "Th", 26 bytes each.
         /// </summary>
         public void UpdateThresholds(MultipurposeDatasetThreholdCollection thresholds, ushort channel)
         {

@@ -28,6 +28,25 @@ namespace netExtensionLib.Dataset
 
         private bool[] Flags => new[] { IsReferenceAddress, IsReferenceGroup, IsReferenceValue, Alarm, Warning, Delta, More, Less, IsGroup, IsSigned, IsFloat, Is32Bit };
 
+        internal static MultipurposeDatasetThrehold FromBytes(byte[] data, int offset)
+        {
+            using (var reader = new BinaryReader(new MemoryStream(data, offset, 26)))
+            {
+                var flags = reader.ReadUInt16();
+                bool Flag(int i) => (flags & 1 << i) != 0;
+                return new MultipurposeDatasetThrehold
+                {
+                    IsReferenceAddress = Flag(0), IsReferenceGroup = Flag(1), IsReferenceValue = Flag(2), Alarm = Flag(3), Warning = Flag(4), Delta = Flag(5),
+                    More = Flag(6), Less = Flag(7), IsGroup = Flag(8), IsSigned = Flag(9), IsFloat = Flag(10), Is32Bit = Flag(11),
+                    Group = reader.ReadUInt16(),
+                    Address = reader.ReadUInt16(),
+                    Reference = reader.ReadSingle(),
+                    A = reader.ReadDouble(),
+                    B = reader.ReadDouble()
+                };
+            }
+        }
+
         internal byte[] ToBytes()
         {
             using (var stream = new MemoryStream())
