@@ -891,6 +891,12 @@ namespace SyviVik.Views
             }
         }
 
+        public void RemoveThreshold(object sender, RoutedEventArgs e)
+        {
+            if ((sender as Button)?.Tag is ThresholdViewModel threshold)
+                threshold.Parent.Remove(threshold);
+        }
+
         public async void ThresholdTemplates(object sender, RoutedEventArgs e)
         {
             try
