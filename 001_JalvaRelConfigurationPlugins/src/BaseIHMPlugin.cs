@@ -35,9 +35,10 @@ namespace JalvaRel.Configuration.Plugins
         public bool NeedWindowSetup => true;
 
         /// <summary>
-        /// Must name an existing folder, or the native open-dialog folder is left unset.
+        /// Must name an existing folder, or the native open-dialog folder is left unset. The same
+        /// setting as SetupDirectory.
         /// </summary>
-        public static string SetupDirectoryRoot { get; set; }
+        public static string SetupDirectoryRoot { get => SetupDirectory; set => SetupDirectory = value; }
 
         public static string SetupDirectory { get; set; }
 

@@ -10,9 +10,10 @@ namespace JalvaRel.Configuration
     public class DeviceIdInfo
     {
         /// <summary>
-        /// Code page 1251; characters outside it cannot be encoded faithfully.
+        /// Code page 1251 (from the code pages provider, which .NET does not register by itself);
+        /// characters outside it cannot be encoded faithfully.
         /// </summary>
-        public static Encoding Encoding = Encoding.GetEncoding(1251);
+        public static Encoding Encoding = CodePagesEncodingProvider.Instance.GetEncoding(1251);
 
         public uint DeviceNumber { get; set; }
 

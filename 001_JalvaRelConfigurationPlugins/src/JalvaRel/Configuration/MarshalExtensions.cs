@@ -7,7 +7,7 @@ namespace JalvaRel.Configuration
     /// <summary>
     /// Copies between byte arrays and blittable layouts through unmanaged memory.
     /// </summary>
-    internal static class MarshalExtensions
+    public static class MarshalExtensions
     {
         public static T Deserialize<T>(this IEnumerable<byte> data) => Deserialize<T>(data.ToArray());
 
