@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using netExtensionLib.Xml;
-using netExtensionLib.DataDisplay;
 
 namespace JalvaRel.Management.Batch
 {
@@ -72,9 +71,13 @@ namespace JalvaRel.Management.Batch
                     if (operation.OldSettingsNeeded)
                     {
                          saved = config.Items.FirstOrDefault((ii) => ii.UniqueAddress == i.UniqueDeviceNumber);
-                         // Devices with no entry in the saved file are skipped and do not advance
-                         // progress.
-                         if (saved == null) continue;
+                         // Devices with no entry in the saved file are skipped; they still count
+                         // for progress.
+                         if (saved == null)
+                         {
+                              ProgressCallback?.Invoke((double)++count / (double)enabled.Count);
+                              continue;
+                         }
                          // Thrown outside the try, so a type mismatch aborts the whole batch
                          // instead of being recorded per device.
                          if (saved.DeviceType != i.Type) throw new Exception(i.Name + ": Wrong device type!");

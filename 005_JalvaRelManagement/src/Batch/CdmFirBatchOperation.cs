@@ -3,6 +3,7 @@ using JalvaRel.Data.CDMv2;
 using JalvaRel.Filtering;
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace JalvaRel.Management.Batch
@@ -46,9 +47,9 @@ namespace JalvaRel.Management.Batch
                 return null;
             }
 
-            // Strips ';' and "VER", then parses the second space-separated token with '.' as the
+            // Strips ';' and "VER", then parses the last space-separated token with '.' as the
             // decimal separator.
-            if (Convert.ToDouble(response.ToUpperInvariant().Trim(new char[] { ';' }).Replace("VER", string.Empty).Trim().Split(new char[] { ' ' })[1], nfi) < 2)
+            if (Convert.ToDouble(response.ToUpperInvariant().Trim(new char[] { ';' }).Replace("VER", string.Empty).Trim().Split(new char[] { ' ' }).Last(), nfi) < 2)
             {
                 return null;
             }
@@ -91,8 +92,8 @@ namespace JalvaRel.Management.Batch
 
                         var tempCoeffs = current.PDSetupInfo.ChannelSetup[i].FilterSetup.AFilterCoeff;
 
-                        // This copies 14 bytes, not 14 elements.
-                        Buffer.BlockCopy(tcoeffs.Item1, 0, tempCoeffs, 0, 14);
+                        // Copies all 14 coefficients.
+                        Buffer.BlockCopy(tcoeffs.Item1, 0, tempCoeffs, 0, Buffer.ByteLength(tempCoeffs));
 
                         current.PDSetupInfo.ChannelSetup[i].FilterSetup.AFilterCoeff = tempCoeffs;
 
