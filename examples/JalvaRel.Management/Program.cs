@@ -5,12 +5,20 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading.Tasks;
+using JalvaRel.Configuration;
 using JalvaRel.Data;
 using JalvaRel.Management;
+using JalvaRel.Management.Batch;
+using JalvaRel.Management.ConfigParser;
 using JalvaRel.Management.Standard;
+using JalvaRel.Management.Standard.MultipleConfig;
 using MySql.Data.MySqlClient;
 using netExtensionLib.Xml;
+using CdmSetup = JalvaRel.Data.CDMv2.stSetup;
+using TdmSetup = JalvaRel.Data.TDM.Config.stSetup;
 
 if (args.Length != 2)
 {
@@ -80,6 +88,65 @@ await deviceLog.LoadAsync();
 Console.WriteLine(deviceLog.Header);
 foreach (var entry in deviceLog.Entries)
     Console.WriteLine($"  {entry.MaxTime:yyyy-MM-dd HH:mm:ss} {entry.Code} {entry.Desc} x{entry.Repeat}");
+
+// Devices of the object for the setup jobs, switched on as their poller would.
+async Task<ExportDevice> Insert(string type, string name)
+{
+    var inserted = new ExportDevice { Type = type, Name = name };
+    DataModelExtensions.InsertDevice(inserted, obj.Id, args[0]);
+    SqlExpensions.ExecuteNonQuery("update dat_device set online=1 where id_device=@id", new SimpleParameter("@id", inserted.Id));
+    await inserted.RollbackAsync();
+    return inserted;
+}
+
+// A batch over two CDM devices whose setups stand here in memory: a snapshot of their cable
+// settings, then the cables changed, then the snapshot's cable lengths and Ku imported back.
+byte[] Cdm(float ku, ushort length)
+{
+    var setup = new byte[Marshal.SizeOf<CdmSetup>()].Deserialize<CdmSetup>();
+    for (int i = 0; i < CdmSetup.CHANNELS; i++)
+        setup.PDSetupInfo.ChannelSetup[i].CableParameters = new JalvaRel.Data.CDMv2.stCableParameters { Ku = ku, CableLenth = (ushort)(length + i) };
+    return setup.Serialize();
+}
+var cdms = new[] { await Insert("CDM-6/15/30/45", "CDM 1"), await Insert("CDM-6/15/30/45", "CDM 2") };
+var setups = cdms.ToDictionary(d => d, d => Cdm(1.5f, 120));
+using (var batch = new BatchOperationManager(d => setups[d], (d, data) => setups[d] = data, null) { ProgressCallback = p => Console.WriteLine($"  progress {p:P0}") })
+{
+    var snapshot = Path.Combine(Path.GetTempPath(), "cdm-snapshot.xml");
+    await batch.SaveToFile(cdms, snapshot);
+    foreach (var d in cdms)
+        setups[d] = Cdm(9f, 900);
+    var errors = await batch.Operation(snapshot, cdms, new CDMCableSettingsImporter());
+    foreach (var d in cdms)
+    {
+        var cable = setups[d].Deserialize<CdmSetup>().PDSetupInfo.ChannelSetup[1].CableParameters;
+        Console.WriteLine($"{d.Name}: channel 2 cable {cable.CableLenth} m, Ku {cable.Ku}; {errors.Count} errors");
+    }
+}
+
+// Two GIS-DM devices with a stored setup each: the first is the fibre-optic master. Its setup
+// is copied to the second (the setup dialog is the stand-in library's), which keeps its identity.
+async Task<ExportDevice> Gis(ushort id, byte master, float sensitivity)
+{
+    var setup = new byte[Marshal.SizeOf<TdmSetup>()].Deserialize<TdmSetup>();
+    setup.SetupInfo.DeviceID = id;
+    setup.SetupInfo.ClientServer[0] = master;
+    setup.PDSetupInfo.ChannelInfo[0].ChannelSensitivity = sensitivity;
+    var gis = await Insert("GIS-DM", "GIS-DM " + id);
+    SqlExpensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime, value, archived) values (@id, 65536, @time, @value, 0)",
+        new SimpleParameter("@id", gis.Id), new SimpleParameter("@time", DateTime.Now.AddSeconds(-1)), new SimpleParameter("@value", setup.Serialize()));
+    return gis;
+}
+var master = await Gis(21, 1, 2.5f);
+var slave = await Gis(22, 0, 1f);
+foreach (var gis in new[] { master, slave })
+    Console.WriteLine($"{gis.Name}: fibre optic {ConfigParserManager.Current.Get(gis).FiberOpticMode}");
+var objects = InvaObject.BuildObjectTree();
+await DataUtility.GetDeviceOrWait(objects, slave.UniqueDeviceNumber, 10000);
+var sync = new MultipleDeviceSetupWindowViewModel(master, objects, null);
+Console.WriteLine($"Sync {master.Name} to {string.Join(", ", sync.Devices.Select(d => d.Title))}: {await sync.LoadConfig()}");
+var synced = (await sync.Plugin.GetConfig(slave)).Deserialize<TdmSetup>();
+Console.WriteLine($"{slave.Name} now: device id {synced.SetupInfo.DeviceID}, fibre optic {ConfigParserManager.Current.Get(slave).FiberOpticMode}, channel 1 sensitivity {synced.PDSetupInfo.ChannelInfo[0].ChannelSensitivity}");
 return 0;
 
 /// <summary>
