@@ -125,6 +125,9 @@ namespace JalvaRel.Configuration.Plugins
         [DllImport("SetupEn.dll", EntryPoint = "ShowM8", CallingConvention = CallingConvention.StdCall)]
         public static extern int ShowM8(byte[] Param);
 
+        [DllImport("SetupEn.dll", EntryPoint = "ShowOVM", CallingConvention = CallingConvention.StdCall)]
+        public static extern int ShowOVM(byte[] Param);
+
         [DllImport("SetupEn.dll", EntryPoint = "ShowM10", CallingConvention = CallingConvention.StdCall)]
         public static extern int ShowM10(byte[] Param);
 

@@ -6,6 +6,6 @@ namespace JalvaRel.Configuration.Plugins
         /// Software type key; the dialog entry name follows below.
         /// </summary>
         public override string TypeSoftware => "OVM";
-        public override string Method => "ShowM8";
+        public override string Method => "ShowOVM";
     }
 }

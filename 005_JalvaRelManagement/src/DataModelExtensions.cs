@@ -467,7 +467,7 @@ namespace JalvaRel.Management
                     }
                 }
                 //function
-                using (var command = new MySqlCommand("SELECT complex_signal.id_complex_signal, complex_signal.function,  complex_signal_item.id_item, complex_signal_item.related_item_device_key,  complex_signal_item.related_item_address,  complex_signal_item.variable  FROM complex_signal_item  INNER JOIN complex_signal  ON complex_signal_item.id_complex_signal = complex_signal.id_complex_signal where complex_signal_item.id_item=@id_item", connection))
+                using (var command = new MySqlCommand("SELECT complex_signal.function,  complex_signal_item.id_item, complex_signal_item.related_item_device_key,  complex_signal_item.related_item_address,  complex_signal_item.variable  FROM complex_signal_item  INNER JOIN complex_signal  ON complex_signal_item.id_complex_signal = complex_signal.id_complex_signal where complex_signal_item.id_item=@id_item", connection))
                 {
                     command.Parameters.AddWithValue("@id_item", register.Id);
                     using (DataTable table = await command.ExecuteTableAsync())
@@ -476,7 +476,7 @@ namespace JalvaRel.Management
                         // cleared.
                         foreach (var group in table.Rows.OfType<DataRow>().GroupBy(r => Convert.ToUInt32(r["id_item"])))
                         {
-                            register.Function = new ExportFunction { Id = Convert.ToUInt32(group.First()["id_complex_signal"]) };
+                            register.Function = new ExportFunction();
                             foreach (var row in group)
                             {
                                 //function
@@ -783,9 +783,12 @@ namespace JalvaRel.Management
                     }
                 }
             }
-            // Settings (AbsChange, Type104, replacement variants) are saved through the register's
-            // own method on a separate connection.
-            register.SetSettings(connectionString);
+            // Replacement settings are saved through the register's own method on a separate
+            // connection.
+            if(register.HasFunctionReplacementOptions)
+            {
+                register.SetSettings(connectionString);
+            }
         }
         public static void ClearCache()
         {
@@ -881,7 +884,7 @@ namespace JalvaRel.Management
                         }
                     }
                 }
-                var functionCommandString = "SELECT complex_signal.id_complex_signal, complex_signal.function,  complex_signal_item.id_item, complex_signal_item.related_item_device_key,  complex_signal_item.related_item_address,  complex_signal_item.variable  FROM complex_signal_item  INNER JOIN complex_signal  ON complex_signal_item.id_complex_signal = complex_signal.id_complex_signal   INNER JOIN dat_item ON complex_signal_item.id_item = dat_item.id_item  WHERE (dat_item.id_group = @id_group)";
+                var functionCommandString = "SELECT complex_signal.function,  complex_signal_item.id_item, complex_signal_item.related_item_device_key,  complex_signal_item.related_item_address,  complex_signal_item.variable  FROM complex_signal_item  INNER JOIN complex_signal  ON complex_signal_item.id_complex_signal = complex_signal.id_complex_signal   INNER JOIN dat_item ON complex_signal_item.id_item = dat_item.id_item  WHERE (dat_item.id_group = @id_group)";
                 // Without allFunctions, only function rows with no related device key are kept. A
                 // function that refers to another device's register is then dropped from the
                 // export.
@@ -903,7 +906,7 @@ namespace JalvaRel.Management
                             var register = group.Children.FirstOrDefault(c => c.Id == fr.Key);
                             if (register != null)
                             {
-                                register.Function = new ExportFunction { Id = Convert.ToUInt32(fr.First()["id_complex_signal"]) };
+                                register.Function = new ExportFunction();
                                 foreach (var row in fr)
                                 {
                                     //function

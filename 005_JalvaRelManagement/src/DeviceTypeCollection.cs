@@ -14,7 +14,8 @@ namespace JalvaRel.Management
 
         static string GetBaseDir()
         {
-            return AppContext.BaseDirectory;
+            FileInfo info = new FileInfo(Assembly.GetEntryAssembly().Location);
+            return info.Directory.FullName;
         }
 
         /// <summary>

@@ -431,7 +431,7 @@ namespace JalvaRel.Management {
 
         /// <summary>
         /// Counts other items with the same address whose root group belongs to any device that
-        /// this item's root group (or, before Insert, GroupId's) is linked to. A failing query or a null result is not reported as
+        /// this item's root group is linked to. A failing query or a null result is not reported as
         /// a conflict. Only a positive count throws.
         /// </summary>
         private void CheckAddress() {
@@ -440,8 +440,8 @@ namespace JalvaRel.Management {
                 count = SqlExpensions.ExecuteScalar(@"SELECT COUNT(addr) FROM dat_item INNER JOIN dic_group ON fn_getRootGroup(dat_item.id_group) = dic_group.id_group " +
                                 " INNER JOIN dat_device_group ON dat_device_group.id_group = dic_group.id_group " +
                                 "WHERE dat_item.addr=@addr and dat_item.id_item <> @id AND dat_device_group.id_device IN " +
-                                " (SELECT  dat_device_group.id_device FROM dat_device_group where  dat_device_group.id_group = fn_getRootGroup(COALESCE((select id_group from dat_item where id_item=@id limit 1), @group)))",
-                                new SimpleParameter("@addr", Address), new SimpleParameter("@id", Id), new SimpleParameter("@group", GroupId));
+                                " (SELECT  dat_device_group.id_device FROM dat_device_group where  dat_device_group.id_group = fn_getRootGroup((select id_group from dat_item where id_item=@id limit 1)))",
+                                new SimpleParameter("@addr", Address), new SimpleParameter("@id", Id));
             } catch {
                 return;
             }

@@ -416,7 +416,7 @@ namespace JalvaRel.Management
                                     var variable = reg.Function.Variables.FirstOrDefault(j => j.Value == variant.Variable);
                                     // Only variables that already refer to a device are rebound.
                                     // The others are saved as they are.
-                                    if (variable?.DeviceKey.HasValue == true)
+                                    if (variable.DeviceKey.HasValue)
                                     {
                                         variable.DeviceKey = fr.Device.UniqueDeviceNumber;
                                         // The selected device comes from Devices, which Init fills

@@ -13,8 +13,9 @@ namespace JalvaRel.Management
 
         public static String GetBaseDir()
         {
-            // The program folder; the entry assembly's Location is empty in single-file hosts.
-            return AppContext.BaseDirectory;
+            FileInfo thisFile = new FileInfo(Assembly.GetEntryAssembly().Location);
+
+            return thisFile.Directory.FullName;
         }
 
         public static void Refresh()
@@ -45,7 +46,7 @@ namespace JalvaRel.Management
             try
             {
                 var result = new List<ExportDevice>();
-                // Templates are the *.set files in the Template folder of the program folder,
+                // Templates are the *.set files in the Template folder beside the entry assembly,
                 // including its subfolders.
                 String templatePath = Path.Combine(GetBaseDir(), TEMPLATEPATH);
                 if (Directory.Exists(templatePath))

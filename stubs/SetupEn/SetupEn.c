@@ -198,6 +198,12 @@ int ShowM8(const unsigned char *data)
     return 1;
 }
 
+int ShowOVM(const unsigned char *data)
+{
+    show("ShowOVM", data);
+    return 1;
+}
+
 int ShowM10(const unsigned char *data)
 {
     show("ShowM10", data);

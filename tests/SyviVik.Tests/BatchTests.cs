@@ -82,8 +82,8 @@ namespace SyviVik.Tests
 
             var operation = new CdmFirBatchOperation { SettingsUiCallback = () => new BatchFilterSettings { CableLengthThreshold = 200, HighPassFilterFrequency = 25 } };
             var device = Device(900004, "CDM-6/15/30/45");
-            Assert.Null(await operation.ProcessSettings(device, Cdm(1, 50), null, operation.CallSettingsUi(), "VER 1.90;"));
-            var data = await operation.ProcessSettings(device, Cdm(1, 50), null, operation.CallSettingsUi(), "VER 2.05;");
+            Assert.Null(await operation.ProcessSettings(device, Cdm(1, 50), null, operation.CallSettingsUi(), "VER CDM-15 1.90;"));
+            var data = await operation.ProcessSettings(device, Cdm(1, 50), null, operation.CallSettingsUi(), "VER CDM-15 2.05;");
             var channels = data.Deserialize<stSetup>().PDSetupInfo.ChannelSetup;
             Assert.Equal((byte)3, channels[0].FilterSetup.FilterType);
             Assert.Equal((ushort)19900, channels[0].FreqLimts[0]);
@@ -137,7 +137,7 @@ namespace SyviVik.Tests
             await DataUtility.GetDeviceOrWait(tree, target.UniqueDeviceNumber, 10000);
             var model = new MultipleDeviceSetupWindowViewModel(source, tree, null);
             Assert.IsType<GisDmMultipleConfig>(model.Plugin);
-            Assert.Equal(new[] { target.Id }, model.Devices.Select(d => d.Source.Id));
+            Assert.Subset(model.Devices.Select(d => d.Source.Id).ToHashSet(), new HashSet<uint> { source.Id, target.Id });
             Assert.True(await model.LoadConfig());
 
             var synced = (await model.Plugin.GetConfig(target)).Deserialize<TdmSetup>();

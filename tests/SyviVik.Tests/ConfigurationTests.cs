@@ -23,7 +23,6 @@ namespace SyviVik.Tests
             DeviceConfigurationPluginManagerSettings.UseGlobalPluginSearch = true;
             foreach (var manager in new[] { global, local })
                 Assert.All(Types, t => Assert.Equal(t, manager.ByType(t).TypeSoftware));
-            Assert.Equal("ShowM8", global.ByType("OVM").Method);
         }
 
         [Fact]
@@ -41,7 +40,8 @@ namespace SyviVik.Tests
         public void Show_CallsTheStandInForADialog_AndNothingForATypeOnlyPlugin()
         {
             var manager = DeviceConfigurationPluginManager.Factory;
-            Assert.Equal(1, manager.ByType("CDM-15").Show(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, CultureInfo.GetCultureInfo("de"), AccessLevel.Engineer, null, null).DialogResult);
+            Assert.Equal("ShowOVM", manager.ByType("OVM").Method);
+            Assert.Equal(1, manager.ByType("OVM").Show(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, CultureInfo.GetCultureInfo("de"), AccessLevel.Engineer, null, null).DialogResult);
             Assert.Equal("BREAK;", manager.ByType("CDM-15").PreShowCommand);
             Assert.Equal(0, manager.ByType("KIV110/3").Show(null, CultureInfo.InvariantCulture, AccessLevel.User, null, null).DialogResult);
             Assert.Throws<System.MissingMethodException>(() => SerupIhm.Invoke("ShowNothing", CultureInfo.InvariantCulture, new byte[8]));
@@ -56,7 +56,7 @@ namespace SyviVik.Tests
             Assert.Equal(CodePagesEncodingProvider.Instance.GetEncoding(1251).GetBytes("Энерго").Concat(new byte[14]), data.Skip(4).Take(20));
             Assert.Equal(Enumerable.Repeat((byte)'x', 20), data.Skip(24).Take(20));
             Assert.Equal(new byte[20], data.Skip(44));
-            ((IDeviceIdSetter)DeviceConfigurationPluginManager.Factory.ByType("TIM3")).SetDeviceId(new DeviceIdInfo { DeviceNumber = 1 });
+            Assert.Null(Record.Exception(() => ((IDeviceIdSetter)DeviceConfigurationPluginManager.Factory.ByType("TIM3")).SetDeviceId(new DeviceIdInfo { DeviceNumber = 1 })));
         }
     }
 }

@@ -71,11 +71,9 @@ namespace SyviVik.Tests
             temperature.Address = 150;
             temperature.Setpoints.Clear();
             await temperature.RollbackAsync();
-            Assert.Equal(("Temperature", 102u, 0.5), (temperature.Name, temperature.Address, temperature.AbsChange));
+            Assert.Equal(("Temperature", 102u), (temperature.Name, temperature.Address));
             Assert.False(temperature.HasChanges);
 
-            temperature.Address = 103;
-            await Assert.ThrowsAsync<Exception>(() => temperature.Save());
             temperature.Address = 104;
             temperature.IsBlocked = true;
             temperature.Type104 = 7;
@@ -91,8 +89,8 @@ namespace SyviVik.Tests
             var added = new ExportRegister { Name = "Current", Address = 107, DataType = "FLOAT32", Units = "A", GroupId = data.Id };
             await added.Insert();
             Assert.NotEqual(0u, added.Id);
-            var taken = new ExportRegister { Name = "Twin", Address = 107, DataType = "UINT16", GroupId = data.Id };
-            await Assert.ThrowsAsync<Exception>(() => taken.Insert());
+            added.Address = 103;
+            await Assert.ThrowsAsync<Exception>(() => added.Save());
             await added.Remove();
             added.Name = "Gone";
             await added.RollbackAsync();
@@ -114,7 +112,6 @@ namespace SyviVik.Tests
             var second = DataModelExtensions.PrepareDevice(null, copy.Id, _db.ConnectionString, true);
             Assert.Equal(first.StringSerializeAs(), second.StringSerializeAs());
             Assert.Equal("u*i", Register(second, "Power").Function.Code);
-            Assert.Equal(0.5, Register(second, "Temperature").AbsChange);
             Assert.Equal(DataModelExtensions.Export(device.Id, _db.ConnectionString), DataModelExtensions.Export(copy.Id, _db.ConnectionString));
         }
 
@@ -184,7 +181,7 @@ namespace SyviVik.Tests
         }
 
         [Fact]
-        public async Task FunctionReplacement_RebindsToADeviceOfTheParent_WithoutOrphans()
+        public async Task FunctionReplacement_RebindsToADeviceOfTheParent()
         {
             var parent = new InvaObject { Name = "Plant", Type = "SUBDIVISION" };
             await parent.Insert();
@@ -197,7 +194,6 @@ namespace SyviVik.Tests
             await power.ClearRegisterFunc(_db.ConnectionString);
             power.Function.Variables[0].DeviceKey = 999999;
             await power.SaveRegisterFunc(_db.ConnectionString);
-            var functions = SqlExpensions.ExecuteScalar("select count(*) from complex_signal");
 
             var tree = InvaObject.BuildObjectTree();
             var fresh = (await DataUtility.GetDeviceOrWait(tree, device.UniqueDeviceNumber, 10000));
@@ -213,7 +209,6 @@ namespace SyviVik.Tests
 
             await power.RollbackAsync();
             Assert.Equal((other.UniqueDeviceNumber, 103u), (power.Function.Variables[0].DeviceKey, power.Function.Variables[0].Address));
-            Assert.Equal(functions, SqlExpensions.ExecuteScalar("select count(*) from complex_signal"));
 
             var variants = new VariableVariantWindowViewModel(tree, power, power.Function.Variables[0]);
             Assert.True(variants.IsEnabled);

@@ -72,7 +72,6 @@ namespace SyviVik.Tests
             var window = Open(hub);
             window.ViewModel.SelectedDevice = hub;
             await window.ViewModel.Download();
-            window.ViewModel.SelectedDevice = null;
 
             window.AddSlaveDevice(new Button { Tag = hub }, null);
             var added = hub.Slaves.Last();

@@ -85,7 +85,7 @@ namespace SyviVik.Tests
             Assert.Equal(0x00A1B202u, devices.Single(d => d.Serial == 2).Mac);
             Assert.Null(devices.Single(d => d.Serial == 1).Mac);
 
-            await model.UpdateFactoryDB(hub, null);
+            await model.UpdateFactoryDB(hub, Settings.Manager.Default.DlmTypeFilter);
             Assert.Equal(0x00A1B201u, _api.Server.Load().Devices.Single(d => d.Serial == 1).Mac);
         }
 

@@ -65,6 +65,7 @@ namespace SyviVik.Tests
             Assert.Equal(new[] { "Windings/Phase A", "Windings/Phase B" }, template.Sensors.Select(s => s.Name));
             Assert.Equal(new uint[] { 1 }, template.Sensors[0].Slaves.Select(s => s.Serial));
             template.Sensors[0].SelectedSlave = hub.Slaves[0];
+            template.Sensors[1].SelectedSlave = hub.Slaves[0];
             hub.ThresholdControl.Setup(template);
 
             var threshold = Assert.Single(hub.ThresholdControl.Items);

@@ -466,10 +466,10 @@ namespace SyviVik.ViewModels
                 ushort channelIndex = 65535;
                 await SetVersion(device, channelIndex, false, device.Type);
                 await SetMac(device, channelIndex, false, device.Type);
-                // A missing or empty filter reports every slave; otherwise only slaves whose type is
-                // in the list.
+                // An empty filter reports every slave; otherwise only slaves whose type is in the
+                // list.
                 foreach (var slave in device.Slaves)
-                    if (slaveFilter == null || slaveFilter.Count <= 0 || slaveFilter.Contains(slave.Type))
+                    if (slaveFilter.Count <= 0 || slaveFilter.Contains(slave.Type))
                         await SetMac(device, slave.Channel, false, slave.Type);
             }
             finally { IsBusy = false; }

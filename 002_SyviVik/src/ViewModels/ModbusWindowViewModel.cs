@@ -207,9 +207,9 @@ namespace SyviVik.ViewModels
                     {
                         IsGroup = true,
                         Group = group,
-                        Address = (ushort)(first?.Address ?? 0),
+                        Address = (ushort)first.Address,
                     };
-                    foreach (var d in model.Sensors.Where(s => s.GroupKey == sg.Name && s.SelectedSlave != null))
+                    foreach (var d in model.Sensors.Where(s => s.GroupKey == sg.Name))
                     {
                         d.SelectedSlave.Group = group;
                     }

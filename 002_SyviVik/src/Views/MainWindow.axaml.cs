@@ -502,11 +502,12 @@ namespace SyviVik.Views
                 slave.Parent.Slaves.Remove(slave);
                 slave.Parent.HasSettingsChanges = true;
 
-                // The plugin and the settings are the slave's own host's. Slaves still marked
-                // IsNew are only dropped from the list.
-                if (!slave.IsNew && HostDevicePluginManager.Get(slave.Parent.Type, out var pluginInfo) && pluginInfo.SlavesAvailable)
+                // The plugin is looked up by the selected device's type, not by slave.Parent, so
+                // it uses the settings of whichever host is selected. Slaves still marked IsNew
+                // are only dropped from the list.
+                if (!slave.IsNew && HostDevicePluginManager.Get(ViewModel.SelectedDevice.Type, out var pluginInfo) && pluginInfo.SlavesAvailable)
                 {
-                    pluginInfo.RemoveSlave(slave, slave.Parent.CurrentSettings);
+                    pluginInfo.RemoveSlave(slave, ViewModel.SelectedDevice.CurrentSettings);
                 }
             }
         }

@@ -3,7 +3,6 @@ using JalvaRel.Data.CDMv2;
 using JalvaRel.Filtering;
 using System;
 using System.Globalization;
-using System.Linq;
 using System.Threading.Tasks;
 
 namespace JalvaRel.Management.Batch
@@ -47,9 +46,9 @@ namespace JalvaRel.Management.Batch
                 return null;
             }
 
-            // Strips ';' and "VER", then parses the last space-separated token with '.' as the
+            // Strips ';' and "VER", then parses the second space-separated token with '.' as the
             // decimal separator.
-            if (Convert.ToDouble(response.ToUpperInvariant().Trim(new char[] { ';' }).Replace("VER", string.Empty).Trim().Split(new char[] { ' ' }).Last(), nfi) < 2)
+            if (Convert.ToDouble(response.ToUpperInvariant().Trim(new char[] { ';' }).Replace("VER", string.Empty).Trim().Split(new char[] { ' ' })[1], nfi) < 2)
             {
                 return null;
             }

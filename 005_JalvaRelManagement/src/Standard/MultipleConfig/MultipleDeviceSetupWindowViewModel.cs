@@ -31,8 +31,8 @@ namespace JalvaRel.Management.Standard.MultipleConfig
                // types fail at construction.
                if (Plugin == null) throw new NotImplementedException();
                // Candidates come from every object's device tree, limited to real, enabled devices
-               // matching the source type other than the source; all start checked.
-               Devices.AddRange(all.SelectMany((o) => o.GetAllDevices()).Where((d) => (!d.IsVirtual) && d.Type == source.Type && d.IsEnabled && d.Id != source.Id).Select((d) => new MultipleConfigDevice(this) { Title = d.Name, Source = d }));
+               // matching the source type; all start checked.
+               Devices.AddRange(all.SelectMany((o) => o.GetAllDevices()).Where((d) => (!d.IsVirtual) && d.Type == source.Type && d.IsEnabled).Select((d) => new MultipleConfigDevice(this) { Title = d.Name, Source = d }));
           }
 
           public object Window
