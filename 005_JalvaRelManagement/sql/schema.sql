@@ -154,6 +154,7 @@ CREATE TABLE dat_measures_online (
   state INT NOT NULL,
   savetime DATETIME NOT NULL,
   updatetime DATETIME NOT NULL,
+  PRIMARY KEY (id_item),
   FOREIGN KEY (id_item) REFERENCES dat_item (id_item) ON DELETE CASCADE
 ) ENGINE=InnoDB;
 

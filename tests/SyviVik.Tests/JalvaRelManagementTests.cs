@@ -144,8 +144,9 @@ namespace SyviVik.Tests
         {
             var (_, device) = await _db.ImportAsync("Statistics");
             var time = new DateTime(2026, 12, 5, 12, 0, 0);
-            Register(device, "Status").SetValue(time, 2);
+            // The error register is written first: the errors are still read as the status's.
             Register(device, "Errors").SetValue(time, 1);
+            Register(device, "Status").SetValue(time, 2);
             foreach (var (type, at) in new[] { (1, time.AddDays(-2)), (1, time.AddDays(-1)), (65536, time) })
                 SqlExpensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime) values (@id, @type, @time)",
                     new SimpleParameter("@id", device.Id), new SimpleParameter("@type", type), new SimpleParameter("@time", at));

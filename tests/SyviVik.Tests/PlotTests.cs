@@ -77,10 +77,16 @@ namespace SyviVik.Tests
 
             model.SaveToDisk(Path.Combine(folder, "w.wfm"));
             var opened = new WaveformWindowViewModel(_device.TcpDevice());
-            opened.LoadFromDisk(Path.Combine(folder, "w.wfm"));
-            await Until(() => opened.Model != null);
+            await opened.LoadFromDisk(Path.Combine(folder, "w.wfm"));
             Assert.Equal(model.Waveforms.Time, opened.Waveforms.Time);
             Assert.Equal(model.Model.Series.OfType<LineSeries>().SelectMany(s => s.Points), opened.Model.Series.OfType<LineSeries>().SelectMany(s => s.Points));
+
+            // A file that is not a saved waveform fails to the caller (the window's error box)
+            // and leaves the waveforms shown.
+            File.WriteAllText(Path.Combine(folder, "bad.wfm"), "not a waveform");
+            var shown = opened.Waveforms;
+            await Assert.ThrowsAnyAsync<Exception>(() => opened.LoadFromDisk(Path.Combine(folder, "bad.wfm")));
+            Assert.Same(shown, opened.Waveforms);
         }
 
         [AvaloniaFact]

@@ -71,8 +71,20 @@ namespace SyviVik.Tests
             var threshold = Assert.Single(hub.ThresholdControl.Items);
             Assert.Equal((true, (ushort)1, 90f, ThresholdViewModelLevel.Alarm, ThresholdViewModelSign.More), (threshold.IsGroup, threshold.Source.Group, threshold.Source.Reference, threshold.Level, threshold.Sign));
             Assert.Equal(((ushort)1, (ushort)2), (hub.Slaves[0].Group, hub.Slaves[1].Group));
-            Assert.Equal(new[] { ("WS-T", (ushort)1), ("WS-H", (ushort)1) }, threshold.Groups.Select(g => (g.SlaveType, g.Group)));
+            Assert.Equal(new[] { ("WS-T", (ushort)1), ("WS-H", (ushort)2) }, threshold.Groups.Select(g => (g.SlaveType, g.Group)));
             Assert.Equal(new[] { "Temperature", "Battery", "RSSI", JalvaRel.Wdm.DataModel.ModbusRegisterModel.TimeoutRegister }, threshold.SelectedGroup.Registers.Select(r => r.Modbus.Name));
+
+            // A second template puts the humidity sensor into group 1: its threshold takes the
+            // humidity register, not that of the temperature sensor the first one put there.
+            var room = new SlaveThresholdTemplate { Type = "WDM", Name = "Humidity room" };
+            room.Groups.Add(new SlaveThresholdGroup { Name = "Room", Threshold = 80, More = true });
+            room.Groups[0].Items.Add(new SlaveThresholdGroupItem { Name = "Humidity", Types = "WS-H" });
+            template = new ThresholdTemplateWindowViewModel(hub, new List<SlaveThresholdTemplate> { room });
+            template.SelectedTemplate = template.Templates[1];
+            template.Sensors[0].SelectedSlave = hub.Slaves[1];
+            hub.ThresholdControl.Setup(template);
+            threshold = Assert.Single(hub.ThresholdControl.Items);
+            Assert.Equal(("WS-H", "Humidity", 0.1, false), (threshold.SelectedGroup.SlaveType, threshold.SelectedGroup.SelectedRegister.Modbus.Name, threshold.Source.A, threshold.Source.IsSigned));
         }
 
         [Fact]

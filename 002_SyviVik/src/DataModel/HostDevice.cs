@@ -31,13 +31,22 @@ namespace SyviVik.DataModel
         private bool _hasSettingsChanges;
         private MultipurposeDataset _currentSettings;
         private SlaveDevice _selectedSlave;
+        private HostConnection _connection = new HostConnection();
 
         /// <summary>
         /// Whether the factory web service answered at start.
         /// </summary>
         public static bool GlobalApiAvailable { get; set; }
 
-        public HostConnection Connection { get; set; } = new HostConnection();
+        public HostConnection Connection
+        {
+            get => _connection;
+            set
+            {
+                _connection = value;
+                OnPropertyChanged(nameof(Connection));
+            }
+        }
 
         public string Name
         {

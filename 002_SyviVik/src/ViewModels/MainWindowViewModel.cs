@@ -104,6 +104,9 @@ namespace SyviVik.ViewModels
             // without doing anything.
             if (e.PropertyName == nameof(SelectedDevice.Poll))
                 PollLoop();
+            // A renamed device shows its new name in the settings title.
+            if (e.PropertyName == nameof(SelectedDevice.DisplayName))
+                OnPropertyChanged(nameof(SettingsTitle));
 
         }
 

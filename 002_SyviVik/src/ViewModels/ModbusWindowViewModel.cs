@@ -229,7 +229,6 @@ namespace SyviVik.ViewModels
                     }
 
                     var threshold = new ThresholdViewModel(m, this);
-                    SetThresholdGroups(threshold);
                     Items.Add(threshold);
                 }
 
@@ -243,8 +242,11 @@ namespace SyviVik.ViewModels
                 item.Group = group;
             }
 
+            // The thresholds' groups are built once every slave has its new group, so no slave
+            // is matched by the group number an earlier template gave it.
             foreach (var item in Items)
             {
+                SetThresholdGroups(item);
                 if (item?.SelectedGroup?.SelectedRegister != null)
                 {
                     // The selected register is assigned to itself so that its setter logic runs

@@ -269,7 +269,7 @@ namespace SyviVik.ViewModels
         /// Читать данные
         /// </summary>
         /// <param name="filename"></param>
-        public async void LoadFromDisk(string filename)
+        public async Task LoadFromDisk(string filename)
         {
             try
             {

@@ -67,7 +67,7 @@ namespace SyviVik.Views
             {
                 var file = (await new OpenFileDialog { Filters = Filters.Skip(1).ToList() }.ShowAsync(this))?.FirstOrDefault();
                 if (!string.IsNullOrEmpty(file))
-                    ViewModel.LoadFromDisk(file);
+                    await ViewModel.LoadFromDisk(file);
             }
             catch (Exception ex)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Xml.Serialization;
 
 namespace JalvaRel.Wdm.Plugins
@@ -41,7 +42,7 @@ namespace JalvaRel.Wdm.Plugins
     /// A sensor position: the slave types that fit it (separated by ';') and the register offset
     /// its threshold watches.
     /// </summary>
-    public class SlaveThresholdGroupItem
+    public class SlaveThresholdGroupItem : INotifyPropertyChanged
     {
         public string Name { get; set; }
         public string Types { get; set; }
@@ -51,8 +52,19 @@ namespace JalvaRel.Wdm.Plugins
         [XmlIgnore]
         public IList<object> Options { get; } = new List<object>();
 
+        object _selectedOption;
         [XmlIgnore]
-        public object SelectedOption { get; set; }
+        public object SelectedOption
+        {
+            get => _selectedOption;
+            set
+            {
+                _selectedOption = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SelectedOption)));
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public IEnumerable<string> EnumerateTypes() => (Types ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries);
     }
