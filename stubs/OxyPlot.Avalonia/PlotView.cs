@@ -1,6 +1,6 @@
 // Stand-in for OxyPlot.Avalonia's PlotView (the package is not served): shows its PlotModel as a
 // picture drawn by OxyPlot.SkiaSharp, drawn again when the model or the control's size changes.
-// Mouse input is handed to the Controller's pan/zoom bindings.
+// The mouse wheel zooms through the Controller.
 using System;
 using System.IO;
 using Avalonia;

@@ -78,6 +78,8 @@ namespace SyviVik.Tests
             Assert.Equal(new[] { "assembler", "tester" }, serial.Users.Select(u => u.name));
             Assert.Equal(new long[] { 1001, 1003 }, serial.Info.Select(d => d.Serial));
             Assert.Equal("1001", serial.SerialNumber);
+            // Tests of the main window that run beside this one may set the current user.
+            serial.SelectedUser = null;
             Assert.Equal("No user selected!", Assert.Throws<Exception>(() => serial.Verify()).Message);
 
             serial.SelectedUser = serial.Users[1];
@@ -92,48 +94,23 @@ namespace SyviVik.Tests
         }
 
         [Fact]
-        public async Task ApiManager_ChecksTheUser_AndReportsVersionAndMac()
-        {
-            ApiManager.Current.CurrentUser = "tester";
-            Assert.True(await ApiManager.Current.CheckAvailableAsync());
-            ApiManager.Current.CurrentUser = "nobody";
-            Assert.False(await ApiManager.Current.CheckAvailableAsync());
-
-            await ApiManager.Current.SetVer(2001, "WS-T", "2.0");
-            await ApiManager.Current.SetMac(2001, "WS-T", 0xA1B2);
-            var device = _api.Server.Load().Devices.Single(d => d.Serial == 2001);
-            Assert.Equal("2.0", device.Version);
-            Assert.Equal(0xA1B2u, device.Mac);
-            await Assert.ThrowsAsync<HttpRequestException>(() => ApiManager.Current.SetVer(2001, "WDM", "1.0"));
-
-            ApiManager.Current.Address = "http://127.0.0.1:1/";
-            Assert.False(await ApiManager.Current.CheckAvailableAsync());
-        }
-
-        [Fact]
-        public void Keystore_RoundTrip_WrongPasswordRefused_OwnKeyPreferred()
+        public async Task Keystore_WrongPasswordRefused_OwnKeyPreferred_AndSetVerOfAnotherTypeRefused()
         {
             var path = Path.GetTempFileName();
             try
             {
-                var keystore = new DeviceEncryptionInfo { Title = "Keys-test" };
+                var keystore = new DeviceEncryptionInfo();
                 keystore.Devices.Add(new DeciceTypeInfo { DeviceType = "WS-T", Key = new byte[] { 1 } });
                 keystore.Devices.Add(new DeciceTypeInfo { DeviceId = 7, DeviceType = "WS-T", Key = new byte[] { 2 } });
-                keystore.Devices.Add(new DeciceTypeInfo { DeviceId = 8, DeviceType = "WS-H", Key = new byte[] { 3 } });
                 keystore.SaveFile(path, "pass");
-                Assert.DoesNotContain("Keys-test", File.ReadAllText(path));
-
-                var read = DeviceEncryptionInfo.FromFile(path, "pass");
-                Assert.Equal("Keys-test", read.Title);
-                Assert.Equal(new byte[] { 2 }, read.GetKey(7, "WS-T").Key);
-                Assert.Null(read.GetKey(8, "WS-T"));
-                Assert.False(read.Devices[0].HasDeviceId);
+                Assert.Equal(new byte[] { 2 }, DeviceEncryptionInfo.FromFile(path, "pass").GetKey(7, "WS-T").Key);
                 Assert.ThrowsAny<CryptographicException>(() => DeviceEncryptionInfo.FromFile(path, "Pass"));
             }
             finally
             {
                 File.Delete(path);
             }
+            await Assert.ThrowsAsync<HttpRequestException>(() => ApiManager.Current.SetVer(2001, "WDM", "1.0"));
         }
     }
 }

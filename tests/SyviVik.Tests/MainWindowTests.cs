@@ -27,7 +27,7 @@ namespace SyviVik.Tests
             Settings.Manager.Default.Devices.Devices.Clear();
         }
 
-        private static async Task Until(Func<bool> done)
+        internal static async Task Until(Func<bool> done)
         {
             for (int i = 0; i < 100 && !done(); i++)
             {
@@ -100,7 +100,28 @@ namespace SyviVik.Tests
             await Until(() => other.CurrentSettings != null);
             Assert.Equal(1003u, other.Serial);
             Assert.Null(selected.CurrentSettings);
-            Assert.Empty(window.OwnedWindows);
+            // The file dialog opens next, with no error box.
+            await Until(() => window.OwnedWindows.Count > 0);
+            Assert.DoesNotContain(window.OwnedWindows, w => w.GetType().Name == "CustomMessageBoxWindow");
+        }
+
+        [AvaloniaFact]
+        public async Task Console_ShowsTheHubsAnswer_AndSendsNoEmptyLine()
+        {
+            var console = new ConsoleWindow(_device.TcpDevice());
+            console.Show();
+            var command = console.FindControl<TextBox>("command");
+            var output = console.FindControl<TextBox>("output");
+            command.Text = "VER ?;";
+            console.Send(null, null);
+            await Until(() => !string.IsNullOrEmpty(output.Text));
+            Assert.Equal($"> VER ?;{Environment.NewLine}VER 1.3.0;{Environment.NewLine}", output.Text);
+            Assert.Equal(string.Empty, command.Text);
+
+            command.Text = "  ";
+            console.Send(null, null);
+            Assert.Equal("  ", command.Text);
+            Assert.Equal($"> VER ?;{Environment.NewLine}VER 1.3.0;{Environment.NewLine}", output.Text);
         }
     }
 }

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
+using Avalonia.Controls;
+using Avalonia.Dialogs.Internal;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using DocumentFormat.OpenXml.Packaging;
@@ -44,6 +46,47 @@ namespace SyviVik.Tests
         private static Task<bool> Helper(MainWindow window, string name, string password, string path, HostDevice hub) =>
             (Task<bool>)typeof(MainWindow).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance, new[] { typeof(string), typeof(string), typeof(HostDevice) })
                 .Invoke(window, new object[] { password, path, hub });
+
+        /// <summary>
+        /// Chooses a file in the file dialog the window opened.
+        /// </summary>
+        private static async Task Choose(Window owner, string folder, string name)
+        {
+            ManagedFileChooserViewModel Dialog() => owner.OwnedWindows.Select(w => (w.Content as Avalonia.Controls.Control)?.DataContext).OfType<ManagedFileChooserViewModel>().FirstOrDefault();
+            await MainWindowTests.Until(() => Dialog() != null);
+            var dialog = Dialog();
+            dialog.Navigate(folder, name);
+            dialog.FileName = name;
+            dialog.Ok();
+        }
+
+        [AvaloniaFact]
+        public async Task Settings_ExportedAndImported_GiveTheOldValuesToUpload_AForeignFileRefused()
+        {
+            var hub = await Downloaded();
+            var window = new MainWindow();
+            window.Show();
+            var folder = Directory.CreateTempSubdirectory("settings").FullName;
+            window.ExportSettings(new MenuItem { Tag = hub }, null);
+            await Choose(window, folder, "hub.druds");
+            await MainWindowTests.Until(() => File.Exists(Path.Combine(folder, "hub.druds")));
+
+            hub.CurrentSettings.UpdateDouble(HostDevice.COMMON, "Bs", 4);
+            hub.HasSettingsChanges = false;
+            window.ImportSettings(new MenuItem { Tag = hub }, null);
+            await Choose(window, folder, "hub.druds");
+            await MainWindowTests.Until(() => hub.HasSettingsChanges);
+            Assert.Equal(1, hub.CurrentSettings.GetDouble(HostDevice.COMMON, "Bs"));
+            Assert.Empty(hub.OriginalSettings.Channels);
+
+            File.WriteAllText(Path.Combine(folder, "bad.druds"), "not a settings file");
+            var settings = hub.CurrentSettings;
+            window.ImportSettings(new MenuItem { Tag = hub }, null);
+            await Choose(window, folder, "bad.druds");
+            await MainWindowTests.Until(() => window.OwnedWindows.Any(w => w.GetType().Name == "CustomMessageBoxWindow"));
+            Assert.Contains(window.OwnedWindows, w => w.GetType().Name == "CustomMessageBoxWindow");
+            Assert.Same(settings, hub.CurrentSettings);
+        }
 
         [AvaloniaFact]
         public async Task Keystore_ExportedAndImported_OwnKeyFirst_TypeDefaultSecond_WrongPasswordSaid()
