@@ -79,6 +79,8 @@ namespace SyviVik.Tests
             added.Type = "WS-T";
             added.Address = new SlaveDeviceAddress(new byte[] { 4, 0xB2, 0xA1, 0 });
             window.AddPendingDevice(new MenuItem { Tag = hub.Slaves.Single(s => s.IsPending) }, null);
+            // The slave leaves its own hub's settings, whichever hub is selected.
+            window.ViewModel.SelectedDevice = null;
             window.RemoveSlaveDevice(new MenuItem { Tag = hub.Slaves[1] }, null);
             Assert.True(hub.HasSettingsChanges);
 

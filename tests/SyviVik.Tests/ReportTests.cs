@@ -103,6 +103,7 @@ namespace SyviVik.Tests
             hub.Slaves[1].Address = new JalvaRel.Wdm.DataModel.SlaveDeviceAddress(new byte[] { 9, 9, 9, 9 });
             var exception = await Assert.ThrowsAsync<Exception>(() => Helper(window, "ImportKeystore", "wrong", file, hub));
             Assert.Equal("Wrong password", exception.Message);
+            await Assert.ThrowsAsync<FileNotFoundException>(() => Helper(window, "ImportKeystore", "secret", file + ".missing", hub));
             Assert.True(await Helper(window, "ImportKeystore", "secret", file, hub));
             Assert.Equal(keys[0], hub.Slaves[0].AesKey);
             // Slave 2 has no key of its own in the file any more and there is no default key for

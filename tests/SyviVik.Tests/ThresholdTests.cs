@@ -105,6 +105,10 @@ namespace SyviVik.Tests
             ((SensorOption)editor.Templates[0].Groups[0].Items[1].SelectedOption).SelectedSignal = null;
             Assert.Equal("No parameter selected", Assert.Throws<Exception>(() => editor.Save()).Message);
             Assert.Equal((1, "WS-T"), (item.Address, item.Types));
+
+            // A hub type without thresholds opens the user's templates with no sensors to choose.
+            var logger = new ThresholdTemplateEditorViewModel(SerializationExtension.FileDeserializeAs<List<SlaveThresholdTemplate>>(file), new HostDevice { Type = "WDM-L" });
+            Assert.Empty(logger.Templates.Single().Groups[0].Items[0].Options);
         }
     }
 }

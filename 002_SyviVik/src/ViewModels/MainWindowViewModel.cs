@@ -113,12 +113,19 @@ namespace SyviVik.ViewModels
         public bool IsPollning { get; private set; }
 
         /// <summary>
+        /// The devices whose poll loop runs.
+        /// </summary>
+        private readonly HashSet<HostDevice> _polled = new HashSet<HostDevice>();
+
+        /// <summary>
         /// async void, because it is started from an event handler; errors are caught inside and
         /// passed to ErrorHandler, since the caller cannot await them.
         /// </summary>
         private async void PollLoop()
         {
-            if (SelectedDevice != null && SelectedDevice.Poll)
+            // A device whose loop still runs, e.g. in its delay after Poll went off and on again,
+            // gets no second one: that loop goes on.
+            if (SelectedDevice != null && SelectedDevice.Poll && _polled.Add(SelectedDevice))
             {
                 // The device is captured so the loop keeps serving it even after the selection
                 // changes; the SelectedDevice setter clears its Poll, which ends the loop.
@@ -150,6 +157,7 @@ namespace SyviVik.ViewModels
                     }
                     finally { IsPollning = false; }
                 }
+                _polled.Remove(device);
             }
         }
 
@@ -324,6 +332,7 @@ namespace SyviVik.ViewModels
             {
                 if (SelectedDevice == null)
                     return;
+                IsBusy = true;
                 // Polling is paused, and restored in finally, so the download and writes below do
                 // not overlap a poll cycle.
                 var pollStatus = SelectedDevice.Poll;
@@ -357,9 +366,6 @@ namespace SyviVik.ViewModels
                     if (pollStatus)
                         SelectedDevice.Poll = true;
                 }
-                // This is set only after the work is done, and the outer finally clears it at
-                // once.
-                IsBusy = true;
             }
             finally { IsBusy = false; }
         }

@@ -20,6 +20,7 @@ namespace SyviVik.ViewModels
     public class ModbusWindowViewModel : BaseViewModel
     {
         private bool _poll;
+        private bool _polling;
 
         public ObservableCollection<ModbusRegisterModel> Registers { get; } = new ObservableCollection<ModbusRegisterModel>();
 
@@ -48,15 +49,15 @@ namespace SyviVik.ViewModels
             get => _poll;
             set
             {
-                // Setting the same value is ignored, so repeated true assignments never start a
-                // second polling loop.
+                // Setting the same value is ignored, and a loop still waiting out its delay goes on
+                // when Poll turns on again, so no second polling loop starts.
                 if (_poll == value)
                 {
                     return;
                 }
 
                 _poll = value;
-                if (value)
+                if (value && !_polling)
                 {
                     PollDevice();
                 }
@@ -73,6 +74,7 @@ namespace SyviVik.ViewModels
         /// </summary>
         private async void PollDevice()
         {
+            _polling = true;
             while (Poll && !IsAborted)
             {
                 try
@@ -94,6 +96,7 @@ namespace SyviVik.ViewModels
                     break;
                 }
             }
+            _polling = false;
         }
 
         public SignalGroup Template { get; }

@@ -415,8 +415,8 @@ namespace SyviVik.ViewModels
             {
                 Templates.Add(i);
             }
-            // When the device has no plugin template, AvailableTypes stays null and SetOptions
-            // will fail on it.
+            // When the device has no plugin template, AvailableTypes stays empty and the items get
+            // no options.
             if (HostDevicePluginManager.GetTemplate(device, out var main))
             {
                 AvailableTypes = main.EnumerateTypesThreshold().ToList();
@@ -470,7 +470,7 @@ namespace SyviVik.ViewModels
             }
         }
 
-        public List<string> AvailableTypes { get; }
+        public List<string> AvailableTypes { get; } = new List<string>();
         /// <summary>
         /// Options are appended, so calling this twice for one item lists every option twice.
         /// </summary>

@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
+using System.Formats.Nrbf;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -202,9 +203,8 @@ namespace SyviVik.ViewModels
             else
             {
                 var formatter = new BinaryFormatter();
-                Stream file = new FileStream(filename, FileMode.Create, FileAccess.Write);
-                formatter.Serialize(file, _waveforms);
-                file.Close();
+                using (Stream file = new FileStream(filename, FileMode.Create, FileAccess.Write))
+                    formatter.Serialize(file, _waveforms);
             }
         }
         /// <summary>
@@ -273,11 +273,24 @@ namespace SyviVik.ViewModels
         {
             try
             {
-                var formatter = new BinaryFormatter();
                 WaveformDataCollection waveforms;
                 using (Stream file = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
-                    waveforms = (WaveformDataCollection)formatter.Deserialize(file);
+                    // The file is read as plain records, so no type that it names is created.
+                    var root = NrbfDecoder.DecodeClassRecord(file);
+                    if (!root.TypeNameMatches(typeof(WaveformDataCollection)))
+                        throw new InvalidDataException(root.TypeName.FullName);
+                    waveforms = new WaveformDataCollection { Time = root.GetDateTime("<Time>k__BackingField") };
+                    var items = root.GetClassRecord("<Items>k__BackingField");
+                    foreach (var item in ((SZArrayRecord<SerializationRecord>)items.GetArrayRecord("_items")).GetArray().Take(items.GetInt32("_size")).Cast<ClassRecord>())
+                    {
+                        var header = item.GetClassRecord("<Header>k__BackingField");
+                        waveforms.Items.Add(new WaveformData
+                        {
+                            Header = new WaveformHeader { AddressReference = header.GetInt32("<AddressReference>k__BackingField"), SamplingRate = header.GetDouble("<SamplingRate>k__BackingField"), SampleCount = header.GetInt32("<SampleCount>k__BackingField") },
+                            Samples = ((SZArrayRecord<double>)item.GetArrayRecord("<Samples>k__BackingField")).GetArray()
+                        });
+                    }
                 }
                 IsBusy = true;
                 OnPropertyChanged(nameof(NoWaveforms));

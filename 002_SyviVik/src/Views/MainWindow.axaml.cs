@@ -250,7 +250,7 @@ namespace SyviVik.Views
                     return DeviceEncryptionInfo.FromFile(path, password);
                 });
             }
-            catch
+            catch (System.Security.Cryptography.AuthenticationTagMismatchException)
             {
                 throw new Exception(Resx.Resources.WrongPassword);
             }
@@ -502,12 +502,11 @@ namespace SyviVik.Views
                 slave.Parent.Slaves.Remove(slave);
                 slave.Parent.HasSettingsChanges = true;
 
-                // The plugin is looked up by the selected device's type, not by slave.Parent, so
-                // it uses the settings of whichever host is selected. Slaves still marked IsNew
-                // are only dropped from the list.
-                if (!slave.IsNew && HostDevicePluginManager.Get(ViewModel.SelectedDevice.Type, out var pluginInfo) && pluginInfo.SlavesAvailable)
+                // The plugin of the slave's own host removes it from that host's settings. Slaves
+                // still marked IsNew are only dropped from the list.
+                if (!slave.IsNew && HostDevicePluginManager.Get(slave.Parent.Type, out var pluginInfo) && pluginInfo.SlavesAvailable)
                 {
-                    pluginInfo.RemoveSlave(slave, ViewModel.SelectedDevice.CurrentSettings);
+                    pluginInfo.RemoveSlave(slave, slave.Parent.CurrentSettings);
                 }
             }
         }
