@@ -43,6 +43,11 @@ namespace JalvaRel.Configuration.Plugins
         public static string SetupDirectory { get; set; }
 
         /// <summary>
+        /// The folder's copy last handed to the native side; freed when the next one is.
+        /// </summary>
+        private static IntPtr _setupDirectoryCopy;
+
+        /// <summary>
         /// Sets access level, owner window and folder before the dialog; failures are ignored so
         /// the dialog still opens.
         /// </summary>
@@ -57,7 +62,12 @@ namespace JalvaRel.Configuration.Plugins
                 // Skipped when no window handle can be found for the caller.
                 if (handle.HasValue) SerupIhm.Invoke(SetMainFormMethod, culture, handle.Value);
                 if (!string.IsNullOrEmpty(SetupDirectory) && Directory.Exists(SetupDirectory))
-                    SerupIhm.Invoke(SetOpenDialogDir, culture, Marshal.StringToHGlobalUni(SetupDirectory));
+                {
+                    var previous = _setupDirectoryCopy;
+                    _setupDirectoryCopy = Marshal.StringToHGlobalUni(SetupDirectory);
+                    SerupIhm.Invoke(SetOpenDialogDir, culture, _setupDirectoryCopy);
+                    Marshal.FreeHGlobal(previous);
+                }
             }
             catch
             {

@@ -60,7 +60,7 @@ namespace MonitorServer.Styles
             // Platforms other than Windows and Linux keep the initial default.
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                _defaultFamilyName = "苹方-简";
+                _defaultFamilyName = "Microsoft YaHei";
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {

@@ -74,8 +74,8 @@ namespace  MonitorServer.Styles.PropertyGrid
                     foreach (var p in obj.GetType().GetProperties())
                     {
                         // Instance properties only; a property with any static public accessor is
-                        // skipped.
-                        if (!p.GetAccessors(false).Any(x => x.IsStatic))
+                        // skipped, and so is an indexer, which has no value without its index.
+                        if (!p.GetAccessors(false).Any(x => x.IsStatic) && p.GetIndexParameters().Length == 0)
                         {
 
 
