@@ -522,7 +522,7 @@ namespace JalvaRel.Management
                 }
                 catch
                 {
-                    return;
+                    throw;
                 }
                 //settings
                 await LoadRegiterSettings(connection, register);

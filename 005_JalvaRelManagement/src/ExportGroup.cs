@@ -159,9 +159,8 @@ namespace JalvaRel.Management
 		/// <returns></returns>
 		public bool GotRedister(uint signalId)
 		{
-			// Only nested groups are searched; registers held directly by this group are not
-			// checked.
-			return GetAllGroups().Any(g => g.Children.Any(c => c.Id == signalId));
+			// Checks both this group's own registers and those of the nested groups.
+			return Children.Any(c => c.Id == signalId) || GetAllGroups().Any(g => g.Children.Any(c => c.Id == signalId));
 		}
 
 		/// <summary>

@@ -483,11 +483,16 @@ namespace JalvaRel.Management {
             }
 
             rQuery.AddSet("create_message", CreateMessage);
+            if (!string.IsNullOrEmpty(_sclPath)) {
+                rQuery.AddSet("sclpath", _sclPath);
+            }
 
-            // Id takes the value returned by the insert. Setpoints must be saved after this
-            // because their rows reference the new Id.
+            // Id takes the value returned by the insert. The block flag, settings and setpoints
+            // must be saved after this because their rows reference the new Id.
             Id = (uint)await Task.Run(() => rQuery.Insert("dat_item"));
 
+            await Task.Run(() => SetBlocked());
+            await Task.Run(() => SetSettings());
             await ResaveSetpoints();
         }
 

@@ -97,8 +97,8 @@ namespace JalvaRel.Management {
 
         /// <summary>
         /// Looks up the type code in the current collection. It returns null when there is no
-        /// collection or no match. The setter writes the field directly and notifies only
-        /// SlectedType.
+        /// collection or no match. The setter writes the field directly and notifies SlectedType
+        /// and DeviceType.
         /// </summary>
         [XmlIgnore]
         public DeviceType SlectedType {
@@ -108,6 +108,7 @@ namespace JalvaRel.Management {
             set {
                 _deviceType = value?.Type;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(DeviceType));
             }
         }
 

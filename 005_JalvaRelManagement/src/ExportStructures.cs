@@ -325,9 +325,10 @@ namespace JalvaRel.Management
         /// </summary>
         public bool IsSame(ExportSetpoint other)
         {
-            // The other setpoint must not be null. Mode and Id are not part of the comparison, and
-            // Value and UseValue are compared exactly.
+            // The other setpoint must not be null. Id is not part of the comparison, and Value and
+            // UseValue are compared exactly.
             if (Type != other.Type) return false;
+            if (Mode != other.Mode) return false;
             if (UseAddress != other.UseAddress) return false;
             if (UseValue != other.UseValue) return false;
             if (Value != other.Value) return false;

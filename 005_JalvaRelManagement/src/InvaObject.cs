@@ -290,7 +290,7 @@ namespace JalvaRel.Management
             set
             {
                 _isLoading = value;
-                OnPropertyChanged("IsLoading");
+                OnPropertyChangedBase("IsLoading");
             }
         }
         
@@ -320,8 +320,8 @@ namespace JalvaRel.Management
                         
                         _devices = new ObservableCollection<ExportDevice>(loaded);
 
-                        OnPropertyChanged("Devices");
-                        OnPropertyChanged("Children");
+                        OnPropertyChangedBase("Devices");
+                        OnPropertyChangedBase("Children");
                     }
                     catch
                     {
@@ -333,11 +333,10 @@ namespace JalvaRel.Management
             }
             finally
             {
-                // Loading is not a user edit, so the change flag is cleared after each load.
+                // Loading is not a user edit, so it leaves the change flag as it is.
                 CurrentDispatcher?.InvokeInMainThread(() =>
                 {
                     IsLoading = false;
-                    HasChanges = false;
                     UpdateHasChanges();
                 });
             }
@@ -471,6 +470,7 @@ namespace JalvaRel.Management
                         Id = row.GetCellAs<UInt32>("id_object"),
                         Name = row.GetCellAs<String>("s_name"),
                         Type = row.GetCellAs<String>("s_type"),
+                        HasChanges = false,
                     });
                 }
             }
@@ -536,12 +536,12 @@ namespace JalvaRel.Management
         }
 
         /// <summary>
-        /// Devices and sub-objects are removed before this node's row. Reading Devices can start a
-        /// load, and only the devices present at that moment are removed.
+        /// Devices and sub-objects are removed before this node's row. Devices that are not loaded
+        /// yet are read from the database, so that they are removed as well.
         /// </summary>
         public override async Task Remove()
         {
-            foreach (ExportDevice device in Devices)
+            foreach (ExportDevice device in _devices == null || IsLoading ? await InitDevicesAsync() : Devices.ToList())
             {
                 await device.Remove();
             }
@@ -602,8 +602,8 @@ namespace JalvaRel.Management
             HasChanges = false;
             UpdateHasChanges();
 
-            // Roles are written after the change flag is cleared. SaveRoles swallows failures, so
-            // Save still returns true.
+            // Roles are written after the change flag is cleared. A failure of SaveRoles is passed
+            // on to the caller.
             await SaveRoles();
             return true;
         }
@@ -616,7 +616,7 @@ namespace JalvaRel.Management
             }
             catch
             {
-                
+                throw;
             }
         }
 

@@ -103,10 +103,12 @@ namespace JalvaRel.Management
                     // list.
                     List<int> numbers = new List<int> { collection.Register };
                     numbers.AddRange(collection.Extra.Select(e => e.Address));
-                    List<ushort> data = new List<ushort>();
+                    // Each value is put at its register's position; an address without a row
+                    // reads as 0.
+                    List<ushort> data = numbers.Select(n => (ushort)0).ToList();
                     using (var connection = new MySqlConnection(ConnectionManager.ConnectionString))
                     {
-                        string commandText = "SELECT dat_measures_online.value FROM dat_measures_online INNER JOIN dat_item ON dat_measures_online.id_item = dat_item.id_item where id_device=@id_device and dat_item.addr in (" + string.Join(", ", numbers) + ")";
+                        string commandText = "SELECT dat_item.addr, dat_measures_online.value FROM dat_measures_online INNER JOIN dat_item ON dat_measures_online.id_item = dat_item.id_item where id_device=@id_device and dat_item.addr in (" + string.Join(", ", numbers) + ")";
                         connection.Open();
                         using (var command = new MySqlCommand(commandText, connection))
                         {
@@ -119,7 +121,7 @@ namespace JalvaRel.Management
                                     // Values are stored as float. Convert.ToUInt16 rounds to the
                                     // nearest integer and throws for negative or too-large values,
                                     // which ends in the catch below.
-                                    data.Add(Convert.ToUInt16(reader.GetFloat(0)));
+                                    data[numbers.IndexOf(Convert.ToInt32(reader.GetValue(0)))] = Convert.ToUInt16(reader.GetFloat(1));
                                 }
                             }
                         }

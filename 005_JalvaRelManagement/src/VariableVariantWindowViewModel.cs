@@ -51,6 +51,7 @@ namespace JalvaRel.Management
                     DeviceType = device.Type,
                     Variable = Variable.Value,
                 });
+                this.IsEnabled = this.Items.Count > 0;
             }
             catch
             {

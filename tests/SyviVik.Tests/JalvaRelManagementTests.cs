@@ -42,9 +42,11 @@ namespace SyviVik.Tests
             Assert.Equal(new uint[] { 201, 200 }, device.Children[1].Subgroups[0].Children.Select(r => r.Address));
             Assert.Equal("201;1;==", device.Children[1].Subgroups[0].Settings.Single().Value);
             Assert.Equal(250, Register(device, "Voltage").Setpoints.Single().Value);
+            Assert.True(device.Children[0].GotRedister(Register(device, "Power").Id));
             Assert.Same(device, new[] { obj }.FindDevice(device.UniqueDeviceNumber));
             Assert.Equal("Sensor 1", new[] { obj }.FindGroupByRegister(Register(device, "Battery").Id).Name);
 
+            Assert.False(obj.HasChanges);
             obj.Name = "Renamed";
             Assert.True(obj.HasChanges);
             await obj.RollbackAsync();
@@ -60,6 +62,17 @@ namespace SyviVik.Tests
             await obj.Owner.Remove();
             Assert.DoesNotContain(InvaObject.BuildObjectTree(), o => o.Id == root.Id);
             Assert.Equal(0L, Convert.ToInt64(SqlExpensions.ExecuteScalar("select count(*) from dat_item where id_item=@id", new SimpleParameter("@id", Register(device, "Battery").Id))));
+
+            // An edit while the devices load stays; a node whose devices were never loaded removes them too.
+            var (other, otherDevice) = await _db.ImportAsync("Unloaded");
+            var edited = InvaObject.BuildObjectTree().Single(o => o.Id == other.Id);
+            _ = edited.Devices;
+            edited.Name = "Edited";
+            for (int i = 0; i < 100 && edited.IsLoading; i++)
+                await Task.Delay(50);
+            Assert.True(edited.HasChanges);
+            await InvaObject.BuildObjectTree().Single(o => o.Id == other.Id).Remove();
+            Assert.Equal(0L, Convert.ToInt64(SqlExpensions.ExecuteScalar("select count(*) from dat_item where id_item=@id", new SimpleParameter("@id", Register(otherDevice, "Battery").Id))));
         }
 
         [Fact]
@@ -86,9 +99,12 @@ namespace SyviVik.Tests
             Assert.Equal("Power", last.Name);
             Assert.Equal(202u, device.Children[1].Subgroups[0].GetAddress(new[] { obj }, out _));
 
-            var added = new ExportRegister { Name = "Current", Address = 107, DataType = "FLOAT32", Units = "A", GroupId = data.Id };
+            var added = new ExportRegister { Name = "Current", Address = 107, DataType = "FLOAT32", Units = "A", GroupId = data.Id, IsBlocked = true, Type104 = 3, SclPath = "LD0$MMXU1$MX" };
             await added.Insert();
             Assert.NotEqual(0u, added.Id);
+            var stored = new ExportRegister { Id = added.Id };
+            await stored.RollbackAsync();
+            Assert.Equal((true, 3, "LD0$MMXU1$MX"), (stored.IsBlocked, stored.Type104, stored.SclPath));
             added.Address = 103;
             await Assert.ThrowsAsync<Exception>(() => added.Save());
             await added.Remove();
@@ -144,14 +160,16 @@ namespace SyviVik.Tests
         {
             var (_, device) = await _db.ImportAsync("Statistics");
             var time = new DateTime(2026, 12, 5, 12, 0, 0);
-            // The error register is written first: the errors are still read as the status's.
+            // The error register is written first, and the status has no value yet.
             Register(device, "Errors").SetValue(time, 1);
+            var statistics = new StatisticsWindowViewModel(device);
+            await statistics.Load();
+            Assert.Equal(new[] { "Memory error" }, statistics.Errors);
             Register(device, "Status").SetValue(time, 2);
             foreach (var (type, at) in new[] { (1, time.AddDays(-2)), (1, time.AddDays(-1)), (65536, time) })
                 SqlExpensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime) values (@id, @type, @time)",
                     new SimpleParameter("@id", device.Id), new SimpleParameter("@type", type), new SimpleParameter("@time", at));
 
-            var statistics = new StatisticsWindowViewModel(device);
             await statistics.Load();
             Assert.Equal(new[] { "Power supply failure", "Memory error" }, statistics.Errors);
             Assert.Equal((time.AddDays(-2), time.AddDays(-1), time), (statistics.MinDatasetTime, statistics.MaxDatasetTime, statistics.MaxPoll));
@@ -174,6 +192,7 @@ namespace SyviVik.Tests
 
             var file = Path.Combine(Path.GetTempPath(), model.FileName);
             await model.SaveXml(file);
+            await Assert.ThrowsAnyAsync<IOException>(() => model.SaveXml(Path.Combine(file, "missing", "log.xml")));
             var reread = new DeviceLogViewModel(device.Id, "Hub");
             await reread.FromFile(file);
             File.Delete(file);

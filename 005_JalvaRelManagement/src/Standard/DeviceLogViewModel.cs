@@ -73,7 +73,7 @@ namespace JalvaRel.Management.Standard
             }
             catch
             {
-
+                throw;
             }
             finally
             {
@@ -91,7 +91,7 @@ namespace JalvaRel.Management.Standard
             }
             catch
             {
-
+                throw;
             }
             finally
             {
@@ -131,7 +131,7 @@ namespace JalvaRel.Management.Standard
             }
             catch
             {
-
+                throw;
             }
             finally
             {
