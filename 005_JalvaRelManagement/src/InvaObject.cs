@@ -541,7 +541,8 @@ namespace JalvaRel.Management
         /// </summary>
         public override async Task Remove()
         {
-            foreach (ExportDevice device in _devices == null || IsLoading ? await InitDevicesAsync() : Devices.ToList())
+            // A virtual device is another object's device: only its link goes, with this row.
+            foreach (ExportDevice device in (_devices == null || IsLoading ? await InitDevicesAsync() : Devices.ToList()).Where(d => !d.IsVirtual))
             {
                 await device.Remove();
             }

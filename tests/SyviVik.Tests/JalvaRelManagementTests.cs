@@ -71,8 +71,12 @@ namespace SyviVik.Tests
             for (int i = 0; i < 100 && edited.IsLoading; i++)
                 await Task.Delay(50);
             Assert.True(edited.HasChanges);
+            // The device of another object that it links to stays.
+            var (_, linked) = await _db.ImportAsync("Linked");
+            SqlExpensions.ExecuteNonQuery("insert into dat_device_virtual (id_object, id_device) values (@o, @d)", new SimpleParameter("@o", other.Id), new SimpleParameter("@d", linked.Id));
             await InvaObject.BuildObjectTree().Single(o => o.Id == other.Id).Remove();
             Assert.Equal(0L, Convert.ToInt64(SqlExpensions.ExecuteScalar("select count(*) from dat_item where id_item=@id", new SimpleParameter("@id", Register(otherDevice, "Battery").Id))));
+            Assert.Equal(1L, Convert.ToInt64(SqlExpensions.ExecuteScalar("select count(*) from dat_device where id_device=@id", new SimpleParameter("@id", linked.Id))));
         }
 
         [Fact]
