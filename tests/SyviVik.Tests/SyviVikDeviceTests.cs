@@ -106,23 +106,23 @@ namespace SyviVik.Tests
             Assert.Empty(_errors);
 
             // Poll turned off and on while the loop waits out its second: that loop goes on, alone.
-            Assert.Equal(1, await CountWhilePollToggled(polled, () => polled.IsBusy, v => polled.Poll = v, () => model.IsPollning));
+            Assert.Equal(1, await CountWhilePollToggled(polled, () => polled.IsBusy, v => polled.Poll = v));
         }
 
         /// <summary>
-        /// Polls until a cycle has ended, turns Poll off and on again, and counts the cycles that
-        /// begin (busy set) within the next 1.5 s: one loop gives one.
+        /// Polls until a cycle's read has ended, turns Poll off and on again in the loop's delay, and
+        /// counts the cycles that begin (busy set) within the next 1.5 s: one loop gives one.
         /// </summary>
-        internal static async Task<int> CountWhilePollToggled(System.ComponentModel.INotifyPropertyChanged source, Func<bool> busy, Action<bool> poll, Func<bool> inCycle)
+        internal static async Task<int> CountWhilePollToggled(System.ComponentModel.INotifyPropertyChanged source, Func<bool> busy, Action<bool> poll)
         {
             int cycles = 0;
             source.PropertyChanged += (s, e) => { if (e.PropertyName == "IsBusy" && busy()) cycles++; };
             poll(true);
-            for (int i = 0; i < 100 && (cycles == 0 || inCycle()); i++)
+            for (int i = 0; i < 100 && (cycles == 0 || busy()); i++)
                 await Task.Delay(20);
+            cycles = 0;
             poll(false);
             poll(true);
-            cycles = 0;
             await Task.Delay(1500);
             poll(false);
             return cycles;
@@ -185,7 +185,7 @@ namespace SyviVik.Tests
             var values = model.Registers.ToDictionary(r => r.Name, r => r.Value);
             Assert.InRange(values["Temperature"], 18, 24);
             Assert.Equal((3.0, -60.0, 1.0), (values["Battery"], values["RSSI"], values[ModbusRegisterModel.TimeoutRegister]));
-            Assert.Equal(1, await CountWhilePollToggled(model, () => model.IsBusy, v => model.Poll = v, () => model.IsBusy));
+            Assert.Equal(1, await CountWhilePollToggled(model, () => model.IsBusy, v => model.Poll = v));
 
             hub.Slaves[2].Type = "WS-X";
             Assert.Throws<Exception>(() => new ModbusWindowViewModel(hub.Slaves[2]));
