@@ -12,7 +12,7 @@ namespace JalvaRel.Configuration.Plugins
     /// </summary>
     public abstract class BaseIHMPlugin : IDeviceConfigurationPlugin
     {
-        private const string SetAcessMethod = "SetAccess";
+        private const string SetAccessMethod = "SetAccess";
         private const string SetMainFormMethod = "SetMainForm";
         private const string SetOpenDialogDir = "SetOpenDialogDir";
 
@@ -57,15 +57,15 @@ namespace JalvaRel.Configuration.Plugins
             {
                 // The enum is passed as an int, so its numeric values must match what the native
                 // side expects.
-                SerupIhm.Invoke(SetAcessMethod, culture, (int) access);
+                SetupIhm.Invoke(SetAccessMethod, culture, (int) access);
                 var handle = Win32WindowHelper.Tools.GetWindowHandle(caller);
                 // Skipped when no window handle can be found for the caller.
-                if (handle.HasValue) SerupIhm.Invoke(SetMainFormMethod, culture, handle.Value);
+                if (handle.HasValue) SetupIhm.Invoke(SetMainFormMethod, culture, handle.Value);
                 if (!string.IsNullOrEmpty(SetupDirectory) && Directory.Exists(SetupDirectory))
                 {
                     var previous = _setupDirectoryCopy;
                     _setupDirectoryCopy = Marshal.StringToHGlobalUni(SetupDirectory);
-                    SerupIhm.Invoke(SetOpenDialogDir, culture, _setupDirectoryCopy);
+                    SetupIhm.Invoke(SetOpenDialogDir, culture, _setupDirectoryCopy);
                     Marshal.FreeHGlobal(previous);
                 }
             }
@@ -79,7 +79,7 @@ namespace JalvaRel.Configuration.Plugins
         /// </summary>
         public void SetDeviceId(DeviceIdInfo deviceInfo, string method)
         {
-            SerupIhm.Invoke(method, CultureInfo.CurrentCulture, deviceInfo.Cast());
+            SetupIhm.Invoke(method, CultureInfo.CurrentCulture, deviceInfo.Cast());
         }
 
         /// <summary>
@@ -97,12 +97,12 @@ namespace JalvaRel.Configuration.Plugins
             using (Win32WindowHelper.Tools.GetEnableThemingInScope())
             {
                 SetAccess(culture, access, caller);
-                var rslt = SerupIhm.Invoke(Method, culture, config);
-                var resultObj = new ConfigurationResult();
+                var returned = SetupIhm.Invoke(Method, culture, config);
+                var result = new ConfigurationResult();
                 // A non-int result leaves DialogResult at 0.
-                if (rslt != null && rslt is int intRslt)
-                    resultObj.DialogResult = intRslt;
-                return resultObj;
+                if (returned != null && returned is int dialogResult)
+                    result.DialogResult = dialogResult;
+                return result;
             }
         }
     }

@@ -44,7 +44,7 @@ namespace SyviVik.Tests
             Assert.Equal(1, manager.ByType("OVM").Show(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, CultureInfo.GetCultureInfo("de"), AccessLevel.Engineer, null, null).DialogResult);
             Assert.Equal("BREAK;", manager.ByType("CDM-15").PreShowCommand);
             Assert.Equal(0, manager.ByType("KIV110/3").Show(null, CultureInfo.InvariantCulture, AccessLevel.User, null, null).DialogResult);
-            Assert.Throws<System.MissingMethodException>(() => SerupIhm.Invoke("ShowNothing", CultureInfo.InvariantCulture, new byte[8]));
+            Assert.Throws<System.MissingMethodException>(() => SetupIhm.Invoke("ShowNothing", CultureInfo.InvariantCulture, new byte[8]));
         }
 
         [Fact]

@@ -28,9 +28,9 @@ namespace JalvaRel.Configuration.Plugins
     /// <summary>
     /// Calls an export of the setup module for a culture.
     /// </summary>
-    public static class SerupIhm
+    public static class SetupIhm
     {
-        private static readonly IIhmSetupModule[] Modules = typeof(SerupIhm).Assembly.GetTypes()
+        private static readonly IIhmSetupModule[] Modules = typeof(SetupIhm).Assembly.GetTypes()
             .Where(t => typeof(IIhmSetupModule).IsAssignableFrom(t) && !t.IsInterface && !t.IsAbstract)
             .Select(t => (IIhmSetupModule)Activator.CreateInstance(t, true)).ToArray();
 
