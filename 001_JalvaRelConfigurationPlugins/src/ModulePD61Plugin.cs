@@ -1,6 +1,6 @@
 namespace JalvaRel.Configuration.Plugins
 {
-    public class ModulePD61SignalHandler : BaseIHMPlugin
+    public class ModulePD61Plugin : BaseIHMPlugin
     {
         /// <summary>
         /// Uses the ShowPDAHF entry point, unlike PD71T, which uses ShowPDA.
