@@ -12,7 +12,7 @@ namespace FirmwareTools.Core
     }
 
     /// <summary>
-    /// A device as the factory service lists it; Status holds an ApiDeciceStatus value.
+    /// A device as the factory service lists it; Status holds an ApiDeviceStatus value.
     /// </summary>
     public class DeviceInfoJson
     {

@@ -30,7 +30,7 @@ namespace FirmwareTools.Core
     /// </summary>
     public interface IVersionComparer
     {
-        VersionComparerResult Compare(string source, string taret);
+        VersionComparerResult Compare(string source, string target);
     }
     
     /// <summary>

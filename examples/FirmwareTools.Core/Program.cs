@@ -36,7 +36,7 @@ Console.WriteLine($"Release notes -> {await packages.Log(log)}");
 var serial = new SerialWindowViewModel(args[1]);
 await serial.Load();
 Console.WriteLine("Users: " + string.Join(", ", serial.Users.Select(u => u.name)));
-Console.WriteLine($"Devices of type {args[1]}: " + string.Join(", ", serial.Devices.Items.Select(d => $"{d.Serial} ({(ApiDeciceStatus)d.Status})")));
+Console.WriteLine($"Devices of type {args[1]}: " + string.Join(", ", serial.Devices.Items.Select(d => $"{d.Serial} ({(ApiDeviceStatus)d.Status})")));
 serial.SelectedUser = serial.Users.First();
 serial.SerialNumber = args[2];
 try

@@ -75,12 +75,12 @@ namespace FirmwareTools.Core
             // The chosen user becomes the service's current user before the serial is checked.
             ApiManager.Current.CurrentUser = SelectedUser.name;
             var sn = Convert.ToInt64(SerialNumber);
-            if (Devices.Items.Where(i=>i.Status!=(int)ApiDeciceStatus.Reserved).Any(i => i.Serial == sn))
+            if (Devices.Items.Where(i=>i.Status!=(int)ApiDeviceStatus.Reserved).Any(i => i.Serial == sn))
             {
                 throw new Exception("Invalid S/N!");
             }
 
-            if (!Devices.Items.Where(i => i.Status == (int)ApiDeciceStatus.Reserved).Any(i => i.Serial == sn))
+            if (!Devices.Items.Where(i => i.Status == (int)ApiDeviceStatus.Reserved).Any(i => i.Serial == sn))
             {
                 throw new Exception("Invalid S/N!");
             }
@@ -125,7 +125,7 @@ namespace FirmwareTools.Core
                 Devices = await ApiManager.Current.GetDeviceListByType(DeviceType);
                 foreach (var info in Devices.Items)
                 {
-                    if (info.Status == (int)ApiDeciceStatus.Reserved)
+                    if (info.Status == (int)ApiDeviceStatus.Reserved)
                     {
                         Info.Add(info);
                     }

@@ -3,7 +3,7 @@ namespace FirmwareTools.Core
     /// <summary>
     /// Device lifecycle states stored by the service as integers and compared as (int) casts.
     /// </summary>
-    public enum ApiDeciceStatus
+    public enum ApiDeviceStatus
     {
         Created=0,
         Reserved=1,
