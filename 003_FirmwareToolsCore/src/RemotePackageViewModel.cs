@@ -31,10 +31,10 @@ namespace FirmwareTools.Core
             {
                 Directory.CreateDirectory(fh);
             }
-            Storge = Path.Combine(fh, "dev");
-            if (!Directory.Exists(Storge))
+            Storage = Path.Combine(fh, "dev");
+            if (!Directory.Exists(Storage))
             {
-                Directory.CreateDirectory(Storge);
+                Directory.CreateDirectory(Storage);
             }
             Temp = Path.Combine(fh, "temp");
             if (!Directory.Exists(Temp))
@@ -43,7 +43,7 @@ namespace FirmwareTools.Core
             }
         }
 
-        public string Storge { get; }
+        public string Storage { get; }
         public string Temp { get; }
 
         public string Address
@@ -99,7 +99,7 @@ namespace FirmwareTools.Core
                     return;
                 }
                 RemotePackageInfoCollection info=null;
-                var localpath = Path.Combine(Storge, LOCALINDEX);
+                var localpath = Path.Combine(Storage, LOCALINDEX);
                 if (remote)
                 {
                     info = await Tools.DownloadXml<RemotePackageInfoCollection>(Address);
@@ -175,13 +175,13 @@ namespace FirmwareTools.Core
             try
             {
                 IsBusy = true;
-                var dev = info.Source.GetDevicePath(Storge);
+                var dev = info.Source.GetDevicePath(Storage);
                 if (!Directory.Exists(dev))
                 {
                     Directory.CreateDirectory(dev);
                 }
 
-                var localpath = info.Version.GetPackagePath(Storge, info.Source.Device);
+                var localpath = info.Version.GetPackagePath(Storage, info.Source.Device);
                 if (File.Exists(localpath))
                 {
                     return localpath;

@@ -27,7 +27,7 @@ namespace SyviVik.Tests
         public async Task PackageTree_IsGroupedNewestFirst_AndCachedForLocalReload()
         {
             var packages = Packages();
-            File.Delete(Path.Combine(packages.Storge, "fwinfo.xml"));
+            File.Delete(Path.Combine(packages.Storage, "fwinfo.xml"));
             await Assert.ThrowsAsync<Exception>(() => packages.Reload(false));
 
             await packages.Reload(true);
@@ -51,7 +51,7 @@ namespace SyviVik.Tests
             var packages = Packages();
             await packages.Reload(true);
             var package = packages.Groups[0].Items[0].Items[0];
-            var path = package.Version.GetPackagePath(packages.Storge, "WDM");
+            var path = package.Version.GetPackagePath(packages.Storage, "WDM");
             Assert.False(File.Exists(path));
             Assert.Equal(path, await packages.Get(package));
             Assert.StartsWith("WDM firmware 1.3", File.ReadAllText(path));
