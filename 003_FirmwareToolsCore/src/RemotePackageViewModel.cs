@@ -25,18 +25,18 @@ namespace FirmwareTools.Core
         /// </summary>
         public RemotePackageViewModel()
         {
-            var sp=Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            var fh=Path.Combine(sp, "dr-fwt-st");
-            if (!Directory.Exists(fh))
+            var appData=Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            var appFolder=Path.Combine(appData, "dr-fwt-st");
+            if (!Directory.Exists(appFolder))
             {
-                Directory.CreateDirectory(fh);
+                Directory.CreateDirectory(appFolder);
             }
-            Storage = Path.Combine(fh, "dev");
+            Storage = Path.Combine(appFolder, "dev");
             if (!Directory.Exists(Storage))
             {
                 Directory.CreateDirectory(Storage);
             }
-            Temp = Path.Combine(fh, "temp");
+            Temp = Path.Combine(appFolder, "temp");
             if (!Directory.Exists(Temp))
             {
                 Directory.CreateDirectory(Temp);
@@ -66,8 +66,7 @@ namespace FirmwareTools.Core
             {
                 IsBusy = true;
                 var data = await Tools.DownloadData(uri);
-                var u = new Uri(uri);
-                var filename = Path.Combine(Temp, Path.GetFileName(u.LocalPath));
+                var filename = Path.Combine(Temp, Path.GetFileName(new Uri(uri).LocalPath));
                 if (File.Exists(filename))
                 {
                     File.Delete(filename);
@@ -127,37 +126,37 @@ namespace FirmwareTools.Core
                 }
                 foreach (var group in info.Info.GroupBy(i => i.Group))
                 {
-                    var g = new FWTreeGroup() { Name = group.Key };
+                    var groupNode = new FWTreeGroup() { Name = group.Key };
                     foreach (var device in group.GroupBy(j=>j.Device))
                     {
-                        var d = new FWTreeDevice() { Name = device.Key };
+                        var deviceNode = new FWTreeDevice() { Name = device.Key };
                         foreach (var item in device)
                         {
                             // Entries that share a group and device overwrite each other's log, so
                             // the last entry's log is the one kept.
-                            d.Log = item.Log;
+                            deviceNode.Log = item.Log;
                             // Newest versions come first within each entry.
                             foreach (var version in item.Versions.OrderByDescending(k=>k.Time))
                             {
-                                d.Items.Add(new FWTreePackage() { Source = item, Version = version });
+                                deviceNode.Items.Add(new FWTreePackage() { Source = item, Version = version });
                             }
                         }
 
-                        g.Items.Add(d);
+                        groupNode.Items.Add(deviceNode);
                     }
                     // When every device with a log shows the same one, it moves up to the group
                     // and is cleared on the devices. With two distinct logs, or none, the devices
                     // keep their own.
-                    var ls = g.Items.Where(i => i.LogVisible).Select(i => i.Log).Distinct().ToArray();
-                    if (ls.Length == 1)
+                    var logs = groupNode.Items.Where(i => i.LogVisible).Select(i => i.Log).Distinct().ToArray();
+                    if (logs.Length == 1)
                     {
-                        foreach (var i1 in g.Items)
+                        foreach (var deviceNode in groupNode.Items)
                         {
-                            i1.Log = null;
+                            deviceNode.Log = null;
                         }
-                        g.Log = ls[0];
+                        groupNode.Log = logs[0];
                     }
-                    Groups.Add(g);
+                    Groups.Add(groupNode);
                 }
             }
             finally
