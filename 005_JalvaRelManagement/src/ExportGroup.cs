@@ -367,8 +367,8 @@ namespace JalvaRel.Management
 
 		private void SelectGroupData(out System.Data.DataRow row, out System.Data.DataTable table)
 		{
-			row = SqlExpensions.ExecuteTable("select * from dic_group where id_group=@id_group", new SimpleParameter("@id_group", Id)).Rows.OfType<System.Data.DataRow>().FirstOrDefault();
-			table = SqlExpensions.ExecuteTable("select * from dat_group_settings where id_group=@id_group", new SimpleParameter("@id_group", Id));
+			row = SqlExtensions.ExecuteTable("select * from dic_group where id_group=@id_group", new SimpleParameter("@id_group", Id)).Rows.OfType<System.Data.DataRow>().FirstOrDefault();
+			table = SqlExtensions.ExecuteTable("select * from dat_group_settings where id_group=@id_group", new SimpleParameter("@id_group", Id));
 		}
 
 		private Tuple<System.Data.DataRow, System.Data.DataTable> LoadGroupData()

@@ -437,7 +437,7 @@ namespace JalvaRel.Management {
         private void CheckAddress() {
             object count = null;
             try {
-                count = SqlExpensions.ExecuteScalar(@"SELECT COUNT(addr) FROM dat_item INNER JOIN dic_group ON fn_getRootGroup(dat_item.id_group) = dic_group.id_group " +
+                count = SqlExtensions.ExecuteScalar(@"SELECT COUNT(addr) FROM dat_item INNER JOIN dic_group ON fn_getRootGroup(dat_item.id_group) = dic_group.id_group " +
                                 " INNER JOIN dat_device_group ON dat_device_group.id_group = dic_group.id_group " +
                                 "WHERE dat_item.addr=@addr and dat_item.id_item <> @id AND dat_device_group.id_device IN " +
                                 " (SELECT  dat_device_group.id_device FROM dat_device_group where  dat_device_group.id_group = fn_getRootGroup((select id_group from dat_item where id_item=@id limit 1)))",

@@ -234,7 +234,7 @@ namespace JalvaRel.Management
                     try
                     {
                         result.Clear();
-                        using (DataTable table = await Task.Run(() => SqlExpensions.ExecuteTableTimeout("select id_device from dat_device where id_object=@id_object order by unique_number", 60, new SimpleParameter("@id_object", Id))))
+                        using (DataTable table = await Task.Run(() => SqlExtensions.ExecuteTableTimeout("select id_device from dat_device where id_object=@id_object order by unique_number", 60, new SimpleParameter("@id_object", Id))))
                         {
                             foreach (DataRow row in table.Rows)
                             {
@@ -370,7 +370,7 @@ namespace JalvaRel.Management
         {
             try
             {
-                using (DataTable vTable = await Task.Run(() => SqlExpensions.ExecuteTable("select * from dat_device_virtual where id_object=@id_object", new SimpleParameter("@id_object", Id))))
+                using (DataTable vTable = await Task.Run(() => SqlExtensions.ExecuteTable("select * from dat_device_virtual where id_object=@id_object", new SimpleParameter("@id_object", Id))))
                 {
                     foreach (DataRow row in vTable.Rows)
                     {
@@ -461,7 +461,7 @@ namespace JalvaRel.Management
                 pars[0] = new SimpleParameter("@parent_id", ownerId.Value);
             }
 
-            using (DataTable table = SqlExpensions.ExecuteTable(command, pars))
+            using (DataTable table = SqlExtensions.ExecuteTable(command, pars))
             {
                 foreach (DataRow row in table.Rows)
                 {
@@ -495,10 +495,10 @@ namespace JalvaRel.Management
             {
                 string command = "select * from dic_object where id_object=@id_object limit 1";
 
-                DataRow row = await Task.Run(() => SqlExpensions.ExecuteTable(command, new SimpleParameter("@id_object", Id)).Rows.OfType<DataRow>().FirstOrDefault());
+                DataRow row = await Task.Run(() => SqlExtensions.ExecuteTable(command, new SimpleParameter("@id_object", Id)).Rows.OfType<DataRow>().FirstOrDefault());
                 // Only EQUIPMENT_TYPE is reloaded. SyncRollback clears every setting first, so any
                 // other keys held in memory are dropped.
-                DataTable table = await Task.Run(() => SqlExpensions.ExecuteTable("select * from dic_object_settings where s_key in ('EQUIPMENT_TYPE') AND id_object=@id_object", new SimpleParameter("@id_object", Id)));
+                DataTable table = await Task.Run(() => SqlExtensions.ExecuteTable("select * from dic_object_settings where s_key in ('EQUIPMENT_TYPE') AND id_object=@id_object", new SimpleParameter("@id_object", Id)));
                 
                 SyncRollback(row, table);
             }
@@ -627,7 +627,7 @@ namespace JalvaRel.Management
         /// </summary>
         private void SaveSettings()
         {
-            SqlExpensions.ExecuteScalar("DELETE from dic_object_settings where id_object=@id_object", new SimpleParameter("@id_object", Id));
+            SqlExtensions.ExecuteScalar("DELETE from dic_object_settings where id_object=@id_object", new SimpleParameter("@id_object", Id));
             foreach (InvaObjectSettings setting in _settings)
             {
                 QuickQuery query = new QuickQuery();

@@ -36,7 +36,7 @@ Console.WriteLine($"Imported {imported.Name} ({imported.Type}) as device {import
 
 // The object tree, with the devices that load behind it.
 var tree = InvaObject.BuildObjectTree();
-var unique = Convert.ToUInt32(SqlExpensions.ExecuteScalar("select unique_number from dat_device where id_device=@id", new SimpleParameter("@id", imported.Id)));
+var unique = Convert.ToUInt32(SqlExtensions.ExecuteScalar("select unique_number from dat_device where id_device=@id", new SimpleParameter("@id", imported.Id)));
 var device = await DataUtility.GetDeviceOrWait(tree, unique, 10000);
 void Print(ExportGroup group, string indent)
 {
@@ -94,7 +94,7 @@ async Task<ExportDevice> Insert(string type, string name)
 {
     var inserted = new ExportDevice { Type = type, Name = name };
     DataModelExtensions.InsertDevice(inserted, obj.Id, args[0]);
-    SqlExpensions.ExecuteNonQuery("update dat_device set online=1 where id_device=@id", new SimpleParameter("@id", inserted.Id));
+    SqlExtensions.ExecuteNonQuery("update dat_device set online=1 where id_device=@id", new SimpleParameter("@id", inserted.Id));
     await inserted.RollbackAsync();
     return inserted;
 }
@@ -133,7 +133,7 @@ async Task<ExportDevice> Gis(ushort id, byte master, float sensitivity)
     setup.SetupInfo.ClientServer[0] = master;
     setup.PDSetupInfo.ChannelInfo[0].ChannelSensitivity = sensitivity;
     var gis = await Insert("GIS-DM", "GIS-DM " + id);
-    SqlExpensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime, value, archived) values (@id, 65536, @time, @value, 0)",
+    SqlExtensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime, value, archived) values (@id, 65536, @time, @value, 0)",
         new SimpleParameter("@id", gis.Id), new SimpleParameter("@time", DateTime.Now.AddSeconds(-1)), new SimpleParameter("@value", setup.Serialize()));
     return gis;
 }

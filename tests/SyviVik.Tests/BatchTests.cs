@@ -108,7 +108,7 @@ namespace SyviVik.Tests
         {
             var device = new ExportDevice { Type = "GIS-DM", Name = "GIS-DM " + setup.SetupInfo.DeviceID };
             DataModelExtensions.InsertDevice(device, obj.Id, _db.ConnectionString);
-            SqlExpensions.ExecuteNonQuery("update dat_device set online=1 where id_device=@id", new SimpleParameter("@id", device.Id));
+            SqlExtensions.ExecuteNonQuery("update dat_device set online=1 where id_device=@id", new SimpleParameter("@id", device.Id));
             var data = setup.Serialize();
             if (archived)
             {
@@ -117,7 +117,7 @@ namespace SyviVik.Tests
                     deflate.Write(data);
                 data = stream.ToArray();
             }
-            SqlExpensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime, value, archived) values (@id, 65536, @time, @value, @archived)",
+            SqlExtensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime, value, archived) values (@id, 65536, @time, @value, @archived)",
                 new SimpleParameter("@id", device.Id), new SimpleParameter("@time", DateTime.Now.AddMinutes(-1)), new SimpleParameter("@value", data), new SimpleParameter("@archived", archived ? 1 : 0));
             await device.RollbackAsync();
             return device;

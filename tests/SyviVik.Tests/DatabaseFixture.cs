@@ -35,7 +35,7 @@ namespace SyviVik.Tests
             var imported = DataModelExtensions.InsertDevice(Template, obj.Id, ConnectionString, true);
             var tree = InvaObject.BuildObjectTree();
             var loaded = tree.SelectMany(o => o.GetAllObjects()).Single(o => o.Id == obj.Id);
-            var unique = Convert.ToUInt32(SqlExpensions.ExecuteScalar("select unique_number from dat_device where id_device=@id", new SimpleParameter("@id", imported.Id)));
+            var unique = Convert.ToUInt32(SqlExtensions.ExecuteScalar("select unique_number from dat_device where id_device=@id", new SimpleParameter("@id", imported.Id)));
             return (loaded, await DataUtility.GetDeviceOrWait(tree, unique, 10000));
         }
 

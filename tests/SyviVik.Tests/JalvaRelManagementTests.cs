@@ -61,7 +61,7 @@ namespace SyviVik.Tests
 
             await obj.Owner.Remove();
             Assert.DoesNotContain(InvaObject.BuildObjectTree(), o => o.Id == root.Id);
-            Assert.Equal(0L, Convert.ToInt64(SqlExpensions.ExecuteScalar("select count(*) from dat_item where id_item=@id", new SimpleParameter("@id", Register(device, "Battery").Id))));
+            Assert.Equal(0L, Convert.ToInt64(SqlExtensions.ExecuteScalar("select count(*) from dat_item where id_item=@id", new SimpleParameter("@id", Register(device, "Battery").Id))));
 
             // An edit while the devices load stays; a node whose devices were never loaded removes them too.
             var (other, otherDevice) = await _db.ImportAsync("Unloaded");
@@ -73,10 +73,10 @@ namespace SyviVik.Tests
             Assert.True(edited.HasChanges);
             // The device of another object that it links to stays.
             var (_, linked) = await _db.ImportAsync("Linked");
-            SqlExpensions.ExecuteNonQuery("insert into dat_device_virtual (id_object, id_device) values (@o, @d)", new SimpleParameter("@o", other.Id), new SimpleParameter("@d", linked.Id));
+            SqlExtensions.ExecuteNonQuery("insert into dat_device_virtual (id_object, id_device) values (@o, @d)", new SimpleParameter("@o", other.Id), new SimpleParameter("@d", linked.Id));
             await InvaObject.BuildObjectTree().Single(o => o.Id == other.Id).Remove();
-            Assert.Equal(0L, Convert.ToInt64(SqlExpensions.ExecuteScalar("select count(*) from dat_item where id_item=@id", new SimpleParameter("@id", Register(otherDevice, "Battery").Id))));
-            Assert.Equal(1L, Convert.ToInt64(SqlExpensions.ExecuteScalar("select count(*) from dat_device where id_device=@id", new SimpleParameter("@id", linked.Id))));
+            Assert.Equal(0L, Convert.ToInt64(SqlExtensions.ExecuteScalar("select count(*) from dat_item where id_item=@id", new SimpleParameter("@id", Register(otherDevice, "Battery").Id))));
+            Assert.Equal(1L, Convert.ToInt64(SqlExtensions.ExecuteScalar("select count(*) from dat_device where id_device=@id", new SimpleParameter("@id", linked.Id))));
         }
 
         [Fact]
@@ -171,7 +171,7 @@ namespace SyviVik.Tests
             Assert.Equal(new[] { "Memory error" }, statistics.Errors);
             Register(device, "Status").SetValue(time, 2);
             foreach (var (type, at) in new[] { (1, time.AddDays(-2)), (1, time.AddDays(-1)), (65536, time) })
-                SqlExpensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime) values (@id, @type, @time)",
+                SqlExtensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime) values (@id, @type, @time)",
                     new SimpleParameter("@id", device.Id), new SimpleParameter("@type", type), new SimpleParameter("@time", at));
 
             await statistics.Load();
@@ -186,7 +186,7 @@ namespace SyviVik.Tests
             var log = new InternalDeviceLog { Version = "ver 1.2a", Serial = "serial;123;" };
             log.Entries.Add(new DeviceLogEntry { Id = 1, Code = 5, Desc = "Start", Repeat = 1, Time = "2026-01-01 00:00:00", LastTime = "bad" });
             log.Entries.Add(new DeviceLogEntry { Id = 2, Code = 6, Desc = "Alarm", Repeat = 2, Time = "2026-01-02 00:00:00", LastTime = "2026-02-01 00:00:00" });
-            SqlExpensions.ExecuteNonQuery("insert into dat_device_log (id_device, data) values (@id, @data)",
+            SqlExtensions.ExecuteNonQuery("insert into dat_device_log (id_device, data) values (@id, @data)",
                 new SimpleParameter("@id", device.Id), new SimpleParameter("@data", Encoding.UTF8.GetBytes(log.StringSerializeAs())));
 
             var model = new DeviceLogViewModel(device.Id, "Hub");
@@ -248,12 +248,12 @@ namespace SyviVik.Tests
         public async Task DistributionModel_ReadsObjectsSegmentsAndJoints()
         {
             var name = "Line " + Guid.NewGuid();
-            SqlExpensions.ExecuteNonQuery("insert into distributed_measure_object (phase, s_name) values (2, @name)", new SimpleParameter("@name", name));
-            var id = SqlExpensions.ExecuteScalar("select id from distributed_measure_object where s_name=@name", new SimpleParameter("@name", name));
+            SqlExtensions.ExecuteNonQuery("insert into distributed_measure_object (phase, s_name) values (2, @name)", new SimpleParameter("@name", name));
+            var id = SqlExtensions.ExecuteScalar("select id from distributed_measure_object where s_name=@name", new SimpleParameter("@name", name));
             foreach (var (segment, order) in new[] { ("second", 2), ("first", 1) })
-                SqlExpensions.ExecuteNonQuery("insert into distributed_segment (id_distributed_object, id_device, device_channel, s_name, segment_start, segment_end, `order`, `offset`) values (@id, 1, 0, @name, 0, 10, @order, 0)",
+                SqlExtensions.ExecuteNonQuery("insert into distributed_segment (id_distributed_object, id_device, device_channel, s_name, segment_start, segment_end, `order`, `offset`) values (@id, 1, 0, @name, 0, 10, @order, 0)",
                     new SimpleParameter("@id", id), new SimpleParameter("@name", segment), new SimpleParameter("@order", order));
-            SqlExpensions.ExecuteNonQuery("insert into distributed_segment_joint (id_segment, distance, s_name, joint_type, width) select id, 5, 'joint', 3, 1 from distributed_segment where s_name='first' and id_distributed_object=@id",
+            SqlExtensions.ExecuteNonQuery("insert into distributed_segment_joint (id_segment, distance, s_name, joint_type, width) select id, 5, 'joint', 3, 1 from distributed_segment where s_name='first' and id_distributed_object=@id",
                 new SimpleParameter("@id", id));
 
             var line = DistMeasureObject.GetAll().Single(o => o.Name == name);

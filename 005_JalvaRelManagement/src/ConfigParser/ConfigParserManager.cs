@@ -107,7 +107,7 @@ namespace JalvaRel.Management.ConfigParser
                          {
                               query = "select * from dat_signals force index (IDX_dat_signals_3) where id_device=@id_device and savetime>@savetime and type>65535 order by savetime desc limit 1";
                          }
-                         dt = SqlExpensions.ExecuteTable(query, new SimpleParameter("@id_device", device.Id), new SimpleParameter("@savetime", offset));
+                         dt = SqlExtensions.ExecuteTable(query, new SimpleParameter("@id_device", device.Id), new SimpleParameter("@savetime", offset));
                          // Null is also returned when no newer record exists, so callers keep
                          // their existing parameters.
                          if (dt == null)

@@ -19,7 +19,7 @@ namespace JalvaRel.Management.MultipleConfig
     {
         private static (byte[] Data, uint Type) Newest(ExportDevice device)
         {
-            var row = SqlExpensions.ExecuteTable("select * from dat_signals where id_device=@id_device and type>65535 order by savetime desc limit 1",
+            var row = SqlExtensions.ExecuteTable("select * from dat_signals where id_device=@id_device and type>65535 order by savetime desc limit 1",
                 new SimpleParameter("@id_device", device.Id)).Rows.OfType<DataRow>().FirstOrDefault();
             if (row == null)
                 return (null, 0);
@@ -72,7 +72,7 @@ namespace JalvaRel.Management.MultipleConfig
                     // A setup merged onto itself only gets its CRC renewed.
                     data = ModifySetup(merged.Serialize(), merged.Serialize());
                 }
-                SqlExpensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime, value, archived) values (@id_device, @type, @savetime, @value, 0)",
+                SqlExtensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime, value, archived) values (@id_device, @type, @savetime, @value, 0)",
                     new SimpleParameter("@id_device", device.Id), new SimpleParameter("@type", type), new SimpleParameter("@savetime", DateTime.Now), new SimpleParameter("@value", data));
             }
             return result;

@@ -8,7 +8,7 @@ namespace JalvaRel.Management
     /// call opens its own connection and disposes it before returning, so no connection or
     /// transaction spans two calls.
     /// </summary>
-    public static class SqlExpensions
+    public static class SqlExtensions
     {
         public static void ExecuteNonQuery(this string commandText, params SimpleParameter[] parameters)
         {
