@@ -11,7 +11,7 @@ namespace JalvaRel.Management
     /// A device of the monitoring database (dat_device) with its group tree; also the root of a
     /// .set template.
     /// </summary>
-    public class ExportDevice : AbstractUpdateble
+    public class ExportDevice : AbstractUpdatable
     {
         [XmlIgnore]
         public uint Id { get; set; }

@@ -13,7 +13,7 @@ namespace JalvaRel.Management
     /// <summary>
     /// Представляет группу сигналов
     /// </summary>
-    public sealed class ExportGroup : AbstractUpdateble
+    public sealed class ExportGroup : AbstractUpdatable
     {
 		/// <summary>
 		/// Идентификатор
@@ -99,11 +99,11 @@ namespace JalvaRel.Management
 		/// </summary>
 		/// <param name="container"></param>
 		/// <param name="name"></param>
-		public void GetContainer(List<RegisterContainter> container, List<string> name)
+		public void GetContainer(List<RegisterContainer> container, List<string> name)
 		{
 			// The name list holds the path from the root down to this group.
 			name.Add(Name);
-			container.Add(new RegisterContainter { Registers = Children, IsDiagnostic = GroupType == "DIAGNOSTIC", Name = name.ToArray() });
+			container.Add(new RegisterContainer { Registers = Children, IsDiagnostic = GroupType == "DIAGNOSTIC", Name = name.ToArray() });
 
 			foreach (var g in Subgroups)
 			{

@@ -13,7 +13,7 @@ namespace JalvaRel.Management {
     /// One register of an export group. Edits raise change notifications. Save and Insert write the
     /// item row plus its block flag, settings and setpoint rows, all keyed by Id.
     /// </summary>
-    public sealed class ExportRegister : AbstractUpdateble, IComparable {
+    public sealed class ExportRegister : AbstractUpdatable, IComparable {
 
         [XmlIgnore]
         public ExportGroup ParentGroup { get; set; }

@@ -14,7 +14,7 @@ using JalvaRel.Utils;
 
 namespace JalvaRel.Management
 {
-    public class InvaObject : AbstractUpdateble
+    public class InvaObject : AbstractUpdatable
     {
         private readonly object _lock = new object();
         private string _name;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 
 namespace JalvaRel.Management.Plugins
 {
-    public class DeviceConfighannelInfo : INotifyPropertyChanged
+    public class DeviceConfigChannelInfo : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -8,7 +8,7 @@ namespace JalvaRel.Management
     /// Base of the objects stored in the database: edits raise change notifications and mark
     /// HasChanges until the object is saved or rolled back.
     /// </summary>
-    public abstract class AbstractUpdateble : IDbUpdateble
+    public abstract class AbstractUpdatable : IDbUpdatable
     {
         private bool _isExpanded;
 

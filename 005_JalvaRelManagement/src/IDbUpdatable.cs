@@ -6,7 +6,7 @@ namespace JalvaRel.Management
      /// <summary>
      /// Object whose edits can be rolled back to stored state or saved.
      /// </summary>
-     public interface IDbUpdateble : INotifyPropertyChanged
+     public interface IDbUpdatable : INotifyPropertyChanged
      {
           bool HasChanges
           {
