@@ -244,7 +244,7 @@ namespace JalvaRel.Management
         /// This inserts the device, then its groups, registers, setpoints and functions. The
         /// generated ids are written back into the given objects.
         /// </summary>
-        public static void InsertDevice(ExportDevice device, uint idObject, string connectionString,uint ?desiredUniqeKey=null)
+        public static void InsertDevice(ExportDevice device, uint idObject, string connectionString,uint ?desiredUniqueKey=null)
         {
             var algos = new Dictionary<uint, string>();
             using (var connection = new MySqlConnection(connectionString))
@@ -261,15 +261,15 @@ namespace JalvaRel.Management
                 //we will find unique key;
                 uint uniqueKey = 1;
                 bool hasDesiredKey=false;
-                if (desiredUniqeKey.HasValue)
+                if (desiredUniqueKey.HasValue)
                 {
                     using (var command = new MySqlCommand("select count(unique_number) from dat_device where unique_number=@unique_number", connection))
                     {
-                        command.Parameters.AddWithValue("@unique_number", desiredUniqeKey.Value);
+                        command.Parameters.AddWithValue("@unique_number", desiredUniqueKey.Value);
                         var result=command.ExecuteScalar();
                         if (result != null && result!=DBNull.Value && Convert.ToUInt32(result)==0)
                         {
-                            uniqueKey = desiredUniqeKey.Value;
+                            uniqueKey = desiredUniqueKey.Value;
                             hasDesiredKey = true;
                         }
                     }
@@ -525,14 +525,14 @@ namespace JalvaRel.Management
                     throw;
                 }
                 //settings
-                await LoadRegiterSettings(connection, register);
+                await LoadRegisterSettings(connection, register);
             }
         }
         /// <summary>
         /// This reads at most one settings row. The customxml column is parsed only when it is not
         /// null. Errors are swallowed, so fields may be left half set.
         /// </summary>
-        public static async Task LoadRegiterSettings(MySqlConnection connection,ExportRegister register)
+        public static async Task LoadRegisterSettings(MySqlConnection connection,ExportRegister register)
         {
             try
             {
@@ -861,7 +861,7 @@ namespace JalvaRel.Management
                 {
                     foreach(var register in group.Children)
                     {
-                        LoadRegiterSettings(connection, register).Wait();
+                        LoadRegisterSettings(connection, register).Wait();
                     }
                 }
 

@@ -65,7 +65,7 @@ namespace JalvaRel.Management
         /// segment and joint owners from the nesting and must run before anything reads Owner.
         /// Repeated calls are harmless.
         /// </summary>
-        public void CheckOwnes()
+        public void CheckOwners()
         {
             foreach(DistMeasureObject o in _items)
             {
@@ -253,7 +253,7 @@ namespace JalvaRel.Management
         private int _offset;
 
         /// <summary>
-        /// Parameterless constructor for XmlSerializer. Owner stays null until CheckOwnes runs.
+        /// Parameterless constructor for XmlSerializer. Owner stays null until CheckOwners runs.
         /// </summary>
         public DistMeasureSegment()
         {
@@ -278,7 +278,7 @@ namespace JalvaRel.Management
         }
 
         /// <summary>
-        /// Set only by the owning constructor or CheckOwnes within this assembly.
+        /// Set only by the owning constructor or CheckOwners within this assembly.
         /// </summary>
         [XmlIgnore]
         public DistMeasureObject Owner { get; internal set; }

@@ -138,7 +138,7 @@ namespace JalvaRel.Management
 		/// <param name="address"></param>
 		/// <param name="direct">Содержит прямо</param>
 		/// <returns></returns>
-		public bool GotRedisterWithAddress(uint address, ref bool direct)
+		public bool GotRegisterWithAddress(uint address, ref bool direct)
 		{
 			direct = false;
 			// Checks both the nested groups and this group's own registers.
@@ -157,7 +157,7 @@ namespace JalvaRel.Management
 		/// </summary>
 		/// <param name="signalId"></param>
 		/// <returns></returns>
-		public bool GotRedister(uint signalId)
+		public bool GotRegister(uint signalId)
 		{
 			// Checks both this group's own registers and those of the nested groups.
 			return Children.Any(c => c.Id == signalId) || GetAllGroups().Any(g => g.Children.Any(c => c.Id == signalId));

@@ -43,7 +43,7 @@ namespace JalvaRel.Management {
         [XmlIgnore]
         public bool HasFunctionReplacementOptions => _settings != null && _settings.Variants.Count > 0;
 
-        public void ClearFunctionReplacementOprions() {
+        public void ClearFunctionReplacementOptions() {
             Settings?.Variants?.Clear();
         }
 
@@ -613,7 +613,7 @@ namespace JalvaRel.Management {
         /// Returns the newest row by savetime. It returns null when there is no row or when any
         /// step fails.
         /// </summary>
-        public RegisterValue GetVelue() {
+        public RegisterValue GetValue() {
             try {
                 string ConnectionString = ConnectionManager.ConnectionString;
                 using (var conn = new MySqlConnection(ConnectionString)) {

@@ -87,8 +87,8 @@ namespace JalvaRel.Management {
 
                 _deviceType = value;
                 OnPropertyChanged();
-                // SlectedType is derived from DeviceType, so it is notified as well.
-                OnPropertyChanged("SlectedType");
+                // SelectedType is derived from DeviceType, so it is notified as well.
+                OnPropertyChanged("SelectedType");
             }
         }
 
@@ -97,11 +97,11 @@ namespace JalvaRel.Management {
 
         /// <summary>
         /// Looks up the type code in the current collection. It returns null when there is no
-        /// collection or no match. The setter writes the field directly and notifies SlectedType
+        /// collection or no match. The setter writes the field directly and notifies SelectedType
         /// and DeviceType.
         /// </summary>
         [XmlIgnore]
-        public DeviceType SlectedType {
+        public DeviceType SelectedType {
             get {
                 return DeviceTypeCollection.Current?.Types?.FirstOrDefault(t => t.Type == _deviceType);
             }

@@ -33,7 +33,7 @@ namespace JalvaRel.Management
         /// Same as ExecuteNonQuery, except that a command timeout in seconds is set before the
         /// command runs.
         /// </summary>
-        public static void ExecuteNonQueryTimeuot(this string commandText, int timeout, params SimpleParameter[] parameters)
+        public static void ExecuteNonQueryTimeout(this string commandText, int timeout, params SimpleParameter[] parameters)
         {
             using (var connection = new MySqlConnection(ConnectionManager.ConnectionString))
             {

@@ -55,7 +55,7 @@ foreach (var group in device.Children)
 // A live value written and read back; the status register reports two errors.
 var temperature = device.GetAllGroups().SelectMany(g => g.Children).First(r => r.Name == "Temperature");
 temperature.SetValue(DateTime.Now, 21.5);
-var value = temperature.GetVelue();
+var value = temperature.GetValue();
 Console.WriteLine($"Temperature = {value.Value} at {value.Time}");
 device.GetAllGroups().SelectMany(g => g.Children).First(r => r.Address == 100).SetValue(DateTime.Now, 3);
 device.GetAllGroups().SelectMany(g => g.Children).First(r => r.Address == 101).SetValue(DateTime.Now, 0);

@@ -42,7 +42,7 @@ namespace SyviVik.Tests
             Assert.Equal(new uint[] { 201, 200 }, device.Children[1].Subgroups[0].Children.Select(r => r.Address));
             Assert.Equal("201;1;==", device.Children[1].Subgroups[0].Settings.Single().Value);
             Assert.Equal(250, Register(device, "Voltage").Setpoints.Single().Value);
-            Assert.True(device.Children[0].GotRedister(Register(device, "Power").Id));
+            Assert.True(device.Children[0].GotRegister(Register(device, "Power").Id));
             Assert.Same(device, new[] { obj }.FindDevice(device.UniqueDeviceNumber));
             Assert.Equal("Sensor 1", new[] { obj }.FindGroupByRegister(Register(device, "Battery").Id).Name);
 
@@ -143,7 +143,7 @@ namespace SyviVik.Tests
             var time = new DateTime(2026, 12, 1, 10, 0, 0);
             humidity.SetValue(time, 40);
             humidity.SetValue(time.AddMinutes(1), 45.5);
-            var value = humidity.GetVelue();
+            var value = humidity.GetValue();
             Assert.Equal((45.5, time.AddMinutes(1), -1), (value.Value, value.Time, value.State));
             Register(device, "Status").SetValue(time, 2);
 
@@ -156,7 +156,7 @@ namespace SyviVik.Tests
             Assert.Equal("WDM", Encoding.UTF8.GetString(ds.Channels[DeviceValueList.COMMON].Parameters["Type"].Data));
 
             humidity.RemoveValues();
-            Assert.Null(humidity.GetVelue());
+            Assert.Null(humidity.GetValue());
         }
 
         [Fact]
@@ -264,7 +264,7 @@ namespace SyviVik.Tests
             Assert.Equal((2, 1), (line.Segments[0].Order, line.Segments[1].Order));
 
             var collection = new DistMeasureObjectCollection { Items = { line } }.StringSerializeAs().StringDeserializeAs<DistMeasureObjectCollection>();
-            collection.CheckOwnes();
+            collection.CheckOwners();
             Assert.Same(collection.Items[0].Segments[0], collection.Items[0].Segments[0].Joints[0].Owner);
         }
 
