@@ -105,7 +105,7 @@ byte[] Cdm(float ku, ushort length)
 {
     var setup = new byte[Marshal.SizeOf<CdmSetup>()].Deserialize<CdmSetup>();
     for (int i = 0; i < CdmSetup.CHANNELS; i++)
-        setup.PDSetupInfo.ChannelSetup[i].CableParameters = new JalvaRel.Data.CDMv2.stCableParameters { Ku = ku, CableLenth = (ushort)(length + i) };
+        setup.PDSetupInfo.ChannelSetup[i].CableParameters = new JalvaRel.Data.CDMv2.stCableParameters { Ku = ku, CableLength = (ushort)(length + i) };
     return setup.Serialize();
 }
 var cdms = new[] { await Insert("CDM-6/15/30/45", "CDM 1"), await Insert("CDM-6/15/30/45", "CDM 2") };
@@ -120,7 +120,7 @@ using (var batch = new BatchOperationManager(d => setups[d], (d, data) => setups
     foreach (var d in cdms)
     {
         var cable = setups[d].Deserialize<CdmSetup>().PDSetupInfo.ChannelSetup[1].CableParameters;
-        Console.WriteLine($"{d.Name}: channel 2 cable {cable.CableLenth} m, Ku {cable.Ku}; {errors.Count} errors");
+        Console.WriteLine($"{d.Name}: channel 2 cable {cable.CableLength} m, Ku {cable.Ku}; {errors.Count} errors");
     }
 }
 

@@ -35,7 +35,7 @@ namespace SyviVik.Tests
             {
                 setup.PDSetupInfo.ChannelSetup[i].On = on;
                 setup.PDSetupInfo.ChannelSetup[i].SchemeElement = (byte)(i + 1);
-                setup.PDSetupInfo.ChannelSetup[i].CableParameters = new stCableParameters { Ku = ku + i, CableLenth = (ushort)(length + i * 100) };
+                setup.PDSetupInfo.ChannelSetup[i].CableParameters = new stCableParameters { Ku = ku + i, CableLength = (ushort)(length + i * 100) };
             }
             return setup.Serialize();
         }
@@ -67,7 +67,7 @@ namespace SyviVik.Tests
             Assert.Equal(devices[1], Assert.Single(errors).Key);
             Assert.Equal(1.0, progress.Last());
             var result = Assert.Single(written).Value.Deserialize<stSetup>();
-            Assert.Equal((1f, (ushort)50), (result.PDSetupInfo.ChannelSetup[0].CableParameters.Ku, result.PDSetupInfo.ChannelSetup[0].CableParameters.CableLenth));
+            Assert.Equal((1f, (ushort)50), (result.PDSetupInfo.ChannelSetup[0].CableParameters.Ku, result.PDSetupInfo.ChannelSetup[0].CableParameters.CableLength));
             Assert.Equal((ushort)550, result.Scheme.Elements[5].LLen);
             Assert.True(CrcHolds(written[devices[0]]));
         }
@@ -86,7 +86,7 @@ namespace SyviVik.Tests
             var data = await operation.ProcessSettings(device, Cdm(1, 50), null, operation.CallSettingsUi(), "VER CDM-15 2.05;");
             var channels = data.Deserialize<stSetup>().PDSetupInfo.ChannelSetup;
             Assert.Equal((byte)3, channels[0].FilterSetup.FilterType);
-            Assert.Equal((ushort)19900, channels[0].FreqLimts[0]);
+            Assert.Equal((ushort)19900, channels[0].FreqLimits[0]);
             Assert.NotEqual(0, channels[1].FilterSetup.AFilterCoeff[13]);
             Assert.Equal((byte)0, channels[2].EnableFreqFiltering);
             Assert.Equal((byte)0, channels[2].FilterSetup.FilterType);

@@ -35,12 +35,12 @@ namespace JalvaRel.Management.Batch
             for (uint i = 0; i < current.PDSetupInfo.ChannelSetup.Length; ++i)
             {
                 current.PDSetupInfo.ChannelSetup[i].CableParameters.Ku = saved.PDSetupInfo.ChannelSetup[i].CableParameters.Ku;
-                current.PDSetupInfo.ChannelSetup[i].CableParameters.CableLenth = saved.PDSetupInfo.ChannelSetup[i].CableParameters.CableLenth;
+                current.PDSetupInfo.ChannelSetup[i].CableParameters.CableLength = saved.PDSetupInfo.ChannelSetup[i].CableParameters.CableLength;
                 // SchemeElement is 1-based and 0 means the channel has no scheme element.
                 // Otherwise the element gets the same length and Ku so the two stay equal.
                 if (current.PDSetupInfo.ChannelSetup[i].SchemeElement != 0)
                 {
-                    current.Scheme.Elements[current.PDSetupInfo.ChannelSetup[i].SchemeElement - 1].LLen = current.PDSetupInfo.ChannelSetup[i].CableParameters.CableLenth;
+                    current.Scheme.Elements[current.PDSetupInfo.ChannelSetup[i].SchemeElement - 1].LLen = current.PDSetupInfo.ChannelSetup[i].CableParameters.CableLength;
                     current.Scheme.Elements[current.PDSetupInfo.ChannelSetup[i].SchemeElement - 1].Ku = current.PDSetupInfo.ChannelSetup[i].CableParameters.Ku;
                 }
             }

@@ -79,7 +79,7 @@ namespace JalvaRel.Management.Batch
 
                         // The threshold is truncated, so 200.9 compares as 200. Longer cables get
                         // filtering switched off instead.
-                        if (current.PDSetupInfo.ChannelSetup[i].CableParameters.CableLenth > (int)firSettings.CableLengthThreshold)
+                        if (current.PDSetupInfo.ChannelSetup[i].CableParameters.CableLength > (int)firSettings.CableLengthThreshold)
                         {
                             current.PDSetupInfo.ChannelSetup[i].EnableFreqFiltering = 0;
                             continue;
@@ -98,7 +98,7 @@ namespace JalvaRel.Management.Batch
 
                         // MHz is stored as kHz: 1.5 becomes 1500. The 0.1..19.9 clamp keeps this
                         // within ushort.
-                        current.PDSetupInfo.ChannelSetup[i].FreqLimts[0] = (ushort)(firSettings.HighPassFilterFrequency * 1000);
+                        current.PDSetupInfo.ChannelSetup[i].FreqLimits[0] = (ushort)(firSettings.HighPassFilterFrequency * 1000);
 
                         current.PDSetupInfo.ChannelSetup[i].EnableFreqFiltering = 1;
                     }

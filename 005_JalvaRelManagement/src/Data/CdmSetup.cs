@@ -53,7 +53,7 @@ namespace JalvaRel.Data.CDMv2
         /// Filter band limits, in kHz.
         /// </summary>
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
-        public ushort[] FreqLimts;
+        public ushort[] FreqLimits;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -64,7 +64,7 @@ namespace JalvaRel.Data.CDMv2
         /// <summary>
         /// Cable length, in m.
         /// </summary>
-        public ushort CableLenth;
+        public ushort CableLength;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]

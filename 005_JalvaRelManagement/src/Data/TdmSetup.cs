@@ -39,7 +39,7 @@ namespace JalvaRel.Data.TDM.Config
         public byte[] NameObject;
 
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 20)]
-        public byte[] NameSheme;
+        public byte[] NameScheme;
 
         public byte IP1;
         public byte IP2;
@@ -47,7 +47,7 @@ namespace JalvaRel.Data.TDM.Config
         public byte IP4;
 
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6)]
-        public byte[] Mac_Addres;
+        public byte[] Mac_Address;
 
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
         public byte[] GateWay;

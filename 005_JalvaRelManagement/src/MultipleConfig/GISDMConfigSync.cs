@@ -33,12 +33,12 @@ namespace JalvaRel.Management.MultipleConfig
             existed.SetupInfo.PortParity = source.SetupInfo.PortParity;
             existed.SetupInfo.NameEnterprise = source.SetupInfo.NameEnterprise;
             existed.SetupInfo.NameObject = source.SetupInfo.NameObject;
-            existed.SetupInfo.NameSheme = source.SetupInfo.NameSheme;
+            existed.SetupInfo.NameScheme = source.SetupInfo.NameScheme;
             existed.SetupInfo.IP1 = source.SetupInfo.IP1;
             existed.SetupInfo.IP2 = source.SetupInfo.IP2;
             existed.SetupInfo.IP3 = source.SetupInfo.IP3;
             existed.SetupInfo.IP4 = source.SetupInfo.IP4;
-            existed.SetupInfo.Mac_Addres = source.SetupInfo.Mac_Addres;
+            existed.SetupInfo.Mac_Address = source.SetupInfo.Mac_Address;
             existed.SetupInfo.GateWay = source.SetupInfo.GateWay;
             existed.SetupInfo.NetMask = source.SetupInfo.NetMask;
             existed.SetupInfo.TranslationStartAddr = source.SetupInfo.TranslationStartAddr;

@@ -66,7 +66,7 @@ namespace JalvaRel.Management.MultipleConfig
                     merged.SetupInfo.IP2 = own.SetupInfo.IP2;
                     merged.SetupInfo.IP3 = own.SetupInfo.IP3;
                     merged.SetupInfo.IP4 = own.SetupInfo.IP4;
-                    merged.SetupInfo.Mac_Addres = own.SetupInfo.Mac_Addres;
+                    merged.SetupInfo.Mac_Address = own.SetupInfo.Mac_Address;
                     merged.SetupInfo.GateWay = own.SetupInfo.GateWay;
                     merged.SetupInfo.NetMask = own.SetupInfo.NetMask;
                     // A setup merged onto itself only gets its CRC renewed.
