@@ -15,7 +15,7 @@ namespace JalvaRel.Management.MultipleConfig
         {
             try
             {
-                return PluginLoader.Current.ActivaleAll<IMultipleConfig>(SearchOption.TopDirectoryOnly).ToArray();
+                return PluginLoader.Current.ActivateAll<IMultipleConfig>(SearchOption.TopDirectoryOnly).ToArray();
             }
             catch
             {

@@ -25,7 +25,7 @@ namespace JalvaRel.Management.Plugins
             {
                 // Only plugins in the top directory are activated. Subdirectories are not
                 // searched.
-                foreach (var item in PluginLoader.Current.ActivaleAll<IConfigParser>(SearchOption.TopDirectoryOnly))
+                foreach (var item in PluginLoader.Current.ActivateAll<IConfigParser>(SearchOption.TopDirectoryOnly))
                 {
                     if (this._items.ContainsKey(item.DeviceType))
                         // Существует первый с таким же системным кодом

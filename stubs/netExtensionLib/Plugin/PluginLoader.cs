@@ -16,7 +16,7 @@ namespace netExtensionLib.Plugin
         /// One instance of every public concrete T with a parameterless constructor in the .dll
         /// files of the program's folder; files that are no .NET assembly are skipped.
         /// </summary>
-        public IEnumerable<T> ActivaleAll<T>(SearchOption searchOption)
+        public IEnumerable<T> ActivateAll<T>(SearchOption searchOption)
         {
             var result = new List<T>();
             foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll", searchOption))

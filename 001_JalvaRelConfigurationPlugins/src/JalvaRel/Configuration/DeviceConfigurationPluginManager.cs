@@ -64,7 +64,7 @@ namespace JalvaRel.Configuration
                 {
                     // Plugins are taken only from the top folder the loader searches, not from
                     // subfolders.
-                    var loaded = netExtensionLib.Plugin.PluginLoader.Current.ActivaleAll<IDeviceConfigurationPlugin>(SearchOption.TopDirectoryOnly);
+                    var loaded = netExtensionLib.Plugin.PluginLoader.Current.ActivateAll<IDeviceConfigurationPlugin>(SearchOption.TopDirectoryOnly);
                     foreach (var i in loaded)
                         if (!pluginsCrt.ContainsKey(i.TypeSoftware))
                             pluginsCrt.Add(i.TypeSoftware, i);
