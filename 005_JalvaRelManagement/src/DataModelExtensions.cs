@@ -278,9 +278,9 @@ namespace JalvaRel.Management
                 // inserts can read the same maximum.
                 if (!hasDesiredKey)
                 {
-                    using (var commandAlgos = new MySqlCommand("select max(unique_number) from dat_device", connection))
+                    using (var command = new MySqlCommand("select max(unique_number) from dat_device", connection))
                     {
-                        var maxObj = commandAlgos.ExecuteScalar();
+                        var maxObj = command.ExecuteScalar();
                         if (maxObj != null && maxObj!=DBNull.Value)
                         {
                             var maxUniqueKey = Convert.ToUInt32(maxObj);
@@ -335,7 +335,7 @@ namespace JalvaRel.Management
         {
             try
             {
-                var document = XElement.Load(path);
+                XElement.Load(path);
                 return true;
             }
             catch
@@ -552,8 +552,7 @@ namespace JalvaRel.Management
                             {
                                 break;
                             }
-                            var str = reader.GetString("customxml");
-                            register.Settings = ExportRegisterSettings.FromString(str);
+                            register.Settings = ExportRegisterSettings.FromString(reader.GetString("customxml"));
                             break;
                         }
                     }
@@ -626,8 +625,7 @@ namespace JalvaRel.Management
         /// </summary>
         private static void AddSetpoint(MySqlDataReader reader, ExportRegister item)
         {
-            var childs = item.Setpoints;
-            var sgl = new ExportSetpoint
+            var setpoint = new ExportSetpoint
             {
                 Type = reader.GetString("type"),
                 Mode = reader.GetString("mode"),
@@ -639,7 +637,7 @@ namespace JalvaRel.Management
                 UseAddress = reader.IsNull("use_setpoint_addr") ? (ushort?)null : reader.GetUInt16("use_setpoint_addr"),
                 UseValue = reader.IsNull("use_setpoint_value") ? (double?)null : reader.GetDouble("use_setpoint_value")
             };
-            childs.Add(sgl);
+            item.Setpoints.Add(setpoint);
         }
         /// <summary>
         /// Settings errors are passed to OutDebugMessage, which does nothing, so a failed read
@@ -876,10 +874,10 @@ namespace JalvaRel.Management
                             // Setpoints for the whole group come in one query and are matched to
                             // the registers already loaded. Rows for registers that are not in
                             // Children are skipped.
-                            var r = group.Children.FirstOrDefault(c => c.Id == reader1.GetUInt32("id_item"));
-                            if (r != null)
+                            var register = group.Children.FirstOrDefault(c => c.Id == reader1.GetUInt32("id_item"));
+                            if (register != null)
                             {
-                                AddSetpoint(reader1, r);
+                                AddSetpoint(reader1, register);
                             }
                         }
                     }

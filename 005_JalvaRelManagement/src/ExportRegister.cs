@@ -56,10 +56,9 @@ namespace JalvaRel.Management {
             var result = new ObservableCollection<FunctionVariant>();
             if (HasFunctionReplacementOptions) {
                 var repl = Settings.Variants.GroupBy(j => j.Variable).Where(k => k.Key == variableName);
-                foreach (var t in repl) {
-                    foreach (var item in t) {
-                        var clone = item.Clone();
-                        result.Add(clone);
+                foreach (var group in repl) {
+                    foreach (var item in group) {
+                        result.Add(item.Clone());
                         break;
                     }
                 }
@@ -273,10 +272,10 @@ namespace JalvaRel.Management {
         /// </summary>
         public string GetLogicalNode() {
             if (!string.IsNullOrEmpty(_sclPath)) {
-                foreach (var i in _sclPath.Split(new char[] { '+' })) {
-                    var j = i.Trim().Split(new char[] { LN_SEPARATOR });
-                    if (j.Length > 1) {
-                        return j[0] + LN_SEPARATOR + j[1];
+                foreach (var path in _sclPath.Split(new char[] { '+' })) {
+                    var segments = path.Trim().Split(new char[] { LN_SEPARATOR });
+                    if (segments.Length > 1) {
+                        return segments[0] + LN_SEPARATOR + segments[1];
                     }
                 }
             }
@@ -292,31 +291,31 @@ namespace JalvaRel.Management {
         /// </summary>
         public bool SetLogicalNode(string ln, string oldLn) {
             if (!string.IsNullOrEmpty(_sclPath)) {
-                var er = false;
-                var l = new List<string>();
-                foreach (var i in _sclPath.Split(new char[] { '+' })) {
-                    var j = i.Trim().Split(new char[] { LN_SEPARATOR });
-                    var n = ln.Split(LN_SEPARATOR);
-                    var on = oldLn.Split(LN_SEPARATOR);
-                    if (j.Length > 1 && n.Length > 1 && on.Length > 1 && j[0] == on[0] && j[1] == on[1]) {
-                        if (j[0] != n[0] || j[1] != n[1]) {
-                            er = true;
+                var changed = false;
+                var paths = new List<string>();
+                foreach (var path in _sclPath.Split(new char[] { '+' })) {
+                    var segments = path.Trim().Split(new char[] { LN_SEPARATOR });
+                    var newNode = ln.Split(LN_SEPARATOR);
+                    var oldNode = oldLn.Split(LN_SEPARATOR);
+                    if (segments.Length > 1 && newNode.Length > 1 && oldNode.Length > 1 && segments[0] == oldNode[0] && segments[1] == oldNode[1]) {
+                        if (segments[0] != newNode[0] || segments[1] != newNode[1]) {
+                            changed = true;
                         }
-                        j[0] = n[0];
-                        j[1] = n[1];
+                        segments[0] = newNode[0];
+                        segments[1] = newNode[1];
                     }
-                    l.Add(string.Join(LN_SEPARATOR.ToString(), j));
+                    paths.Add(string.Join(LN_SEPARATOR.ToString(), segments));
                 }
 
-                if (er && l.Count > 0) {
-                    if (l.Count == 1) {
-                        SclPath = l[0];
+                if (changed && paths.Count > 0) {
+                    if (paths.Count == 1) {
+                        SclPath = paths[0];
                     } else {
-                        SclPath = string.Join("+", l);
+                        SclPath = string.Join("+", paths);
                     }
                 }
 
-                return er;
+                return changed;
             }
 
             return false;
@@ -555,8 +554,7 @@ namespace JalvaRel.Management {
         /// the delete itself are swallowed.
         /// </summary>
         public void RemoveValues() {
-            string ConnectionString = ConnectionManager.ConnectionString;
-            using (var conn = new MySqlConnection(ConnectionString)) {
+            using (var conn = new MySqlConnection(ConnectionManager.ConnectionString)) {
                 conn.Open();
                 try {
                     using (var com = new MySqlCommand("delete from dat_measures_online where id_item=@id", conn)) {
@@ -575,8 +573,7 @@ namespace JalvaRel.Management {
         /// item keeps at most one online value. Errors after the connection opens are swallowed.
         /// </summary>
         public void SetValue(DateTime time, double value) {
-            string ConnectionString = ConnectionManager.ConnectionString;
-            using (var conn = new MySqlConnection(ConnectionString)) {
+            using (var conn = new MySqlConnection(ConnectionManager.ConnectionString)) {
                 conn.Open();
                 try {
                     uint deviceId = 0;
@@ -615,8 +612,7 @@ namespace JalvaRel.Management {
         /// </summary>
         public RegisterValue GetValue() {
             try {
-                string ConnectionString = ConnectionManager.ConnectionString;
-                using (var conn = new MySqlConnection(ConnectionString)) {
+                using (var conn = new MySqlConnection(ConnectionManager.ConnectionString)) {
                     conn.Open();
                     using (var com = new MySqlCommand("select value, state, savetime, updatetime from dat_measures_online where id_item=@id order by savetime desc limit 1", conn)) {
                         com.Parameters.AddWithValue("@id", Id);

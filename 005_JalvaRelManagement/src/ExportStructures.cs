@@ -482,9 +482,9 @@ namespace JalvaRel.Management
 
                                 // Only the first device of that type under Parent is offered. If
                                 // no such device exists, the variant adds no candidate.
-                                var d = Parent.GetAllDevices().FirstOrDefault(dev => dev.Type == variant.DeviceType);
-                                if (d != null)
-                                    item.Devices.Add(d);
+                                var device = Parent.GetAllDevices().FirstOrDefault(dev => dev.Type == variant.DeviceType);
+                                if (device != null)
+                                    item.Devices.Add(device);
                             }
 
                             // The first candidate becomes the default choice. Items without

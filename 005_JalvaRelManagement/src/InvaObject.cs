@@ -127,8 +127,7 @@ namespace JalvaRel.Management
                     return GeneralEquipmentType.NetworkUnknown;
                 }
                 
-                var ret = (GeneralEquipmentType)Convert.ToInt32(type.Value);
-                return ret;
+                return (GeneralEquipmentType)Convert.ToInt32(type.Value);
             }
             set
             {

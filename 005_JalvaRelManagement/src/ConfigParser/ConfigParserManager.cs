@@ -124,13 +124,13 @@ namespace JalvaRel.Management.ConfigParser
                               {
                                    data = CompressionUtils.DecompressDeflateStream(data);
                               }
-                              var s = parser.Parse(data);
-                              if (s != null)
+                              var parameters = parser.Parse(data);
+                              if (parameters != null)
                               {
                                    // Stamping the save time makes the next call skip this record.
-                                   s.Time = dr.GetCellAs<DateTime>("savetime");
+                                   parameters.Time = dr.GetCellAs<DateTime>("savetime");
                               }
-                              return s;
+                              return parameters;
                          }
                          return null;
                     }
