@@ -55,7 +55,7 @@ namespace JalvaRel.Management
 							// ushort cast never truncates.
 							var ds = DeviceValueList.CreateDataset(device.GetAllGroups().Where(g => g.GroupType != "DIAGNOSTIC").SelectMany(g => g.Children)
 								.Join(values, a => a.Address, b => b.Address, (a, b) => b)
-                                .Where(i=>i.Address<65535), device.Type, (i) => i.Value, i=>(ushort)i.Address, name, group);
+                                .Where(i=>i.Address<DeviceValueList.COMMON), device.Type, (i) => i.Value, i=>(ushort)i.Address, name, group);
                             // Any existing file at the path is replaced.
                             if (File.Exists(fileName))
                             {
