@@ -244,7 +244,7 @@ namespace JalvaRel.Management
         /// This inserts the device, then its groups, registers, setpoints and functions. The
         /// generated ids are written back into the given objects.
         /// </summary>
-        public static void InsertDevice(ExportDevice device, uint idObject, string connectionString,uint ?desiredUniqeKey=null)
+        public static void InsertDevice(ExportDevice device, uint idObject, string connectionString,uint ?desiredUniqueKey=null)
         {
             var algos = new Dictionary<uint, string>();
             using (var connection = new MySqlConnection(connectionString))
@@ -261,15 +261,15 @@ namespace JalvaRel.Management
                 //we will find unique key;
                 uint uniqueKey = 1;
                 bool hasDesiredKey=false;
-                if (desiredUniqeKey.HasValue)
+                if (desiredUniqueKey.HasValue)
                 {
                     using (var command = new MySqlCommand("select count(unique_number) from dat_device where unique_number=@unique_number", connection))
                     {
-                        command.Parameters.AddWithValue("@unique_number", desiredUniqeKey.Value);
+                        command.Parameters.AddWithValue("@unique_number", desiredUniqueKey.Value);
                         var result=command.ExecuteScalar();
                         if (result != null && result!=DBNull.Value && Convert.ToUInt32(result)==0)
                         {
-                            uniqueKey = desiredUniqeKey.Value;
+                            uniqueKey = desiredUniqueKey.Value;
                             hasDesiredKey = true;
                         }
                     }
@@ -278,9 +278,9 @@ namespace JalvaRel.Management
                 // inserts can read the same maximum.
                 if (!hasDesiredKey)
                 {
-                    using (var commandAlgos = new MySqlCommand("select max(unique_number) from dat_device", connection))
+                    using (var command = new MySqlCommand("select max(unique_number) from dat_device", connection))
                     {
-                        var maxObj = commandAlgos.ExecuteScalar();
+                        var maxObj = command.ExecuteScalar();
                         if (maxObj != null && maxObj!=DBNull.Value)
                         {
                             var maxUniqueKey = Convert.ToUInt32(maxObj);
@@ -335,7 +335,7 @@ namespace JalvaRel.Management
         {
             try
             {
-                var document = XElement.Load(path);
+                XElement.Load(path);
                 return true;
             }
             catch
@@ -525,14 +525,14 @@ namespace JalvaRel.Management
                     throw;
                 }
                 //settings
-                await LoadRegiterSettings(connection, register);
+                await LoadRegisterSettings(connection, register);
             }
         }
         /// <summary>
         /// This reads at most one settings row. The customxml column is parsed only when it is not
         /// null. Errors are swallowed, so fields may be left half set.
         /// </summary>
-        public static async Task LoadRegiterSettings(MySqlConnection connection,ExportRegister register)
+        public static async Task LoadRegisterSettings(MySqlConnection connection,ExportRegister register)
         {
             try
             {
@@ -552,8 +552,7 @@ namespace JalvaRel.Management
                             {
                                 break;
                             }
-                            var str = reader.GetString("customxml");
-                            register.Settings = ExportRegisterSettings.FromString(str);
+                            register.Settings = ExportRegisterSettings.FromString(reader.GetString("customxml"));
                             break;
                         }
                     }
@@ -626,8 +625,7 @@ namespace JalvaRel.Management
         /// </summary>
         private static void AddSetpoint(MySqlDataReader reader, ExportRegister item)
         {
-            var childs = item.Setpoints;
-            var sgl = new ExportSetpoint
+            var setpoint = new ExportSetpoint
             {
                 Type = reader.GetString("type"),
                 Mode = reader.GetString("mode"),
@@ -639,7 +637,7 @@ namespace JalvaRel.Management
                 UseAddress = reader.IsNull("use_setpoint_addr") ? (ushort?)null : reader.GetUInt16("use_setpoint_addr"),
                 UseValue = reader.IsNull("use_setpoint_value") ? (double?)null : reader.GetDouble("use_setpoint_value")
             };
-            childs.Add(sgl);
+            item.Setpoints.Add(setpoint);
         }
         /// <summary>
         /// Settings errors are passed to OutDebugMessage, which does nothing, so a failed read
@@ -861,7 +859,7 @@ namespace JalvaRel.Management
                 {
                     foreach(var register in group.Children)
                     {
-                        LoadRegiterSettings(connection, register).Wait();
+                        LoadRegisterSettings(connection, register).Wait();
                     }
                 }
 
@@ -876,10 +874,10 @@ namespace JalvaRel.Management
                             // Setpoints for the whole group come in one query and are matched to
                             // the registers already loaded. Rows for registers that are not in
                             // Children are skipped.
-                            var r = group.Children.FirstOrDefault(c => c.Id == reader1.GetUInt32("id_item"));
-                            if (r != null)
+                            var register = group.Children.FirstOrDefault(c => c.Id == reader1.GetUInt32("id_item"));
+                            if (register != null)
                             {
-                                AddSetpoint(reader1, r);
+                                AddSetpoint(reader1, register);
                             }
                         }
                     }

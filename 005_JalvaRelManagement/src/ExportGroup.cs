@@ -13,7 +13,7 @@ namespace JalvaRel.Management
     /// <summary>
     /// Представляет группу сигналов
     /// </summary>
-    public sealed class ExportGroup : AbstractUpdateble
+    public sealed class ExportGroup : AbstractUpdatable
     {
 		/// <summary>
 		/// Идентификатор
@@ -99,11 +99,11 @@ namespace JalvaRel.Management
 		/// </summary>
 		/// <param name="container"></param>
 		/// <param name="name"></param>
-		public void GetContainer(List<RegisterContainter> container, List<string> name)
+		public void GetContainer(List<RegisterContainer> container, List<string> name)
 		{
 			// The name list holds the path from the root down to this group.
 			name.Add(Name);
-			container.Add(new RegisterContainter { Registers = Children, IsDiagnostic = GroupType == "DIAGNOSTIC", Name = name.ToArray() });
+			container.Add(new RegisterContainer { Registers = Children, IsDiagnostic = GroupType == "DIAGNOSTIC", Name = name.ToArray() });
 
 			foreach (var g in Subgroups)
 			{
@@ -138,7 +138,7 @@ namespace JalvaRel.Management
 		/// <param name="address"></param>
 		/// <param name="direct">Содержит прямо</param>
 		/// <returns></returns>
-		public bool GotRedisterWithAddress(uint address, ref bool direct)
+		public bool GotRegisterWithAddress(uint address, ref bool direct)
 		{
 			direct = false;
 			// Checks both the nested groups and this group's own registers.
@@ -157,7 +157,7 @@ namespace JalvaRel.Management
 		/// </summary>
 		/// <param name="signalId"></param>
 		/// <returns></returns>
-		public bool GotRedister(uint signalId)
+		public bool GotRegister(uint signalId)
 		{
 			// Checks both this group's own registers and those of the nested groups.
 			return Children.Any(c => c.Id == signalId) || GetAllGroups().Any(g => g.Children.Any(c => c.Id == signalId));
@@ -367,8 +367,8 @@ namespace JalvaRel.Management
 
 		private void SelectGroupData(out System.Data.DataRow row, out System.Data.DataTable table)
 		{
-			row = SqlExpensions.ExecuteTable("select * from dic_group where id_group=@id_group", new SimpleParameter("@id_group", Id)).Rows.OfType<System.Data.DataRow>().FirstOrDefault();
-			table = SqlExpensions.ExecuteTable("select * from dat_group_settings where id_group=@id_group", new SimpleParameter("@id_group", Id));
+			row = SqlExtensions.ExecuteTable("select * from dic_group where id_group=@id_group", new SimpleParameter("@id_group", Id)).Rows.OfType<System.Data.DataRow>().FirstOrDefault();
+			table = SqlExtensions.ExecuteTable("select * from dat_group_settings where id_group=@id_group", new SimpleParameter("@id_group", Id));
 		}
 
 		private Tuple<System.Data.DataRow, System.Data.DataTable> LoadGroupData()

@@ -36,7 +36,7 @@ Console.WriteLine($"Imported {imported.Name} ({imported.Type}) as device {import
 
 // The object tree, with the devices that load behind it.
 var tree = InvaObject.BuildObjectTree();
-var unique = Convert.ToUInt32(SqlExpensions.ExecuteScalar("select unique_number from dat_device where id_device=@id", new SimpleParameter("@id", imported.Id)));
+var unique = Convert.ToUInt32(SqlExtensions.ExecuteScalar("select unique_number from dat_device where id_device=@id", new SimpleParameter("@id", imported.Id)));
 var device = await DataUtility.GetDeviceOrWait(tree, unique, 10000);
 void Print(ExportGroup group, string indent)
 {
@@ -55,7 +55,7 @@ foreach (var group in device.Children)
 // A live value written and read back; the status register reports two errors.
 var temperature = device.GetAllGroups().SelectMany(g => g.Children).First(r => r.Name == "Temperature");
 temperature.SetValue(DateTime.Now, 21.5);
-var value = temperature.GetVelue();
+var value = temperature.GetValue();
 Console.WriteLine($"Temperature = {value.Value} at {value.Time}");
 device.GetAllGroups().SelectMany(g => g.Children).First(r => r.Address == 100).SetValue(DateTime.Now, 3);
 device.GetAllGroups().SelectMany(g => g.Children).First(r => r.Address == 101).SetValue(DateTime.Now, 0);
@@ -94,7 +94,7 @@ async Task<ExportDevice> Insert(string type, string name)
 {
     var inserted = new ExportDevice { Type = type, Name = name };
     DataModelExtensions.InsertDevice(inserted, obj.Id, args[0]);
-    SqlExpensions.ExecuteNonQuery("update dat_device set online=1 where id_device=@id", new SimpleParameter("@id", inserted.Id));
+    SqlExtensions.ExecuteNonQuery("update dat_device set online=1 where id_device=@id", new SimpleParameter("@id", inserted.Id));
     await inserted.RollbackAsync();
     return inserted;
 }
@@ -105,7 +105,7 @@ byte[] Cdm(float ku, ushort length)
 {
     var setup = new byte[Marshal.SizeOf<CdmSetup>()].Deserialize<CdmSetup>();
     for (int i = 0; i < CdmSetup.CHANNELS; i++)
-        setup.PDSetupInfo.ChannelSetup[i].CableParameters = new JalvaRel.Data.CDMv2.stCableParameters { Ku = ku, CableLenth = (ushort)(length + i) };
+        setup.PDSetupInfo.ChannelSetup[i].CableParameters = new JalvaRel.Data.CDMv2.stCableParameters { Ku = ku, CableLength = (ushort)(length + i) };
     return setup.Serialize();
 }
 var cdms = new[] { await Insert("CDM-6/15/30/45", "CDM 1"), await Insert("CDM-6/15/30/45", "CDM 2") };
@@ -120,7 +120,7 @@ using (var batch = new BatchOperationManager(d => setups[d], (d, data) => setups
     foreach (var d in cdms)
     {
         var cable = setups[d].Deserialize<CdmSetup>().PDSetupInfo.ChannelSetup[1].CableParameters;
-        Console.WriteLine($"{d.Name}: channel 2 cable {cable.CableLenth} m, Ku {cable.Ku}; {errors.Count} errors");
+        Console.WriteLine($"{d.Name}: channel 2 cable {cable.CableLength} m, Ku {cable.Ku}; {errors.Count} errors");
     }
 }
 
@@ -133,7 +133,7 @@ async Task<ExportDevice> Gis(ushort id, byte master, float sensitivity)
     setup.SetupInfo.ClientServer[0] = master;
     setup.PDSetupInfo.ChannelInfo[0].ChannelSensitivity = sensitivity;
     var gis = await Insert("GIS-DM", "GIS-DM " + id);
-    SqlExpensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime, value, archived) values (@id, 65536, @time, @value, 0)",
+    SqlExtensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime, value, archived) values (@id, 65536, @time, @value, 0)",
         new SimpleParameter("@id", gis.Id), new SimpleParameter("@time", DateTime.Now.AddSeconds(-1)), new SimpleParameter("@value", setup.Serialize()));
     return gis;
 }

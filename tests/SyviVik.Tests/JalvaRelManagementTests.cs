@@ -42,7 +42,7 @@ namespace SyviVik.Tests
             Assert.Equal(new uint[] { 201, 200 }, device.Children[1].Subgroups[0].Children.Select(r => r.Address));
             Assert.Equal("201;1;==", device.Children[1].Subgroups[0].Settings.Single().Value);
             Assert.Equal(250, Register(device, "Voltage").Setpoints.Single().Value);
-            Assert.True(device.Children[0].GotRedister(Register(device, "Power").Id));
+            Assert.True(device.Children[0].GotRegister(Register(device, "Power").Id));
             Assert.Same(device, new[] { obj }.FindDevice(device.UniqueDeviceNumber));
             Assert.Equal("Sensor 1", new[] { obj }.FindGroupByRegister(Register(device, "Battery").Id).Name);
 
@@ -61,7 +61,7 @@ namespace SyviVik.Tests
 
             await obj.Owner.Remove();
             Assert.DoesNotContain(InvaObject.BuildObjectTree(), o => o.Id == root.Id);
-            Assert.Equal(0L, Convert.ToInt64(SqlExpensions.ExecuteScalar("select count(*) from dat_item where id_item=@id", new SimpleParameter("@id", Register(device, "Battery").Id))));
+            Assert.Equal(0L, Convert.ToInt64(SqlExtensions.ExecuteScalar("select count(*) from dat_item where id_item=@id", new SimpleParameter("@id", Register(device, "Battery").Id))));
 
             // An edit while the devices load stays; a node whose devices were never loaded removes them too.
             var (other, otherDevice) = await _db.ImportAsync("Unloaded");
@@ -73,10 +73,10 @@ namespace SyviVik.Tests
             Assert.True(edited.HasChanges);
             // The device of another object that it links to stays.
             var (_, linked) = await _db.ImportAsync("Linked");
-            SqlExpensions.ExecuteNonQuery("insert into dat_device_virtual (id_object, id_device) values (@o, @d)", new SimpleParameter("@o", other.Id), new SimpleParameter("@d", linked.Id));
+            SqlExtensions.ExecuteNonQuery("insert into dat_device_virtual (id_object, id_device) values (@o, @d)", new SimpleParameter("@o", other.Id), new SimpleParameter("@d", linked.Id));
             await InvaObject.BuildObjectTree().Single(o => o.Id == other.Id).Remove();
-            Assert.Equal(0L, Convert.ToInt64(SqlExpensions.ExecuteScalar("select count(*) from dat_item where id_item=@id", new SimpleParameter("@id", Register(otherDevice, "Battery").Id))));
-            Assert.Equal(1L, Convert.ToInt64(SqlExpensions.ExecuteScalar("select count(*) from dat_device where id_device=@id", new SimpleParameter("@id", linked.Id))));
+            Assert.Equal(0L, Convert.ToInt64(SqlExtensions.ExecuteScalar("select count(*) from dat_item where id_item=@id", new SimpleParameter("@id", Register(otherDevice, "Battery").Id))));
+            Assert.Equal(1L, Convert.ToInt64(SqlExtensions.ExecuteScalar("select count(*) from dat_device where id_device=@id", new SimpleParameter("@id", linked.Id))));
         }
 
         [Fact]
@@ -143,7 +143,7 @@ namespace SyviVik.Tests
             var time = new DateTime(2026, 12, 1, 10, 0, 0);
             humidity.SetValue(time, 40);
             humidity.SetValue(time.AddMinutes(1), 45.5);
-            var value = humidity.GetVelue();
+            var value = humidity.GetValue();
             Assert.Equal((45.5, time.AddMinutes(1), -1), (value.Value, value.Time, value.State));
             Register(device, "Status").SetValue(time, 2);
 
@@ -156,7 +156,7 @@ namespace SyviVik.Tests
             Assert.Equal("WDM", Encoding.UTF8.GetString(ds.Channels[DeviceValueList.COMMON].Parameters["Type"].Data));
 
             humidity.RemoveValues();
-            Assert.Null(humidity.GetVelue());
+            Assert.Null(humidity.GetValue());
         }
 
         [Fact]
@@ -171,7 +171,7 @@ namespace SyviVik.Tests
             Assert.Equal(new[] { "Memory error" }, statistics.Errors);
             Register(device, "Status").SetValue(time, 2);
             foreach (var (type, at) in new[] { (1, time.AddDays(-2)), (1, time.AddDays(-1)), (65536, time) })
-                SqlExpensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime) values (@id, @type, @time)",
+                SqlExtensions.ExecuteNonQuery("insert into dat_signals (id_device, type, savetime) values (@id, @type, @time)",
                     new SimpleParameter("@id", device.Id), new SimpleParameter("@type", type), new SimpleParameter("@time", at));
 
             await statistics.Load();
@@ -186,7 +186,7 @@ namespace SyviVik.Tests
             var log = new InternalDeviceLog { Version = "ver 1.2a", Serial = "serial;123;" };
             log.Entries.Add(new DeviceLogEntry { Id = 1, Code = 5, Desc = "Start", Repeat = 1, Time = "2026-01-01 00:00:00", LastTime = "bad" });
             log.Entries.Add(new DeviceLogEntry { Id = 2, Code = 6, Desc = "Alarm", Repeat = 2, Time = "2026-01-02 00:00:00", LastTime = "2026-02-01 00:00:00" });
-            SqlExpensions.ExecuteNonQuery("insert into dat_device_log (id_device, data) values (@id, @data)",
+            SqlExtensions.ExecuteNonQuery("insert into dat_device_log (id_device, data) values (@id, @data)",
                 new SimpleParameter("@id", device.Id), new SimpleParameter("@data", Encoding.UTF8.GetBytes(log.StringSerializeAs())));
 
             var model = new DeviceLogViewModel(device.Id, "Hub");
@@ -248,12 +248,12 @@ namespace SyviVik.Tests
         public async Task DistributionModel_ReadsObjectsSegmentsAndJoints()
         {
             var name = "Line " + Guid.NewGuid();
-            SqlExpensions.ExecuteNonQuery("insert into distributed_measure_object (phase, s_name) values (2, @name)", new SimpleParameter("@name", name));
-            var id = SqlExpensions.ExecuteScalar("select id from distributed_measure_object where s_name=@name", new SimpleParameter("@name", name));
+            SqlExtensions.ExecuteNonQuery("insert into distributed_measure_object (phase, s_name) values (2, @name)", new SimpleParameter("@name", name));
+            var id = SqlExtensions.ExecuteScalar("select id from distributed_measure_object where s_name=@name", new SimpleParameter("@name", name));
             foreach (var (segment, order) in new[] { ("second", 2), ("first", 1) })
-                SqlExpensions.ExecuteNonQuery("insert into distributed_segment (id_distributed_object, id_device, device_channel, s_name, segment_start, segment_end, `order`, `offset`) values (@id, 1, 0, @name, 0, 10, @order, 0)",
+                SqlExtensions.ExecuteNonQuery("insert into distributed_segment (id_distributed_object, id_device, device_channel, s_name, segment_start, segment_end, `order`, `offset`) values (@id, 1, 0, @name, 0, 10, @order, 0)",
                     new SimpleParameter("@id", id), new SimpleParameter("@name", segment), new SimpleParameter("@order", order));
-            SqlExpensions.ExecuteNonQuery("insert into distributed_segment_joint (id_segment, distance, s_name, joint_type, width) select id, 5, 'joint', 3, 1 from distributed_segment where s_name='first' and id_distributed_object=@id",
+            SqlExtensions.ExecuteNonQuery("insert into distributed_segment_joint (id_segment, distance, s_name, joint_type, width) select id, 5, 'joint', 3, 1 from distributed_segment where s_name='first' and id_distributed_object=@id",
                 new SimpleParameter("@id", id));
 
             var line = DistMeasureObject.GetAll().Single(o => o.Name == name);
@@ -264,7 +264,7 @@ namespace SyviVik.Tests
             Assert.Equal((2, 1), (line.Segments[0].Order, line.Segments[1].Order));
 
             var collection = new DistMeasureObjectCollection { Items = { line } }.StringSerializeAs().StringDeserializeAs<DistMeasureObjectCollection>();
-            collection.CheckOwnes();
+            collection.CheckOwners();
             Assert.Same(collection.Items[0].Segments[0], collection.Items[0].Segments[0].Joints[0].Owner);
         }
 

@@ -107,7 +107,7 @@ namespace JalvaRel.Management.ConfigParser
                          {
                               query = "select * from dat_signals force index (IDX_dat_signals_3) where id_device=@id_device and savetime>@savetime and type>65535 order by savetime desc limit 1";
                          }
-                         dt = SqlExpensions.ExecuteTable(query, new SimpleParameter("@id_device", device.Id), new SimpleParameter("@savetime", offset));
+                         dt = SqlExtensions.ExecuteTable(query, new SimpleParameter("@id_device", device.Id), new SimpleParameter("@savetime", offset));
                          // Null is also returned when no newer record exists, so callers keep
                          // their existing parameters.
                          if (dt == null)
@@ -124,13 +124,13 @@ namespace JalvaRel.Management.ConfigParser
                               {
                                    data = CompressionUtils.DecompressDeflateStream(data);
                               }
-                              var s = parser.Parse(data);
-                              if (s != null)
+                              var parameters = parser.Parse(data);
+                              if (parameters != null)
                               {
                                    // Stamping the save time makes the next call skip this record.
-                                   s.Time = dr.GetCellAs<DateTime>("savetime");
+                                   parameters.Time = dr.GetCellAs<DateTime>("savetime");
                               }
-                              return s;
+                              return parameters;
                          }
                          return null;
                     }

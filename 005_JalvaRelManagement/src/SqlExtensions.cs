@@ -8,7 +8,7 @@ namespace JalvaRel.Management
     /// call opens its own connection and disposes it before returning, so no connection or
     /// transaction spans two calls.
     /// </summary>
-    public static class SqlExpensions
+    public static class SqlExtensions
     {
         public static void ExecuteNonQuery(this string commandText, params SimpleParameter[] parameters)
         {
@@ -33,7 +33,7 @@ namespace JalvaRel.Management
         /// Same as ExecuteNonQuery, except that a command timeout in seconds is set before the
         /// command runs.
         /// </summary>
-        public static void ExecuteNonQueryTimeuot(this string commandText, int timeout, params SimpleParameter[] parameters)
+        public static void ExecuteNonQueryTimeout(this string commandText, int timeout, params SimpleParameter[] parameters)
         {
             using (var connection = new MySqlConnection(ConnectionManager.ConnectionString))
             {
