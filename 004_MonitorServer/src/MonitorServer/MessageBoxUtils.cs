@@ -101,7 +101,7 @@ namespace MonitorServer
         /// <summary>
         /// Opens the box with a null owner and the localized Message resource as the header.
         /// </summary>
-        public static async Task ShowMessageNoParrent(this Control window, string message,
+        public static async Task ShowMessageNoParent(this Control window, string message,
             CustomMessageBoxWindowType icon)
         {
             try { await ShowMessage(null, message, Resources.Message, icon); } catch { }

@@ -40,9 +40,9 @@ namespace MonitorServer.Styles.PropertyGrid
             // tried last.
             DefaultEditors = new List<IPropertyGridBasicEditor>
             {
-                new PropertyGridCheckBoxEdotor(),
-                new PropertyGridCollectionEdotor(),
-                new PropertyGridEnumEdotor(),
+                new PropertyGridCheckBoxEditor(),
+                new PropertyGridCollectionEditor(),
+                new PropertyGridEnumEditor(),
                 new PropertyGridBasicTextEditor()
             };
         }

@@ -7,7 +7,7 @@ namespace MonitorServer.Styles.PropertyGrid
     /// <summary>
     /// Default editor for enum values: a combo box of the enum's values.
     /// </summary>
-    public class PropertyGridEnumEdotor : IPropertyGridBasicEditor
+    public class PropertyGridEnumEditor : IPropertyGridBasicEditor
     {
         public bool CreateControl(PropertyGridBasicItem item, out object control)
         {

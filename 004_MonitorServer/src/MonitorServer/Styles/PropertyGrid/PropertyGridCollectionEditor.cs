@@ -9,7 +9,7 @@ namespace MonitorServer.Styles.PropertyGrid
     /// Default editor for collections other than strings: a drop-down list of the elements. The
     /// collection itself is not replaced.
     /// </summary>
-    public class PropertyGridCollectionEdotor : IPropertyGridBasicEditor
+    public class PropertyGridCollectionEditor : IPropertyGridBasicEditor
     {
         public bool CreateControl(PropertyGridBasicItem item, out object control)
         {

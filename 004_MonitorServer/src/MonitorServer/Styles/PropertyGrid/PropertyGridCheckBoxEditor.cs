@@ -6,7 +6,7 @@ namespace MonitorServer.Styles.PropertyGrid
     /// <summary>
     /// Default editor for bool values: a check box written through the item's Value.
     /// </summary>
-    public class PropertyGridCheckBoxEdotor : IPropertyGridBasicEditor
+    public class PropertyGridCheckBoxEditor : IPropertyGridBasicEditor
     {
         public bool CreateControl(PropertyGridBasicItem item, out object control)
         {
