@@ -1,9 +1,9 @@
 #pragma warning disable 105, 108, 114, 472, 618, 659, 660, 1591
 namespace CompiledAvaloniaXaml {
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-    internal partial class t
+    internal partial class AvaloniaResources
     {
-        public class ag : global::Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider
+        public class HeaderedContentControlStylesNamespaceInfo : global::Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider
         {
             /// <summary>
             /// Typed read-only, but it holds the Dictionary built in the constructor and is filled
@@ -27,15 +27,15 @@ namespace CompiledAvaloniaXaml {
             }
             /// <summary>
             /// The static constructor runs once, before the first read of Singleton, so Build never
-            /// sees a half-filled map when it reads ag.Singleton.
+            /// sees a half-filled map when it reads HeaderedContentControlStylesNamespaceInfo.Singleton.
             /// </summary>
-            static ag() => ag.Singleton = (new ag());
+            static HeaderedContentControlStylesNamespaceInfo() => HeaderedContentControlStylesNamespaceInfo.Singleton = (new HeaderedContentControlStylesNamespaceInfo());
             /// <summary>
             /// Maps each XML namespace prefix to the CLR namespaces and assemblies searched for
             /// type names under that prefix. The default prefix maps to the Avalonia namespaces,
             /// and "x" maps to none.
             /// </summary>
-            public ag()
+            public HeaderedContentControlStylesNamespaceInfo()
             {
                 var services = new global::System.Collections.Generic.Dictionary<string, global::System.Collections.Generic.IReadOnlyList<global::Avalonia.Markup.Xaml.XamlIl.Runtime.AvaloniaXamlIlXmlNamespaceInfo>>();
                 // The field is assigned before the dictionary is filled. Both refer to the same
@@ -233,10 +233,10 @@ namespace CompiledAvaloniaXaml {
         {
             public static object Build(global::System.IServiceProvider serviceProvider)
             {
-                // The context carries ag.Singleton for prefix lookups, and the avares URI of this
+                // The context carries HeaderedContentControlStylesNamespaceInfo.Singleton for prefix lookups, and the avares URI of this
                 // theme file as the base for relative resource paths.
                 var ctx = new global::XamlIlContext.Context<global::Avalonia.Styling.Styles>(serviceProvider, new object [] {
-ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles.xaml");
+HeaderedContentControlStylesNamespaceInfo.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles.xaml");
                 {
                     {
                         // serviceProvider may be null, and so may the returned service. In either
@@ -400,7 +400,7 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
         }
 
         /// <summary>
-        /// Builds a prefix map with the same entries as ag, held in its own instance and its own
+        /// Builds a prefix map with the same entries as HeaderedContentControlStylesNamespaceInfo, held in its own instance and its own
         /// Singleton. Editing one map does not change the other.
         /// </summary>
         public class ah : global::Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider
@@ -415,7 +415,7 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
                 }
             }
             /// <summary>
-            /// As in ag, the static constructor fills Singleton once, before the first read of it.
+            /// As in HeaderedContentControlStylesNamespaceInfo, the static constructor fills Singleton once, before the first read of it.
             /// </summary>
             static ah() => ah.Singleton = (new ah());
             public ah()

@@ -113,32 +113,32 @@ internal static class XamlIlContext
 /// </summary>
 internal static class XamlIlHelpers
 {
-    public static object ee() => null;
-    public static object ek() => null;
+    public static object SetterValueProperty() => null;
+    public static object ReflectionBindingConverterProperty() => null;
     public static object ProvideTargetWorkaround0() => null;
 }
 
 namespace CompiledAvaloniaXaml
 {
-    internal partial class t
+    internal partial class AvaloniaResources
     {
         /// <summary>
         /// Namespace info of CustomBasic.xaml, CustomBasicZh.xaml and FluentCompact.xaml: the same
         /// prefixes as FluentOverride's.
         /// </summary>
-        public class v : aa
+        public class CustomBasicNamespaceInfo : FluentOverrideNamespaceInfo
         {
-            public new static Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider Singleton = new v();
+            public new static Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider Singleton = new CustomBasicNamespaceInfo();
         }
 
-        public class w : aa
+        public class CustomBasicZhNamespaceInfo : FluentOverrideNamespaceInfo
         {
-            public new static Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider Singleton = new w();
+            public new static Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider Singleton = new CustomBasicZhNamespaceInfo();
         }
 
-        public class z : aa
+        public class FluentCompactNamespaceInfo : FluentOverrideNamespaceInfo
         {
-            public new static Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider Singleton = new z();
+            public new static Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider Singleton = new FluentCompactNamespaceInfo();
         }
     }
 }

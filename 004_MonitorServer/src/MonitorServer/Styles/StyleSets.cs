@@ -8,16 +8,16 @@ namespace MonitorServer.Styles
     /// </summary>
     public static class StyleSets
     {
-        public static Avalonia.Styling.Styles CustomBasic() => t._14_CustomBasic_Build(null);
+        public static Avalonia.Styling.Styles CustomBasic() => AvaloniaResources.BuildCustomBasic(null);
 
-        public static Avalonia.Styling.Styles CustomBasicZh() => t._12_CustomBasicZh_Build(null);
+        public static Avalonia.Styling.Styles CustomBasicZh() => AvaloniaResources.BuildCustomBasicZh(null);
 
-        public static Avalonia.Styling.Styles FluentCompact() => t._19_FluentCompact_Build(null);
+        public static Avalonia.Styling.Styles FluentCompact() => AvaloniaResources.BuildFluentCompact(null);
 
         public static Avalonia.Styling.Styles FluentOverride()
         {
             var styles = new Avalonia.Styling.Styles();
-            t.er(null, styles);
+            AvaloniaResources.PopulateFluentOverride(null, styles);
             return styles;
         }
     }

@@ -1,14 +1,14 @@
 namespace CompiledAvaloniaXaml
 {
-    internal partial class t
+    internal partial class AvaloniaResources
     {
-        public partial class aa : Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider
+        public partial class FluentOverrideNamespaceInfo : Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider
         {
             /// <summary>
             /// Avalonia.Controls is listed under three assemblies, so each entry pairs one
             /// namespace with one assembly rather than keying by namespace alone.
             /// </summary>
-            public aa()
+            public FluentOverrideNamespaceInfo()
             {
                 System.Collections.Generic.Dictionary<string,System.Collections.Generic.IReadOnlyList<Avalonia.Markup.Xaml.XamlIl.Runtime.AvaloniaXamlIlXmlNamespaceInfo>> dictionary = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.IReadOnlyList<Avalonia.Markup.Xaml.XamlIl.Runtime.AvaloniaXamlIlXmlNamespaceInfo>>();
                 // The field holds the same dictionary object, so the entries added below are still
@@ -58,19 +58,19 @@ namespace CompiledAvaloniaXaml
                 dictionary.Add("x", list);
             }
             /// <summary>
-            /// The instance is created once, before aa is first used, and every Build call below
+            /// The instance is created once, before FluentOverrideNamespaceInfo is first used, and every Build call below
             /// passes that same Singleton into its context.
             /// </summary>
-            static aa()
+            static FluentOverrideNamespaceInfo()
             {
-                t.aa.Singleton = new t.aa();
+                FluentOverrideNamespaceInfo.Singleton = new FluentOverrideNamespaceInfo();
             }
         }
         private class XamlClosure_1
         {
             public static object Build(System.IServiceProvider serviceProvider)
             {
-                XamlIlContext.Context<Avalonia.Styling.Styles> context = new XamlIlContext.Context<Avalonia.Styling.Styles>(serviceProvider, new object[]{t.aa.Singleton}, "avares://MonitorServer.Styles/FluentOverride.xaml");
+                XamlIlContext.Context<Avalonia.Styling.Styles> context = new XamlIlContext.Context<Avalonia.Styling.Styles>(serviceProvider, new object[]{FluentOverrideNamespaceInfo.Singleton}, "avares://MonitorServer.Styles/FluentOverride.xaml");
                 // serviceProvider may be null, or may supply no IRootObjectProvider; in either
                 // case RootObject is left unset.
                 if (serviceProvider != null) {

@@ -20,13 +20,13 @@ using Avalonia.Styling;
 
 namespace CompiledAvaloniaXaml
 {
-    internal partial class t
+    internal partial class AvaloniaResources
     {
-        public static void er(IServiceProvider serviceProvider, Styles styles)
+        public static void PopulateFluentOverride(IServiceProvider serviceProvider, Styles styles)
         {
             // The context roots resource lookups at this Styles object. Every PushParent below
             // must be matched by a PopParent so the parent chain stays correct.
-            var context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { t.aa.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
+            var context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
             context.RootObject = styles;
             context.IntermediateRoot = styles;
             context.PushParent(styles);
@@ -107,7 +107,7 @@ namespace CompiledAvaloniaXaml
                 var extension = new DynamicResourceExtension(key);
                 // Clearing the target property after ProvideValue keeps it from affecting later
                 // lookups.
-                context.ProvideTargetProperty = XamlIlHelpers.ee();
+                context.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();
                 var value = extension.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 return value;
@@ -124,13 +124,13 @@ namespace CompiledAvaloniaXaml
                     // The converter is looked up once, as a static resource, while these styles
                     // load.
                     var converter = new StaticResourceExtension(converterKey);
-                    context.ProvideTargetProperty = XamlIlHelpers.ek();
+                    context.ProvideTargetProperty = XamlIlHelpers.ReflectionBindingConverterProperty();
                     var resolved = converter.ProvideValue(context);
                     context.ProvideTargetProperty = null;
                     binding.Converter = (IValueConverter)resolved;
                     context.PopParent();
                 }
-                context.ProvideTargetProperty = XamlIlHelpers.ee();
+                context.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();
                 var value = binding.ProvideValue(context);
                 context.ProvideTargetProperty = null;
                 return value;
@@ -230,7 +230,7 @@ namespace CompiledAvaloniaXaml
             AddParentStyle(Selectors.OfType(null, typeof(HeaderedContentControl)), style =>
             {
                 SetWithParent(style, TemplatedControl.BackgroundProperty, () => Brush("White"));
-                SetWithParent(style, TemplatedControl.TemplateProperty, () => CreateTemplate(t.XamlClosure_1.Build));
+                SetWithParent(style, TemplatedControl.TemplateProperty, () => CreateTemplate(XamlClosure_1.Build));
             });
 
             AddStyle(Selectors.OfType(null, typeof(CheckBox)), style =>
@@ -323,13 +323,13 @@ namespace CompiledAvaloniaXaml
             // Expander.
             AddParentStyle(ExpanderSelector(), style =>
             {
-                SetWithParent(style, TemplatedControl.TemplateProperty, () => CreateTemplate(t.XamlClosure_2.Build));
+                SetWithParent(style, TemplatedControl.TemplateProperty, () => CreateTemplate(XamlClosure_2.Build));
             });
 
             AddParentStyle(HeaderOf(ExpanderSelector()), style =>
             {
                 Set(style, ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Left);
-                SetWithParent(style, TemplatedControl.TemplateProperty, () => CreateTemplate(t.XamlClosure_3.Build));
+                SetWithParent(style, TemplatedControl.TemplateProperty, () => CreateTemplate(XamlClosure_3.Build));
             });
 
             // Null clears the render transform while the header is pressed, so the header neither
@@ -509,7 +509,7 @@ namespace CompiledAvaloniaXaml
                 // This template is not pushed as a parent, unlike CreateTemplate, but its content
                 // is still built lazily from the shared context.
                 var template = new ControlTemplate();
-                template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(t.XamlClosure_4.Build, context);
+                template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(XamlClosure_4.Build, context);
                 Set(style, TemplatedControl.TemplateProperty, template);
             });
 
@@ -538,7 +538,7 @@ namespace CompiledAvaloniaXaml
                 Set(style, Visual.OpacityProperty, 0.8);
                 SetWithParent(style, TemplatedControl.ForegroundProperty, () => Brush("Blue"));
                 var template = new ControlTemplate();
-                template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(t.XamlClosure_5.Build, context);
+                template.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV2<Control>(XamlClosure_5.Build, context);
                 Set(style, TemplatedControl.TemplateProperty, template);
             });
 

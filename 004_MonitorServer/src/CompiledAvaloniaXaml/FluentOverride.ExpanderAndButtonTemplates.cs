@@ -18,7 +18,7 @@ using Avalonia.Styling;
 
 namespace CompiledAvaloniaXaml
 {
-    internal partial class t
+    internal partial class AvaloniaResources
     {
         private class XamlClosure_2
         {
@@ -27,7 +27,7 @@ namespace CompiledAvaloniaXaml
                 // Each builder starts its own context tied to the same resource URI. The root
                 // object is copied only when the service provider is present and offers one;
                 // otherwise RootObject stays unset.
-                var c = new XamlIlContext.Context<Styles>(d, new object[] { aa.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
+                var c = new XamlIlContext.Context<Styles>(d, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
                 object i;
                 if (d != null)
                 {
@@ -176,7 +176,7 @@ namespace CompiledAvaloniaXaml
         {
             public static object Build(IServiceProvider d)
             {
-                var c = new XamlIlContext.Context<Styles>(d, new object[] { aa.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
+                var c = new XamlIlContext.Context<Styles>(d, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
                 object i;
                 if (d != null)
                 {
@@ -282,7 +282,7 @@ namespace CompiledAvaloniaXaml
         {
             public static object Build(IServiceProvider d)
             {
-                var c = new XamlIlContext.Context<Styles>(d, new object[] { aa.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
+                var c = new XamlIlContext.Context<Styles>(d, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
                 object i;
                 if (d != null)
                 {
@@ -317,7 +317,7 @@ namespace CompiledAvaloniaXaml
         {
             public static object Build(IServiceProvider d)
             {
-                var c = new XamlIlContext.Context<Styles>(d, new object[] { aa.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
+                var c = new XamlIlContext.Context<Styles>(d, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
                 object i;
                 if (d != null)
                 {
@@ -343,7 +343,7 @@ namespace CompiledAvaloniaXaml
             }
         }
 
-        public partial class aa : IAvaloniaXamlIlXmlNamespaceInfoProvider
+        public partial class FluentOverrideNamespaceInfo : IAvaloniaXamlIlXmlNamespaceInfoProvider
         {
             internal IReadOnlyDictionary<string, IReadOnlyList<AvaloniaXamlIlXmlNamespaceInfo>> _services;
             public static IAvaloniaXamlIlXmlNamespaceInfoProvider Singleton;

@@ -1,16 +1,16 @@
 namespace CompiledAvaloniaXaml {
-    internal partial class t {
+    internal partial class AvaloniaResources {
         /// <summary>
         /// Fills an existing Styles collection with the six theme includes. The order they are
         /// added sets precedence: when two includes set the same property for the same selector,
         /// the later one wins, so the tab item styles override the window styles, and so on back to
         /// the headered content styles.
         /// </summary>
-        public static void _14_CustomBasic_Populate(global::System.IServiceProvider sp, global::Avalonia.Styling.Styles _5) {
+        public static void PopulateCustomBasic(global::System.IServiceProvider sp, global::Avalonia.Styling.Styles _5) {
             // The avares URI names this document for resolving resources and for load errors. It
             // must match the resource path the styles are embedded under.
             var __context = new XamlIlContext.Context<global::Avalonia.Styling.Styles>(sp, new object[] {
-            t.v.Singleton
+            CustomBasicNamespaceInfo.Singleton
             }, @"avares://MonitorServer.Styles/CustomBasic.xaml");
             __context.RootObject = _5;
             __context.IntermediateRoot = _5;
@@ -106,9 +106,9 @@ namespace CompiledAvaloniaXaml {
         /// Returns a new, fully populated collection. Populate can also be called on an existing
         /// instance.
         /// </summary>
-        public static global::Avalonia.Styling.Styles _14_CustomBasic_Build(global::System.IServiceProvider sp) {
+        public static global::Avalonia.Styling.Styles BuildCustomBasic(global::System.IServiceProvider sp) {
             var obj = new global::Avalonia.Styling.Styles();
-            _14_CustomBasic_Populate(sp, obj);
+            PopulateCustomBasic(sp, obj);
             return obj;
         }
         
@@ -116,9 +116,9 @@ namespace CompiledAvaloniaXaml {
         /// Builds the same six includes in the same order as the basic set. Only the window styles
         /// differ, so both lists must change together to keep the two variants in step.
         /// </summary>
-        public static void _12_CustomBasicZh_Populate(global::System.IServiceProvider sp, global::Avalonia.Styling.Styles _5) {
+        public static void PopulateCustomBasicZh(global::System.IServiceProvider sp, global::Avalonia.Styling.Styles _5) {
             var __context = new XamlIlContext.Context<global::Avalonia.Styling.Styles>(sp, new object[] {
-            t.w.Singleton
+            CustomBasicZhNamespaceInfo.Singleton
             }, @"avares://MonitorServer.Styles/CustomBasicZh.xaml");
             __context.RootObject = _5;
             __context.IntermediateRoot = _5;
@@ -200,9 +200,9 @@ namespace CompiledAvaloniaXaml {
             __context.AvaloniaNameScope.Complete();
         }
         
-        public static global::Avalonia.Styling.Styles _12_CustomBasicZh_Build(global::System.IServiceProvider sp) {
+        public static global::Avalonia.Styling.Styles BuildCustomBasicZh(global::System.IServiceProvider sp) {
             var obj = new global::Avalonia.Styling.Styles();
-            _12_CustomBasicZh_Populate(sp, obj);
+            PopulateCustomBasicZh(sp, obj);
             return obj;
         }
         
@@ -210,9 +210,9 @@ namespace CompiledAvaloniaXaml {
         /// The compact set has two parts. One style fixes the TextBlock font size, and one style
         /// carries resources that replace theme values of the same key.
         /// </summary>
-        public static void _19_FluentCompact_Populate(global::System.IServiceProvider sp, global::Avalonia.Styling.Styles _5) {
+        public static void PopulateFluentCompact(global::System.IServiceProvider sp, global::Avalonia.Styling.Styles _5) {
             var __context = new XamlIlContext.Context<global::Avalonia.Styling.Styles>(sp, new object[] {
-            t.z.Singleton
+            FluentCompactNamespaceInfo.Singleton
             }, @"avares://MonitorServer.Styles/FluentCompact.xaml");
             __context.RootObject = _5;
             __context.IntermediateRoot = _5;
@@ -303,9 +303,9 @@ namespace CompiledAvaloniaXaml {
         /// Returns a new compact set each call. Callers that need one shared instance must keep the
         /// result themselves.
         /// </summary>
-        public static global::Avalonia.Styling.Styles _19_FluentCompact_Build(global::System.IServiceProvider sp) {
+        public static global::Avalonia.Styling.Styles BuildFluentCompact(global::System.IServiceProvider sp) {
             var obj = new global::Avalonia.Styling.Styles();
-            _19_FluentCompact_Populate(sp, obj);
+            PopulateFluentCompact(sp, obj);
             return obj;
         }
     }
