@@ -6,25 +6,20 @@ namespace CompiledAvaloniaXaml {
         /// the later one wins, so the tab item styles override the window styles, and so on back to
         /// the headered content styles.
         /// </summary>
-        public static void PopulateCustomBasic(global::System.IServiceProvider sp, global::Avalonia.Styling.Styles _5) {
+        public static void PopulateCustomBasic(global::System.IServiceProvider sp, global::Avalonia.Styling.Styles styles) {
             // The avares URI names this document for resolving resources and for load errors. It
             // must match the resource path the styles are embedded under.
             var __context = new XamlIlContext.Context<global::Avalonia.Styling.Styles>(sp, new object[] {
             CustomBasicNamespaceInfo.Singleton
             }, @"avares://MonitorServer.Styles/CustomBasic.xaml");
-            __context.RootObject = _5;
-            __context.IntermediateRoot = _5;
-            var _6 = _5;
+            __context.RootObject = styles;
+            __context.IntermediateRoot = styles;
             {
-                var _11 = _6;
                 // Every PushParent has a matching PopParent. An unbalanced pair would leave the
                 // wrong object as the current parent for the steps that follow.
-                __context.PushParent(_11);
+                __context.PushParent(styles);
                 {
-                    // These locals all refer to the same Styles instance passed in, so every Add
-                    // below appends to the caller's collection.
-                    var _19 = _11;
-                    var _16 = _11;
+                    // Every Add below appends to the caller's collection, the Styles passed in.
                     var _18 = new global::Avalonia.Markup.Xaml.Styling.StyleInclude(__context);
                     var _22 = _18;
                     // The include is made the current parent before its Source is converted, so
@@ -37,8 +32,7 @@ namespace CompiledAvaloniaXaml {
                     __context.PopParent();
                     // The include is appended only after its Source is set, so it never sits in
                     // the collection without a source.
-                    _16.Add(_18);
-                    var _24 = _19;
+                    styles.Add(_18);
                     var _25 = new global::Avalonia.Markup.Xaml.Styling.StyleInclude(__context);
                     _22 = _25;
                     __context.PushParent(_22);
@@ -47,8 +41,7 @@ namespace CompiledAvaloniaXaml {
                     }
                     ;
                     __context.PopParent();
-                    _24.Add(_25);
-                    var _26 = _19;
+                    styles.Add(_25);
                     var _27 = new global::Avalonia.Markup.Xaml.Styling.StyleInclude(__context);
                     _22 = _27;
                     __context.PushParent(_22);
@@ -57,8 +50,7 @@ namespace CompiledAvaloniaXaml {
                     }
                     ;
                     __context.PopParent();
-                    _26.Add(_27);
-                    var _28 = _19;
+                    styles.Add(_27);
                     var _29 = new global::Avalonia.Markup.Xaml.Styling.StyleInclude(__context);
                     _22 = _29;
                     __context.PushParent(_22);
@@ -67,8 +59,7 @@ namespace CompiledAvaloniaXaml {
                     }
                     ;
                     __context.PopParent();
-                    _28.Add(_29);
-                    var _30 = _19;
+                    styles.Add(_29);
                     var _31 = new global::Avalonia.Markup.Xaml.Styling.StyleInclude(__context);
                     _22 = _31;
                     __context.PushParent(_22);
@@ -77,7 +68,7 @@ namespace CompiledAvaloniaXaml {
                     }
                     ;
                     __context.PopParent();
-                    _30.Add(_31);
+                    styles.Add(_31);
                     var _32 = new global::Avalonia.Markup.Xaml.Styling.StyleInclude(__context);
                     _22 = _32;
                     __context.PushParent(_22);
@@ -86,15 +77,15 @@ namespace CompiledAvaloniaXaml {
                     }
                     ;
                     __context.PopParent();
-                    _19.Add(_32);
+                    styles.Add(_32);
                 }
                 __context.PopParent();
             }
             ;
             // This runs only when the root is a StyledElement, so a plain Styles root gets no name
             // scope attached.
-            if ((object)_6 is global::Avalonia.StyledElement) {
-                global::Avalonia.Controls.NameScope.SetNameScope((global::Avalonia.StyledElement)(object)_6, __context.AvaloniaNameScope);
+            if ((object)styles is global::Avalonia.StyledElement) {
+                global::Avalonia.Controls.NameScope.SetNameScope((global::Avalonia.StyledElement)(object)styles, __context.AvaloniaNameScope);
             }
             
             // Completing the name scope ends registration, so later lookups see a fixed set of
@@ -116,19 +107,15 @@ namespace CompiledAvaloniaXaml {
         /// Builds the same six includes in the same order as the basic set. Only the window styles
         /// differ, so both lists must change together to keep the two variants in step.
         /// </summary>
-        public static void PopulateCustomBasicZh(global::System.IServiceProvider sp, global::Avalonia.Styling.Styles _5) {
+        public static void PopulateCustomBasicZh(global::System.IServiceProvider sp, global::Avalonia.Styling.Styles styles) {
             var __context = new XamlIlContext.Context<global::Avalonia.Styling.Styles>(sp, new object[] {
             CustomBasicZhNamespaceInfo.Singleton
             }, @"avares://MonitorServer.Styles/CustomBasicZh.xaml");
-            __context.RootObject = _5;
-            __context.IntermediateRoot = _5;
-            var _6 = _5;
+            __context.RootObject = styles;
+            __context.IntermediateRoot = styles;
             {
-                var _11 = _6;
-                __context.PushParent(_11);
+                __context.PushParent(styles);
                 {
-                    var _19 = _11;
-                    var _16 = _11;
                     var _18 = new global::Avalonia.Markup.Xaml.Styling.StyleInclude(__context);
                     var _22 = _18;
                     __context.PushParent(_22);
@@ -137,8 +124,7 @@ namespace CompiledAvaloniaXaml {
                     }
                     ;
                     __context.PopParent();
-                    _16.Add(_18);
-                    var _24 = _19;
+                    styles.Add(_18);
                     var _25 = new global::Avalonia.Markup.Xaml.Styling.StyleInclude(__context);
                     _22 = _25;
                     __context.PushParent(_22);
@@ -147,8 +133,7 @@ namespace CompiledAvaloniaXaml {
                     }
                     ;
                     __context.PopParent();
-                    _24.Add(_25);
-                    var _26 = _19;
+                    styles.Add(_25);
                     var _27 = new global::Avalonia.Markup.Xaml.Styling.StyleInclude(__context);
                     _22 = _27;
                     __context.PushParent(_22);
@@ -157,8 +142,7 @@ namespace CompiledAvaloniaXaml {
                     }
                     ;
                     __context.PopParent();
-                    _26.Add(_27);
-                    var _28 = _19;
+                    styles.Add(_27);
                     var _29 = new global::Avalonia.Markup.Xaml.Styling.StyleInclude(__context);
                     _22 = _29;
                     __context.PushParent(_22);
@@ -167,8 +151,7 @@ namespace CompiledAvaloniaXaml {
                     }
                     ;
                     __context.PopParent();
-                    _28.Add(_29);
-                    var _30 = _19;
+                    styles.Add(_29);
                     var _31 = new global::Avalonia.Markup.Xaml.Styling.StyleInclude(__context);
                     _22 = _31;
                     __context.PushParent(_22);
@@ -179,7 +162,7 @@ namespace CompiledAvaloniaXaml {
                     }
                     ;
                     __context.PopParent();
-                    _30.Add(_31);
+                    styles.Add(_31);
                     var _32 = new global::Avalonia.Markup.Xaml.Styling.StyleInclude(__context);
                     _22 = _32;
                     __context.PushParent(_22);
@@ -188,13 +171,13 @@ namespace CompiledAvaloniaXaml {
                     }
                     ;
                     __context.PopParent();
-                    _19.Add(_32);
+                    styles.Add(_32);
                 }
                 __context.PopParent();
             }
             ;
-            if ((object)_6 is global::Avalonia.StyledElement) {
-                global::Avalonia.Controls.NameScope.SetNameScope((global::Avalonia.StyledElement)(object)_6, __context.AvaloniaNameScope);
+            if ((object)styles is global::Avalonia.StyledElement) {
+                global::Avalonia.Controls.NameScope.SetNameScope((global::Avalonia.StyledElement)(object)styles, __context.AvaloniaNameScope);
             }
             
             __context.AvaloniaNameScope.Complete();
@@ -210,90 +193,70 @@ namespace CompiledAvaloniaXaml {
         /// The compact set has two parts. One style fixes the TextBlock font size, and one style
         /// carries resources that replace theme values of the same key.
         /// </summary>
-        public static void PopulateFluentCompact(global::System.IServiceProvider sp, global::Avalonia.Styling.Styles _5) {
+        public static void PopulateFluentCompact(global::System.IServiceProvider sp, global::Avalonia.Styling.Styles styles) {
             var __context = new XamlIlContext.Context<global::Avalonia.Styling.Styles>(sp, new object[] {
             FluentCompactNamespaceInfo.Singleton
             }, @"avares://MonitorServer.Styles/FluentCompact.xaml");
-            __context.RootObject = _5;
-            __context.IntermediateRoot = _5;
-            var _6 = _5;
+            __context.RootObject = styles;
+            __context.IntermediateRoot = styles;
             {
-                var _11 = _6;
-                var _15 = _6;
-                var _7 = _6;
-                var _9 = new global::Avalonia.Styling.Style();
+                var textBlockStyle = new global::Avalonia.Styling.Style();
                 {
                     // OfType with no preceding selector matches controls whose exact type is
                     // TextBlock. Subclasses are not matched.
-                    _9.Selector = global::Avalonia.Styling.Selectors.OfType((global::Avalonia.Styling.Selector)null , typeof(global::Avalonia.Controls.TextBlock));
-                    var _18 = _9;
-                    var _12 = _9;
-                    var _0_12 = new global::Avalonia.Styling.Setter();
+                    textBlockStyle.Selector = global::Avalonia.Styling.Selectors.OfType(null, typeof(global::Avalonia.Controls.TextBlock));
+                    var fontSizeSetter = new global::Avalonia.Styling.Setter();
                     {
-                        _0_12.Property = global::Avalonia.Controls.TextBlock.FontSizeProperty;
+                        fontSizeSetter.Property = global::Avalonia.Controls.TextBlock.FontSizeProperty;
                         // The value must be a double, because FontSize is a double property. An
                         // integer literal would not match its type.
-                        _0_12.Value = 13d;
+                        fontSizeSetter.Value = 13d;
                     }
-                    _12.Setters.Add(_0_12);
+                    textBlockStyle.Setters.Add(fontSizeSetter);
                 }
-                _15.Add(_9);
+                styles.Add(textBlockStyle);
                 // This style has no selector. It serves only as a holder for the resources added
                 // below.
-                var _19 = new global::Avalonia.Styling.Style();
+                var resourceStyle = new global::Avalonia.Styling.Style();
                 {
-                    var _24 = _19;
-                    var _25 = _19;
                     // The resource dictionary rejects a duplicate key on Add, so each key may
                     // appear only once in this style.
-                    _25.Resources.Add("ControlContentThemeFontSize"
-                    , (object) 13d);
-                    var _26 = _19;
-                    _26.Resources.Add("ContentControlFontSize"
-                    , (object) 13d);
-                    var _27 = _19;
-                    _27.Resources.Add("TextControlThemeMinHeight"
-                    , (object) 24d);
-                    var _28 = _19;
+                    resourceStyle.Resources.Add("ControlContentThemeFontSize"
+                    , 13d);
+                    resourceStyle.Resources.Add("ContentControlFontSize"
+                    , 13d);
+                    resourceStyle.Resources.Add("TextControlThemeMinHeight"
+                    , 24d);
                     // Thickness arguments go left, top, right, bottom. Here the text gets 2 on the
                     // left, 2 on top, 6 on the right and 1 at the bottom.
-                    _28.Resources.Add("TextControlThemePadding"
+                    resourceStyle.Resources.Add("TextControlThemePadding"
                     , new global::Avalonia.Thickness(2, 2, 6, 1));
-                    var _29 = _19;
-                    _29.Resources.Add("ListViewItemMinHeight"
-                    , (object) 32d);
-                    var _30 = _19;
-                    _30.Resources.Add("TreeViewItemMinHeight"
-                    , (object) 24d);
-                    var _31 = _19;
-                    _31.Resources.Add("TimePickerHostPadding"
+                    resourceStyle.Resources.Add("ListViewItemMinHeight"
+                    , 32d);
+                    resourceStyle.Resources.Add("TreeViewItemMinHeight"
+                    , 24d);
+                    resourceStyle.Resources.Add("TimePickerHostPadding"
                     , new global::Avalonia.Thickness(0, 1, 0, 2));
-                    var _32 = _19;
-                    _32.Resources.Add("DatePickerHostPadding"
+                    resourceStyle.Resources.Add("DatePickerHostPadding"
                     , new global::Avalonia.Thickness(0, 1, 0, 2));
-                    var _33 = _19;
-                    _33.Resources.Add("DatePickerHostMonthPadding"
+                    resourceStyle.Resources.Add("DatePickerHostMonthPadding"
                     , new global::Avalonia.Thickness(9, 0, 0, 1));
-                    var _34 = _19;
-                    _34.Resources.Add("ComboBoxEditableTextPadding"
+                    resourceStyle.Resources.Add("ComboBoxEditableTextPadding"
                     , new global::Avalonia.Thickness(10, 0, 30, 0));
-                    var _35 = _19;
-                    _35.Resources.Add("ComboBoxMinHeight"
-                    , (object) 24d);
-                    var _36 = _19;
-                    _36.Resources.Add("ComboBoxPadding"
+                    resourceStyle.Resources.Add("ComboBoxMinHeight"
+                    , 24d);
+                    resourceStyle.Resources.Add("ComboBoxPadding"
                     , new global::Avalonia.Thickness(12, 1, 0, 3));
-                    var _37 = _19;
-                    _37.Resources.Add("NavigationViewItemOnLeftMinHeight"
-                    , (object) 32d);
+                    resourceStyle.Resources.Add("NavigationViewItemOnLeftMinHeight"
+                    , 32d);
                 }
                 // The resource style is added after the TextBlock style. Both end up in the same
                 // collection, which is the one the caller passed in.
-                _11.Add(_19);
+                styles.Add(resourceStyle);
             }
             ;
-            if ((object)_6 is global::Avalonia.StyledElement) {
-                global::Avalonia.Controls.NameScope.SetNameScope((global::Avalonia.StyledElement)(object)_6, __context.AvaloniaNameScope);
+            if ((object)styles is global::Avalonia.StyledElement) {
+                global::Avalonia.Controls.NameScope.SetNameScope((global::Avalonia.StyledElement)(object)styles, __context.AvaloniaNameScope);
             }
             
             __context.AvaloniaNameScope.Complete();
