@@ -213,8 +213,8 @@ namespace CompiledAvaloniaXaml
                 AvaloniaObjectExtensions.Bind(presenter, Layoutable.MarginProperty, binding, null);
                 presenter.HorizontalContentAlignment = HorizontalAlignment.Center;
                 presenter.VerticalContentAlignment = VerticalAlignment.Center;
-                presenter.Background = (IBrush)new BrushConverter().ConvertFrom((ITypeDescriptorContext)c, CultureInfo.InvariantCulture, "Transparent");
-                presenter.BorderBrush = (IBrush)new BrushConverter().ConvertFrom((ITypeDescriptorContext)c, CultureInfo.InvariantCulture, "Transparent");
+                presenter.Background = (IBrush)new BrushConverter().ConvertFrom(c, CultureInfo.InvariantCulture, "Transparent");
+                presenter.BorderBrush = (IBrush)new BrushConverter().ConvertFrom(c, CultureInfo.InvariantCulture, "Transparent");
                 presenter.BorderThickness = new Thickness(0, 0, 0, 0);
                 binding = new TemplateBinding(ContentControl.ContentProperty).ProvideValue();
                 AvaloniaObjectExtensions.Bind(presenter, ContentPresenter.ContentProperty, binding, null);

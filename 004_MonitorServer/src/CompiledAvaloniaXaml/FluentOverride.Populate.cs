@@ -94,12 +94,12 @@ namespace CompiledAvaloniaXaml
             {
                 // Parses a colour name or code with invariant culture, so parsing does not depend
                 // on the machine's locale.
-                return (IBrush)new BrushConverter().ConvertFrom((ITypeDescriptorContext)context, CultureInfo.InvariantCulture, text);
+                return (IBrush)new BrushConverter().ConvertFrom(context, CultureInfo.InvariantCulture, text);
             }
 
             ITransform Transform(string text)
             {
-                return (ITransform)new TransformConverter().ConvertFrom((ITypeDescriptorContext)context, CultureInfo.InvariantCulture, text);
+                return (ITransform)new TransformConverter().ConvertFrom(context, CultureInfo.InvariantCulture, text);
             }
 
             object DynamicResource(string key)
@@ -224,7 +224,7 @@ namespace CompiledAvaloniaXaml
                 SetWithParent(style, TemplatedControl.BackgroundProperty, () => Brush("WhiteSmoke"));
                 // Comma-separated font fallback list, tried in order and resolved against the
                 // context's base URI.
-                Set(style, TemplatedControl.FontFamilyProperty, new FontFamily(((IUriContext)context).BaseUri, "Microsoft YaHei,Simsun,苹方-简,宋体-简"));
+                Set(style, TemplatedControl.FontFamilyProperty, new FontFamily(context.BaseUri, "Microsoft YaHei,Simsun,苹方-简,宋体-简"));
             });
 
             AddParentStyle(Selectors.OfType(null, typeof(HeaderedContentControl)), style =>

@@ -268,7 +268,6 @@ HeaderedContentControlStylesNamespaceInfo.Singleton}, "avares://MonitorServer.St
                             // "Gray" is parsed with the invariant culture. Because of "as", a
                             // conversion result that isn't an IBrush leaves BorderBrush null.
                             obj.BorderBrush = (new global::Avalonia.Media.BrushConverter()).ConvertFrom(ctx, global::System.Globalization.CultureInfo.InvariantCulture, "Gray") as global::Avalonia.Media.IBrush;
-                            global::System.ComponentModel.ISupportInitialize obj2 = (global::System.ComponentModel.ISupportInitialize)(obj);
                             global::Avalonia.Controls.Border obj3 = (global::Avalonia.Controls.Border)(obj);
                             global::Avalonia.Controls.Border obj4 = (global::Avalonia.Controls.Border)(obj);
                             // The frame's Background follows the templated control's Background,
@@ -293,7 +292,6 @@ HeaderedContentControlStylesNamespaceInfo.Singleton}, "avares://MonitorServer.St
                             {
                                 var obj8 = (global::Avalonia.Controls.Grid)(obj6);
                                 ctx.PushParent(obj8);
-                                global::System.ComponentModel.ISupportInitialize obj9 = (global::System.ComponentModel.ISupportInitialize)(obj8);
                                 global::Avalonia.Controls.Grid obj10 = (global::Avalonia.Controls.Grid)(obj8);
                                 global::Avalonia.Controls.Grid obj11 = (global::Avalonia.Controls.Grid)(obj8);
                                 var obj12 = new global::Avalonia.Controls.RowDefinition
@@ -320,12 +318,10 @@ HeaderedContentControlStylesNamespaceInfo.Singleton}, "avares://MonitorServer.St
                                 {
                                     var obj16 = (global::Avalonia.Controls.ContentControl)(obj14);
                                     ctx.PushParent(obj16);
-                                    global::System.ComponentModel.ISupportInitialize obj17 = (global::System.ComponentModel.ISupportInitialize)(obj16);
-                                    global::Avalonia.Controls.ContentControl obj18 = (global::Avalonia.Controls.ContentControl)(obj16);
                                     global::Avalonia.Controls.ContentControl obj19 = (global::Avalonia.Controls.ContentControl)(obj16);
                                     // The header sits 3 + 2.5 = 5.5 px in from the outer edge of
                                     // the margin on each side.
-                                    obj19.Margin = new global::Avalonia.Thickness((double)2.5, (double)2.5, (double)2.5, (double)2.5);
+                                    obj19.Margin = new global::Avalonia.Thickness(2.5, 2.5, 2.5, 2.5);
                                     // Foreground is set as an attached TextBlock property on the
                                     // header control only. Text inside the header inherits
                                     // DarkBlue, while the content row keeps the inherited
@@ -355,14 +351,13 @@ HeaderedContentControlStylesNamespaceInfo.Singleton}, "avares://MonitorServer.St
                                 obj23.Children.Add(contentBorder);
                                 {
                                     var obj26 = (global::Avalonia.Controls.Border)(obj24);
-                                    global::System.ComponentModel.ISupportInitialize obj27 = (global::System.ComponentModel.ISupportInitialize)(obj26);
                                     global::Avalonia.Controls.Border obj28 = (global::Avalonia.Controls.Border)(obj26);
                                     // Row 1 places the content below the header.
                                     global::Avalonia.Controls.Grid.SetRow((global::Avalonia.Controls.Control)(obj26), 1);
                                     // Content sits 3 + 2 = 5 px in from the outer edge of the
                                     // margin on each side. For example, a panel 200 px wide leaves
                                     // 190 px for the content.
-                                    obj28.Padding = new global::Avalonia.Thickness((double)2, (double)2, (double)2, (double)2);
+                                    obj28.Padding = new global::Avalonia.Thickness(2, 2, 2, 2);
                                     global::Avalonia.Controls.Border obj29 = (global::Avalonia.Controls.Border)(obj26);
                                     var obj30 = new global::Avalonia.Controls.Presenters.ContentPresenter();
                                     global::System.ComponentModel.ISupportInitialize obj31 = (global::System.ComponentModel.ISupportInitialize)(obj30);
@@ -370,8 +365,6 @@ HeaderedContentControlStylesNamespaceInfo.Singleton}, "avares://MonitorServer.St
                                     obj29.Child = (global::Avalonia.Controls.Control)obj30;
                                     {
                                         var obj32 = (global::Avalonia.Controls.Presenters.ContentPresenter)(obj30);
-                                        global::System.ComponentModel.ISupportInitialize obj33 = (global::System.ComponentModel.ISupportInitialize)(obj32);
-                                        global::Avalonia.Controls.Presenters.ContentPresenter obj34 = (global::Avalonia.Controls.Presenters.ContentPresenter)(obj32);
                                         global::Avalonia.Controls.Presenters.ContentPresenter obj35 = (global::Avalonia.Controls.Presenters.ContentPresenter)(obj32);
                                         // HeaderedContentControl derives from ContentControl, so
                                         // ContentControl.ContentProperty reads the panel's own

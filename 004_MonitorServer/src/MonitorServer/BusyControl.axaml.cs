@@ -31,8 +31,8 @@ namespace MonitorServer
         {
             this.InitializeComponent();
 
-            this.Progress = (ProgressBar)this.Find<ProgressBar>("progressBar");
-            this.RootBorder = (Grid)this.Find<Grid>("rootBorder");
+            this.Progress = this.Find<ProgressBar>("progressBar");
+            this.RootBorder = this.Find<Grid>("rootBorder");
         }
 
         private static void IsBusyChanged(AvaloniaObject d, AvaloniaPropertyChangedEventArgs e)

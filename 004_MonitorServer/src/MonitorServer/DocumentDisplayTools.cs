@@ -19,16 +19,16 @@ namespace MonitorServer
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 {
                     // https://github.com/dotnet/corefx/issues/10361
-                    var childProcess = Process.Start(new ProcessStartInfo(url){UseShellExecute = true});
+                    Process.Start(new ProcessStartInfo(url){UseShellExecute = true});
                 }
                 else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                 {
                     // Relies on xdg-open being on the PATH.
-                    var childProcess = Process.Start("xdg-open", url);
+                    Process.Start("xdg-open", url);
                 }
                 else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
                 {
-                    var childProcess = Process.Start("open", url);
+                    Process.Start("open", url);
                 }
                 
 #pragma warning disable CS0618 // 类型或成员已过时
