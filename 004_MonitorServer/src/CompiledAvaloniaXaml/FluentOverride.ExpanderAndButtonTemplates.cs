@@ -86,7 +86,7 @@ namespace CompiledAvaloniaXaml
                 // The RelativeSource extension gets a placeholder target for this call only. The
                 // target is reset to null straight after, so the next extension is never handed a
                 // stale property.
-                c.ProvideTargetProperty = XamlIlHelpers.ProvideTargetWorkaround0();
+                c.ProvideTargetProperty = XamlIlHelpers.ReflectionBindingRelativeSourceProperty();
                 RelativeSource headerRelativeSource = headerSource.ProvideValue(c);
                 c.ProvideTargetProperty = null;
                 headerExpanded.RelativeSource = headerRelativeSource;
@@ -136,7 +136,7 @@ namespace CompiledAvaloniaXaml
                 contentExpanded.Path = "IsExpanded";
                 contentExpanded.Mode = BindingMode.TwoWay;
                 var contentSource = new RelativeSourceExtension(RelativeSourceMode.TemplatedParent);
-                c.ProvideTargetProperty = XamlIlHelpers.ProvideTargetWorkaround0();
+                c.ProvideTargetProperty = XamlIlHelpers.ReflectionBindingRelativeSourceProperty();
                 RelativeSource contentRelativeSource = contentSource.ProvideValue(c);
                 c.ProvideTargetProperty = null;
                 contentExpanded.RelativeSource = contentRelativeSource;

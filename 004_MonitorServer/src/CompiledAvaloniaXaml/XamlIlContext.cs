@@ -115,7 +115,7 @@ internal static class XamlIlHelpers
 {
     public static object SetterValueProperty() => null;
     public static object ReflectionBindingConverterProperty() => null;
-    public static object ProvideTargetWorkaround0() => null;
+    public static object ReflectionBindingRelativeSourceProperty() => null;
 }
 
 namespace CompiledAvaloniaXaml

@@ -44,7 +44,7 @@ namespace MonitorServer
         /// Shows only the exception's Message, titled with the window's title; a null window shows
         /// nothing.
         /// </summary>
-        public static async Task ShowError(this Window window, Exception message)
+        public static async Task ShowError(this Window window, Exception exception)
         {
             try
             {
@@ -53,7 +53,7 @@ namespace MonitorServer
                     return;
                 }
 
-                await ShowMessage(window, message.Message, window.Title , CustomMessageBoxWindowType.Error);
+                await ShowMessage(window, exception.Message, window.Title , CustomMessageBoxWindowType.Error);
             }
             catch
             {
@@ -67,7 +67,7 @@ namespace MonitorServer
         /// async void, so callers cannot await it or observe completion; meant for code that cannot
         /// await ShowError.
         /// </summary>
-        public static async void ShowErrorSync(this Window window, Exception message)
+        public static async void ShowErrorSync(this Window window, Exception exception)
         {
             try
             {
@@ -76,7 +76,7 @@ namespace MonitorServer
                     return;
                 }
 
-                await ShowMessage(window, message.Message, window.Title, CustomMessageBoxWindowType.Error);
+                await ShowMessage(window, exception.Message, window.Title, CustomMessageBoxWindowType.Error);
             }
             catch
             {
