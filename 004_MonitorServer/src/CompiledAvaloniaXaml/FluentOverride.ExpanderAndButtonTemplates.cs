@@ -22,16 +22,16 @@ namespace CompiledAvaloniaXaml
     {
         private class XamlClosure_2
         {
-            public static object Build(IServiceProvider d)
+            public static object Build(IServiceProvider serviceProvider)
             {
                 // Each builder starts its own context tied to the same resource URI. The root
                 // object is copied only when the service provider is present and offers one;
                 // otherwise RootObject stays unset.
-                var c = new XamlIlContext.Context<Styles>(d, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
+                var c = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
                 object i;
-                if (d != null)
+                if (serviceProvider != null)
                 {
-                    i = d.GetService(typeof(IRootObjectProvider));
+                    i = serviceProvider.GetService(typeof(IRootObjectProvider));
                     if (i != null)
                     {
                         i = ((IRootObjectProvider)i).RootObject;
@@ -174,13 +174,13 @@ namespace CompiledAvaloniaXaml
 
         private class XamlClosure_3
         {
-            public static object Build(IServiceProvider d)
+            public static object Build(IServiceProvider serviceProvider)
             {
-                var c = new XamlIlContext.Context<Styles>(d, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
+                var c = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
                 object i;
-                if (d != null)
+                if (serviceProvider != null)
                 {
-                    i = d.GetService(typeof(IRootObjectProvider));
+                    i = serviceProvider.GetService(typeof(IRootObjectProvider));
                     if (i != null)
                     {
                         i = ((IRootObjectProvider)i).RootObject;
@@ -280,13 +280,13 @@ namespace CompiledAvaloniaXaml
 
         private class XamlClosure_4
         {
-            public static object Build(IServiceProvider d)
+            public static object Build(IServiceProvider serviceProvider)
             {
-                var c = new XamlIlContext.Context<Styles>(d, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
+                var c = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
                 object i;
-                if (d != null)
+                if (serviceProvider != null)
                 {
-                    i = d.GetService(typeof(IRootObjectProvider));
+                    i = serviceProvider.GetService(typeof(IRootObjectProvider));
                     if (i != null)
                     {
                         i = ((IRootObjectProvider)i).RootObject;
@@ -315,13 +315,13 @@ namespace CompiledAvaloniaXaml
 
         private class XamlClosure_5
         {
-            public static object Build(IServiceProvider d)
+            public static object Build(IServiceProvider serviceProvider)
             {
-                var c = new XamlIlContext.Context<Styles>(d, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
+                var c = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
                 object i;
-                if (d != null)
+                if (serviceProvider != null)
                 {
-                    i = d.GetService(typeof(IRootObjectProvider));
+                    i = serviceProvider.GetService(typeof(IRootObjectProvider));
                     if (i != null)
                     {
                         i = ((IRootObjectProvider)i).RootObject;
