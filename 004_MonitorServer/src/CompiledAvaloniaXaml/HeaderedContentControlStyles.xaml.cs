@@ -1,9 +1,9 @@
 #pragma warning disable 105, 108, 114, 472, 618, 659, 660, 1591
 namespace CompiledAvaloniaXaml {
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-    internal partial class t
+    internal partial class AvaloniaResources
     {
-        public class ag : global::Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider
+        public class HeaderedContentControlStylesNamespaceInfo : global::Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider
         {
             /// <summary>
             /// Typed read-only, but it holds the Dictionary built in the constructor and is filled
@@ -27,15 +27,15 @@ namespace CompiledAvaloniaXaml {
             }
             /// <summary>
             /// The static constructor runs once, before the first read of Singleton, so Build never
-            /// sees a half-filled map when it reads ag.Singleton.
+            /// sees a half-filled map when it reads HeaderedContentControlStylesNamespaceInfo.Singleton.
             /// </summary>
-            static ag() => ag.Singleton = (new ag());
+            static HeaderedContentControlStylesNamespaceInfo() => HeaderedContentControlStylesNamespaceInfo.Singleton = (new HeaderedContentControlStylesNamespaceInfo());
             /// <summary>
             /// Maps each XML namespace prefix to the CLR namespaces and assemblies searched for
             /// type names under that prefix. The default prefix maps to the Avalonia namespaces,
             /// and "x" maps to none.
             /// </summary>
-            public ag()
+            public HeaderedContentControlStylesNamespaceInfo()
             {
                 var services = new global::System.Collections.Generic.Dictionary<string, global::System.Collections.Generic.IReadOnlyList<global::Avalonia.Markup.Xaml.XamlIl.Runtime.AvaloniaXamlIlXmlNamespaceInfo>>();
                 // The field is assigned before the dictionary is filled. Both refer to the same
@@ -233,10 +233,10 @@ namespace CompiledAvaloniaXaml {
         {
             public static object Build(global::System.IServiceProvider serviceProvider)
             {
-                // The context carries ag.Singleton for prefix lookups, and the avares URI of this
+                // The context carries HeaderedContentControlStylesNamespaceInfo.Singleton for prefix lookups, and the avares URI of this
                 // theme file as the base for relative resource paths.
                 var ctx = new global::XamlIlContext.Context<global::Avalonia.Styling.Styles>(serviceProvider, new object [] {
-ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles.xaml");
+HeaderedContentControlStylesNamespaceInfo.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles.xaml");
                 {
                     {
                         // serviceProvider may be null, and so may the returned service. In either
@@ -268,7 +268,6 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
                             // "Gray" is parsed with the invariant culture. Because of "as", a
                             // conversion result that isn't an IBrush leaves BorderBrush null.
                             obj.BorderBrush = (new global::Avalonia.Media.BrushConverter()).ConvertFrom(ctx, global::System.Globalization.CultureInfo.InvariantCulture, "Gray") as global::Avalonia.Media.IBrush;
-                            global::System.ComponentModel.ISupportInitialize obj2 = (global::System.ComponentModel.ISupportInitialize)(obj);
                             global::Avalonia.Controls.Border obj3 = (global::Avalonia.Controls.Border)(obj);
                             global::Avalonia.Controls.Border obj4 = (global::Avalonia.Controls.Border)(obj);
                             // The frame's Background follows the templated control's Background,
@@ -293,7 +292,6 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
                             {
                                 var obj8 = (global::Avalonia.Controls.Grid)(obj6);
                                 ctx.PushParent(obj8);
-                                global::System.ComponentModel.ISupportInitialize obj9 = (global::System.ComponentModel.ISupportInitialize)(obj8);
                                 global::Avalonia.Controls.Grid obj10 = (global::Avalonia.Controls.Grid)(obj8);
                                 global::Avalonia.Controls.Grid obj11 = (global::Avalonia.Controls.Grid)(obj8);
                                 var obj12 = new global::Avalonia.Controls.RowDefinition
@@ -320,12 +318,10 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
                                 {
                                     var obj16 = (global::Avalonia.Controls.ContentControl)(obj14);
                                     ctx.PushParent(obj16);
-                                    global::System.ComponentModel.ISupportInitialize obj17 = (global::System.ComponentModel.ISupportInitialize)(obj16);
-                                    global::Avalonia.Controls.ContentControl obj18 = (global::Avalonia.Controls.ContentControl)(obj16);
                                     global::Avalonia.Controls.ContentControl obj19 = (global::Avalonia.Controls.ContentControl)(obj16);
                                     // The header sits 3 + 2.5 = 5.5 px in from the outer edge of
                                     // the margin on each side.
-                                    obj19.Margin = new global::Avalonia.Thickness((double)2.5, (double)2.5, (double)2.5, (double)2.5);
+                                    obj19.Margin = new global::Avalonia.Thickness(2.5, 2.5, 2.5, 2.5);
                                     // Foreground is set as an attached TextBlock property on the
                                     // header control only. Text inside the header inherits
                                     // DarkBlue, while the content row keeps the inherited
@@ -355,14 +351,13 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
                                 obj23.Children.Add(contentBorder);
                                 {
                                     var obj26 = (global::Avalonia.Controls.Border)(obj24);
-                                    global::System.ComponentModel.ISupportInitialize obj27 = (global::System.ComponentModel.ISupportInitialize)(obj26);
                                     global::Avalonia.Controls.Border obj28 = (global::Avalonia.Controls.Border)(obj26);
                                     // Row 1 places the content below the header.
                                     global::Avalonia.Controls.Grid.SetRow((global::Avalonia.Controls.Control)(obj26), 1);
                                     // Content sits 3 + 2 = 5 px in from the outer edge of the
                                     // margin on each side. For example, a panel 200 px wide leaves
                                     // 190 px for the content.
-                                    obj28.Padding = new global::Avalonia.Thickness((double)2, (double)2, (double)2, (double)2);
+                                    obj28.Padding = new global::Avalonia.Thickness(2, 2, 2, 2);
                                     global::Avalonia.Controls.Border obj29 = (global::Avalonia.Controls.Border)(obj26);
                                     var obj30 = new global::Avalonia.Controls.Presenters.ContentPresenter();
                                     global::System.ComponentModel.ISupportInitialize obj31 = (global::System.ComponentModel.ISupportInitialize)(obj30);
@@ -370,8 +365,6 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
                                     obj29.Child = (global::Avalonia.Controls.Control)obj30;
                                     {
                                         var obj32 = (global::Avalonia.Controls.Presenters.ContentPresenter)(obj30);
-                                        global::System.ComponentModel.ISupportInitialize obj33 = (global::System.ComponentModel.ISupportInitialize)(obj32);
-                                        global::Avalonia.Controls.Presenters.ContentPresenter obj34 = (global::Avalonia.Controls.Presenters.ContentPresenter)(obj32);
                                         global::Avalonia.Controls.Presenters.ContentPresenter obj35 = (global::Avalonia.Controls.Presenters.ContentPresenter)(obj32);
                                         // HeaderedContentControl derives from ContentControl, so
                                         // ContentControl.ContentProperty reads the panel's own
@@ -400,7 +393,7 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
         }
 
         /// <summary>
-        /// Builds a prefix map with the same entries as ag, held in its own instance and its own
+        /// Builds a prefix map with the same entries as HeaderedContentControlStylesNamespaceInfo, held in its own instance and its own
         /// Singleton. Editing one map does not change the other.
         /// </summary>
         public class ah : global::Avalonia.Markup.Xaml.XamlIl.Runtime.IAvaloniaXamlIlXmlNamespaceInfoProvider
@@ -415,7 +408,7 @@ ag.Singleton}, "avares://MonitorServer.Styles/Theme/HeaderedContentControlStyles
                 }
             }
             /// <summary>
-            /// As in ag, the static constructor fills Singleton once, before the first read of it.
+            /// As in HeaderedContentControlStylesNamespaceInfo, the static constructor fills Singleton once, before the first read of it.
             /// </summary>
             static ah() => ah.Singleton = (new ah());
             public ah()

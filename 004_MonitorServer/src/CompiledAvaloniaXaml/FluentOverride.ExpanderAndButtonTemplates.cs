@@ -18,20 +18,20 @@ using Avalonia.Styling;
 
 namespace CompiledAvaloniaXaml
 {
-    internal partial class t
+    internal partial class AvaloniaResources
     {
         private class XamlClosure_2
         {
-            public static object Build(IServiceProvider d)
+            public static object Build(IServiceProvider serviceProvider)
             {
                 // Each builder starts its own context tied to the same resource URI. The root
                 // object is copied only when the service provider is present and offers one;
                 // otherwise RootObject stays unset.
-                var c = new XamlIlContext.Context<Styles>(d, new object[] { aa.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
+                var c = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
                 object i;
-                if (d != null)
+                if (serviceProvider != null)
                 {
-                    i = d.GetService(typeof(IRootObjectProvider));
+                    i = serviceProvider.GetService(typeof(IRootObjectProvider));
                     if (i != null)
                     {
                         i = ((IRootObjectProvider)i).RootObject;
@@ -86,7 +86,7 @@ namespace CompiledAvaloniaXaml
                 // The RelativeSource extension gets a placeholder target for this call only. The
                 // target is reset to null straight after, so the next extension is never handed a
                 // stale property.
-                c.ProvideTargetProperty = XamlIlHelpers.ProvideTargetWorkaround0();
+                c.ProvideTargetProperty = XamlIlHelpers.ReflectionBindingRelativeSourceProperty();
                 RelativeSource headerRelativeSource = headerSource.ProvideValue(c);
                 c.ProvideTargetProperty = null;
                 headerExpanded.RelativeSource = headerRelativeSource;
@@ -136,7 +136,7 @@ namespace CompiledAvaloniaXaml
                 contentExpanded.Path = "IsExpanded";
                 contentExpanded.Mode = BindingMode.TwoWay;
                 var contentSource = new RelativeSourceExtension(RelativeSourceMode.TemplatedParent);
-                c.ProvideTargetProperty = XamlIlHelpers.ProvideTargetWorkaround0();
+                c.ProvideTargetProperty = XamlIlHelpers.ReflectionBindingRelativeSourceProperty();
                 RelativeSource contentRelativeSource = contentSource.ProvideValue(c);
                 c.ProvideTargetProperty = null;
                 contentExpanded.RelativeSource = contentRelativeSource;
@@ -174,13 +174,13 @@ namespace CompiledAvaloniaXaml
 
         private class XamlClosure_3
         {
-            public static object Build(IServiceProvider d)
+            public static object Build(IServiceProvider serviceProvider)
             {
-                var c = new XamlIlContext.Context<Styles>(d, new object[] { aa.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
+                var c = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
                 object i;
-                if (d != null)
+                if (serviceProvider != null)
                 {
-                    i = d.GetService(typeof(IRootObjectProvider));
+                    i = serviceProvider.GetService(typeof(IRootObjectProvider));
                     if (i != null)
                     {
                         i = ((IRootObjectProvider)i).RootObject;
@@ -213,8 +213,8 @@ namespace CompiledAvaloniaXaml
                 AvaloniaObjectExtensions.Bind(presenter, Layoutable.MarginProperty, binding, null);
                 presenter.HorizontalContentAlignment = HorizontalAlignment.Center;
                 presenter.VerticalContentAlignment = VerticalAlignment.Center;
-                presenter.Background = (IBrush)new BrushConverter().ConvertFrom((ITypeDescriptorContext)c, CultureInfo.InvariantCulture, "Transparent");
-                presenter.BorderBrush = (IBrush)new BrushConverter().ConvertFrom((ITypeDescriptorContext)c, CultureInfo.InvariantCulture, "Transparent");
+                presenter.Background = (IBrush)new BrushConverter().ConvertFrom(c, CultureInfo.InvariantCulture, "Transparent");
+                presenter.BorderBrush = (IBrush)new BrushConverter().ConvertFrom(c, CultureInfo.InvariantCulture, "Transparent");
                 presenter.BorderThickness = new Thickness(0, 0, 0, 0);
                 binding = new TemplateBinding(ContentControl.ContentProperty).ProvideValue();
                 AvaloniaObjectExtensions.Bind(presenter, ContentPresenter.ContentProperty, binding, null);
@@ -280,13 +280,13 @@ namespace CompiledAvaloniaXaml
 
         private class XamlClosure_4
         {
-            public static object Build(IServiceProvider d)
+            public static object Build(IServiceProvider serviceProvider)
             {
-                var c = new XamlIlContext.Context<Styles>(d, new object[] { aa.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
+                var c = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
                 object i;
-                if (d != null)
+                if (serviceProvider != null)
                 {
-                    i = d.GetService(typeof(IRootObjectProvider));
+                    i = serviceProvider.GetService(typeof(IRootObjectProvider));
                     if (i != null)
                     {
                         i = ((IRootObjectProvider)i).RootObject;
@@ -315,13 +315,13 @@ namespace CompiledAvaloniaXaml
 
         private class XamlClosure_5
         {
-            public static object Build(IServiceProvider d)
+            public static object Build(IServiceProvider serviceProvider)
             {
-                var c = new XamlIlContext.Context<Styles>(d, new object[] { aa.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
+                var c = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { FluentOverrideNamespaceInfo.Singleton }, "avares://MonitorServer.Styles/FluentOverride.xaml");
                 object i;
-                if (d != null)
+                if (serviceProvider != null)
                 {
-                    i = d.GetService(typeof(IRootObjectProvider));
+                    i = serviceProvider.GetService(typeof(IRootObjectProvider));
                     if (i != null)
                     {
                         i = ((IRootObjectProvider)i).RootObject;
@@ -343,7 +343,7 @@ namespace CompiledAvaloniaXaml
             }
         }
 
-        public partial class aa : IAvaloniaXamlIlXmlNamespaceInfoProvider
+        public partial class FluentOverrideNamespaceInfo : IAvaloniaXamlIlXmlNamespaceInfoProvider
         {
             internal IReadOnlyDictionary<string, IReadOnlyList<AvaloniaXamlIlXmlNamespaceInfo>> _services;
             public static IAvaloniaXamlIlXmlNamespaceInfoProvider Singleton;
