@@ -417,7 +417,7 @@ namespace SyviVik.ViewModels
 
         private void ExportDeviceTo(HostDevice device, string file, DateTime time)
         {
-            using (var exporter = new DocXExportDocumentcs(file))
+            using (var exporter = new DocXExportDocument(file))
             {
                 exporter.AddParagraph($"{Resources.RegisterMap} {device.DisplayName} ({Resources.ModbusAddress}: {device.Connection.ModbusAddress})", 14, JalvaRel.Reporting.ColorsEd.Black, JalvaRel.Reporting.FontWeightEd.normal, JalvaRel.Reporting.TextAlignmentEd.center);
                 exporter.AddParagraph(string.Empty, 14, JalvaRel.Reporting.ColorsEd.Black, JalvaRel.Reporting.FontWeightEd.normal, JalvaRel.Reporting.TextAlignmentEd.center);
@@ -435,7 +435,7 @@ namespace SyviVik.ViewModels
             }             
             MonitorServer.DocumentDisplayTools.ShowDocument(file);
         }
-        private static void AddDeviceToDocument(DocXExportDocumentcs exporter, IDeviceBase device)
+        private static void AddDeviceToDocument(DocXExportDocument exporter, IDeviceBase device)
         {
             string str = string.Empty;
             SlaveDevice slaveDevice = device as SlaveDevice;

@@ -53,11 +53,11 @@ namespace SyviVik.Views
             // views.
             ModbusRegisterModel.TimeoutRegister = Resx.Resources.TimeoutRegister;
 
-            PropertyGrid.Editors.Add(new PropertyGridBaudrateEdotor());
-            PropertyGrid.Editors.Add(new PropertyGridPEnumEdotor());
-            PropertyGrid.Editors.Add(new PropertyGridDatabitEdotor());
-            PropertyGrid.Editors.Add(new PropertyGridStopbitEdotor());
-            PropertyGrid.Editors.Add(new PropertyGridParityEdotor());
+            PropertyGrid.Editors.Add(new PropertyGridBaudrateEditor());
+            PropertyGrid.Editors.Add(new PropertyGridPEnumEditor());
+            PropertyGrid.Editors.Add(new PropertyGridDatabitEditor());
+            PropertyGrid.Editors.Add(new PropertyGridStopbitEditor());
+            PropertyGrid.Editors.Add(new PropertyGridParityEditor());
         }
 
         public PropertyGridBasic PropertyGrid { get; }

@@ -1,25 +1,31 @@
+using System;
+using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
 using MonitorServer;
 using MonitorServer.Styles.PropertyGrid;
+using netExtensionLib.Dataset;
 
 namespace SyviVik.Views
 {
     /// <summary>
-    /// Property grid editor for the parameter named "Ms", offering stop bits 1 or 2.
+    /// Property grid editor for any parameter the dataset info marks as an enum.
     /// </summary>
-    class PropertyGridStopbitEdotor : IPropertyGridBasicEditor
+    class PropertyGridPEnumEditor : IPropertyGridBasicEditor
     {
         public bool CreateControl(PropertyGridBasicItem item, out object control)
         {
             control = null;
-            if (item.Property.ParameterName == "Ms")
+            MultipurposeDatasetParameterInfo info = MultipurposeDatasetInfo.Default.InfoByName(item.Property.ParameterName);
+            if (info != null && info.IsEnum)
             {
+                // Names are sorted by enum value, so the selected index matches the enum value
+                // only when values run from 0 without gaps.
                 ComboBox box = new ComboBox()
                 {
                     BorderThickness = new Thickness(0),
-                    ItemsSource = new[]{1, 2}
+                    ItemsSource = info.Enum.OrderBy(e => e.Value).Select(i => i.Name).ToArray()
                 };
                 Binding b = new Binding(item.Property.Name)
                 {
@@ -29,8 +35,8 @@ namespace SyviVik.Views
                     b.Mode = BindingMode.TwoWay;
                 else
                     b.Mode = BindingMode.OneWay;
-                // The bound property holds the list index, so 0 means one stop bit and 1 means
-                // two.
+                // Binding the index means the stored number is a position in the sorted list, not
+                // the enum value.
                 box.Bind(ComboBox.SelectedIndexProperty, b);
                 control = box;
                 return true;

@@ -3,24 +3,23 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using MonitorServer;
 using MonitorServer.Styles.PropertyGrid;
-using SyviVik.Resx;
 
 namespace SyviVik.Views
 {
     /// <summary>
-    /// Property grid editor for the parameter named "Mb", offering a fixed list of baud rates.
+    /// Property grid editor for the parameter named "Ms", offering stop bits 1 or 2.
     /// </summary>
-    class PropertyGridBaudrateEdotor : IPropertyGridBasicEditor
+    class PropertyGridStopbitEditor : IPropertyGridBasicEditor
     {
         public bool CreateControl(PropertyGridBasicItem item, out object control)
         {
             control = null;
-            if (item.Property.ParameterName == "Mb")
+            if (item.Property.ParameterName == "Ms")
             {
                 ComboBox box = new ComboBox()
                 {
                     BorderThickness = new Thickness(0),
-                    ItemsSource = new[]{9600, 19200, 38400, 57600, 115200}
+                    ItemsSource = new[]{1, 2}
                 };
                 Binding b = new Binding(item.Property.Name)
                 {
@@ -30,8 +29,8 @@ namespace SyviVik.Views
                     b.Mode = BindingMode.TwoWay;
                 else
                     b.Mode = BindingMode.OneWay;
-                // Binds the selected index, not the value, so the property holds 0 to 4 by list
-                // position, for example 2 means 38400.
+                // The bound property holds the list index, so 0 means one stop bit and 1 means
+                // two.
                 box.Bind(ComboBox.SelectedIndexProperty, b);
                 control = box;
                 return true;

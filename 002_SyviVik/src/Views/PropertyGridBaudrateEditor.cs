@@ -1,31 +1,26 @@
-using System;
-using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
 using MonitorServer;
 using MonitorServer.Styles.PropertyGrid;
-using netExtensionLib.Dataset;
+using SyviVik.Resx;
 
 namespace SyviVik.Views
 {
     /// <summary>
-    /// Property grid editor for any parameter the dataset info marks as an enum.
+    /// Property grid editor for the parameter named "Mb", offering a fixed list of baud rates.
     /// </summary>
-    class PropertyGridPEnumEdotor : IPropertyGridBasicEditor
+    class PropertyGridBaudrateEditor : IPropertyGridBasicEditor
     {
         public bool CreateControl(PropertyGridBasicItem item, out object control)
         {
             control = null;
-            MultipurposeDatasetParameterInfo info = MultipurposeDatasetInfo.Default.InfoByName(item.Property.ParameterName);
-            if (info != null && info.IsEnum)
+            if (item.Property.ParameterName == "Mb")
             {
-                // Names are sorted by enum value, so the selected index matches the enum value
-                // only when values run from 0 without gaps.
                 ComboBox box = new ComboBox()
                 {
                     BorderThickness = new Thickness(0),
-                    ItemsSource = info.Enum.OrderBy(e => e.Value).Select(i => i.Name).ToArray()
+                    ItemsSource = new[]{9600, 19200, 38400, 57600, 115200}
                 };
                 Binding b = new Binding(item.Property.Name)
                 {
@@ -35,8 +30,8 @@ namespace SyviVik.Views
                     b.Mode = BindingMode.TwoWay;
                 else
                     b.Mode = BindingMode.OneWay;
-                // Binding the index means the stored number is a position in the sorted list, not
-                // the enum value.
+                // Binds the selected index, not the value, so the property holds 0 to 4 by list
+                // position, for example 2 means 38400.
                 box.Bind(ComboBox.SelectedIndexProperty, b);
                 control = box;
                 return true;

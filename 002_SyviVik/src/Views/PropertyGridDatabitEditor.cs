@@ -8,19 +8,19 @@ using SyviVik.Resx;
 namespace SyviVik.Views
 {
     /// <summary>
-    /// Property grid editor for the parameter named "Mp", offering parity none, even or odd.
+    /// Property grid editor for the parameter named "Md", offering data bits 7 or 8.
     /// </summary>
-    class PropertyGridParityEdotor : IPropertyGridBasicEditor
+    class PropertyGridDatabitEditor : IPropertyGridBasicEditor
     {
         public bool CreateControl(PropertyGridBasicItem item, out object control)
         {
             control = null;
-            if (item.Property.ParameterName == "Mp")
+            if (item.Property.ParameterName == "Md")
             {
                 ComboBox box = new ComboBox()
                 {
                     BorderThickness = new Thickness(0),
-                    ItemsSource = new[]{Resources.None, Resources.Even, Resources.Odd}
+                    ItemsSource = new[]{7, 8}
                 };
                 Binding b = new Binding(item.Property.Name)
                 {
@@ -30,8 +30,8 @@ namespace SyviVik.Views
                     b.Mode = BindingMode.TwoWay;
                 else
                     b.Mode = BindingMode.OneWay;
-                // The bound property holds the list index, so the order None, Even, Odd fixes the
-                // stored values 0, 1 and 2.
+                // The bound property holds the list index, so 0 means 7 data bits and 1 means 8,
+                // not the bit count itself.
                 box.Bind(ComboBox.SelectedIndexProperty, b);
                 control = box;
                 return true;

@@ -45,13 +45,13 @@ namespace MonitorServer.UI.Reporting.Documents
     /// <summary>
     /// A Word document (.docx) written paragraph by paragraph and table by table.
     /// </summary>
-    public class DocXExportDocumentcs : IDisposable
+    public class DocXExportDocument : IDisposable
     {
         private const int PAGEWIDTH = 9600;
         private readonly WordprocessingDocument _document;
         private readonly Body _body;
 
-        public DocXExportDocumentcs(string path)
+        public DocXExportDocument(string path)
         {
             _document = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document);
             _document.AddMainDocumentPart().Document = new Document(_body = new Body());
