@@ -51,8 +51,8 @@ namespace DeviceSimulator
             ds.Channels[COMMON] = hub;
             if (Type != "WDM")
                 return ds;
-            var thresholds = new MultipurposeDatasetThreholdCollection();
-            thresholds.Thresholds.Add(new MultipurposeDatasetThrehold { IsReferenceValue = true, Reference = 30, Warning = true, More = true, Group = 1, Address = 10000, A = 0.01, IsSigned = true });
+            var thresholds = new MultipurposeDatasetThresholdCollection();
+            thresholds.Thresholds.Add(new MultipurposeDatasetThreshold { IsReferenceValue = true, Reference = 30, Warning = true, More = true, Group = 1, Address = 10000, A = 0.01, IsSigned = true });
             ds.UpdateThresholds(thresholds, COMMON);
             foreach (var (channel, serial, type, start, kept) in new[] { (0, 1L, "WS-T", 10000L, true), (1, 2L, "WS-H", 10100L, true), (2, 3L, "WS-T", 10200L, false) })
             {

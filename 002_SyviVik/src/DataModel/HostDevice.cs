@@ -184,7 +184,7 @@ namespace SyviVik.DataModel
         [XmlIgnore]
         public SyviVik.ViewModels.ThresholdControlViewModel ThresholdControl { get; private set; }
 
-        private MultipurposeDatasetThreholdCollection Thresholds()
+        private MultipurposeDatasetThresholdCollection Thresholds()
         {
             var thresholds = CurrentSettings.GetThresholds(COMMON);
             thresholds.Tag = this;

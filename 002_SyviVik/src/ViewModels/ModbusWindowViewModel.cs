@@ -176,7 +176,7 @@ namespace SyviVik.ViewModels
     {
         public ObservableCollection<ThresholdViewModel> Items { get; } = new ObservableCollection<ThresholdViewModel>();
 
-        public ThresholdControlViewModel(MultipurposeDatasetThreholdCollection thresholds)
+        public ThresholdControlViewModel(MultipurposeDatasetThresholdCollection thresholds)
         {
             Source = thresholds;
             Device = thresholds.Tag as HostDevice;
@@ -206,7 +206,7 @@ namespace SyviVik.ViewModels
                 foreach (var sg in model.Sensors.SelectMany(i => i.ParentGroups).Where(g => g.Name == groupName).Distinct())
                 {
                     var first = sg.Items.FirstOrDefault();
-                    var m = new MultipurposeDatasetThrehold()
+                    var m = new MultipurposeDatasetThreshold()
                     {
                         IsGroup = true,
                         Group = group,
@@ -308,7 +308,7 @@ namespace SyviVik.ViewModels
                 }
 
                 Device.HasSettingsChanges = true;
-                var c = new MultipurposeDatasetThreholdCollection();
+                var c = new MultipurposeDatasetThresholdCollection();
                 foreach (var item in Items)
                 {
                     c.Thresholds.Add(item.Source);
@@ -326,7 +326,7 @@ namespace SyviVik.ViewModels
 
         public HostDevice Device { get; }
 
-        public MultipurposeDatasetThreholdCollection Source {get;}
+        public MultipurposeDatasetThresholdCollection Source {get;}
 
         public void AddNew()
         {
@@ -335,7 +335,7 @@ namespace SyviVik.ViewModels
                 // The finally block restores CanSetChanges and records the change even when
                 // creating the threshold fails.
                 CanSetChanges = false;
-                var m = new MultipurposeDatasetThrehold();
+                var m = new MultipurposeDatasetThreshold();
                 var threshold = new ThresholdViewModel(m, this);
                 SetThresholdGroups(threshold);
                 Items.Add(threshold);

@@ -13,7 +13,7 @@ namespace SyviVik.ViewModels
 {
     public class ThresholdViewModel : BaseViewModel
     {
-        public ThresholdViewModel(MultipurposeDatasetThrehold source, ThresholdControlViewModel parent)
+        public ThresholdViewModel(MultipurposeDatasetThreshold source, ThresholdControlViewModel parent)
         {
             Source = source;
             Parent = parent;
@@ -81,7 +81,7 @@ namespace SyviVik.ViewModels
             }
         }
         public ThresholdControlViewModel Parent { get; }
-        public MultipurposeDatasetThrehold Source { get; }
+        public MultipurposeDatasetThreshold Source { get; }
         public bool WithValue => Type == ThresholdViewModelType.Value;
         public bool WithAddress => Type == ThresholdViewModelType.Address;
         public bool WithGroup => Type == ThresholdViewModelType.Group;

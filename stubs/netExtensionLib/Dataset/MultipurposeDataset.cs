@@ -58,19 +58,19 @@ namespace netExtensionLib.Dataset
         /// <summary>
         /// The thresholds kept in the channel (UpdateThresholds).
         /// </summary>
-        public MultipurposeDatasetThreholdCollection GetThresholds(ushort channel)
+        public MultipurposeDatasetThresholdCollection GetThresholds(ushort channel)
         {
-            var result = new MultipurposeDatasetThreholdCollection();
+            var result = new MultipurposeDatasetThresholdCollection();
             var data = GetParameter(channel, "Th")?.Data ?? new byte[0];
             for (int i = 0; i + 26 <= data.Length; i += 26)
-                result.Thresholds.Add(MultipurposeDatasetThrehold.FromBytes(data, i));
+                result.Thresholds.Add(MultipurposeDatasetThreshold.FromBytes(data, i));
             return result;
         }
 
         /// <summary>
         /// Stores the thresholds in the channel as one parameter "Th", 26 bytes each.
         /// </summary>
-        public void UpdateThresholds(MultipurposeDatasetThreholdCollection thresholds, ushort channel)
+        public void UpdateThresholds(MultipurposeDatasetThresholdCollection thresholds, ushort channel)
         {
             if (!Channels.TryGetValue(channel, out var c))
                 Channels[channel] = c = new MultipurposeDatasetChannel();

@@ -6,7 +6,7 @@ using System.IO;
 
 namespace netExtensionLib.Dataset
 {
-    public class MultipurposeDatasetThrehold
+    public class MultipurposeDatasetThreshold
     {
         public float Reference { get; set; }
         public bool IsReferenceAddress { get; set; }
@@ -28,13 +28,13 @@ namespace netExtensionLib.Dataset
 
         private bool[] Flags => new[] { IsReferenceAddress, IsReferenceGroup, IsReferenceValue, Alarm, Warning, Delta, More, Less, IsGroup, IsSigned, IsFloat, Is32Bit };
 
-        internal static MultipurposeDatasetThrehold FromBytes(byte[] data, int offset)
+        internal static MultipurposeDatasetThreshold FromBytes(byte[] data, int offset)
         {
             using (var reader = new BinaryReader(new MemoryStream(data, offset, 26)))
             {
                 var flags = reader.ReadUInt16();
                 bool Flag(int i) => (flags & 1 << i) != 0;
-                return new MultipurposeDatasetThrehold
+                return new MultipurposeDatasetThreshold
                 {
                     IsReferenceAddress = Flag(0), IsReferenceGroup = Flag(1), IsReferenceValue = Flag(2), Alarm = Flag(3), Warning = Flag(4), Delta = Flag(5),
                     More = Flag(6), Less = Flag(7), IsGroup = Flag(8), IsSigned = Flag(9), IsFloat = Flag(10), Is32Bit = Flag(11),
@@ -67,9 +67,9 @@ namespace netExtensionLib.Dataset
         }
     }
 
-    public class MultipurposeDatasetThreholdCollection
+    public class MultipurposeDatasetThresholdCollection
     {
-        public List<MultipurposeDatasetThrehold> Thresholds { get; } = new List<MultipurposeDatasetThrehold>();
+        public List<MultipurposeDatasetThreshold> Thresholds { get; } = new List<MultipurposeDatasetThreshold>();
 
         public object Tag { get; set; }
     }
