@@ -16,11 +16,11 @@ namespace SyviVik.ViewModels
             // The serialize round trip makes a deep copy.
             SelectedDevice = device.StringSerializeAs<HostDevice>().StringDeserializeAs<HostDevice>();
             OriginalDevice = device;
-            IsNewDevicve = newDevice;
+            IsNewDevice = newDevice;
         }
 
         public bool Success { get; set; }
-        public bool IsNewDevicve { get; }
+        public bool IsNewDevice { get; }
         public HostDevice SelectedDevice { get; }
         public HostDevice OriginalDevice { get; }
 
@@ -58,8 +58,8 @@ namespace SyviVik.ViewModels
                 if (SelectedDevice == null)
                     return false;
                 // Any non-empty reply to the version query counts as a working connection.
-                var responce = (await SelectedDevice.Connection.ConsoleAsync("VER ?;"));
-                return !string.IsNullOrEmpty(responce);
+                var response = await SelectedDevice.Connection.ConsoleAsync("VER ?;");
+                return !string.IsNullOrEmpty(response);
             }
             finally { IsBusy = false; }
         }

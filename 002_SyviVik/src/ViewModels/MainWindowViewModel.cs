@@ -110,7 +110,7 @@ namespace SyviVik.ViewModels
 
         }
 
-        public bool IsPollning { get; private set; }
+        public bool IsPolling { get; private set; }
 
         /// <summary>
         /// The devices whose poll loop runs.
@@ -136,7 +136,7 @@ namespace SyviVik.ViewModels
                     {
                         // Set per cycle and cleared in finally, so it is false during the one
                         // second delay; Cleanup waits on this flag.
-                        IsPollning = true;
+                        IsPolling = true;
 
                         if (device.SlavesAvailable)
                             await Download(device);
@@ -155,7 +155,7 @@ namespace SyviVik.ViewModels
                         // again.
                         break;
                     }
-                    finally { IsPollning = false; }
+                    finally { IsPolling = false; }
                 }
                 _polled.Remove(device);
             }
@@ -343,7 +343,7 @@ namespace SyviVik.ViewModels
                     // on anyway.
                     for (int i = 0; i < 5; i++)
                     {
-                        if (IsPollning == false)
+                        if (IsPolling == false)
                             break;
                         await Task.Delay(1000);
                     }

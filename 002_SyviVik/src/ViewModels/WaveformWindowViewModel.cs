@@ -103,13 +103,13 @@ namespace SyviVik.ViewModels
         /// Выделить все кнопки
         /// </summary>
         /// 
-        /// <param name="ckecked"></param>
-        private async void Select_All_Set(bool ckecked)
+        /// <param name="isChecked"></param>
+        private async void Select_All_Set(bool isChecked)
         {
             if (Signals.Count == 0 || Model == null) return;
             foreach (var item in Signals)
             {
-                item.IsChecked = ckecked;
+                item.IsChecked = isChecked;
             }
         }
 
@@ -147,7 +147,7 @@ namespace SyviVik.ViewModels
                             }
                             if (info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color != null)
                             {
-                                _color = GetCololSignal(info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color);
+                                _color = GetColorSignal(info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color);
 
                             }
                             plot = new WaveformWindowSignal(this) { Color = _color, Id = w.Header.AddressReference, Info = info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference) };
@@ -256,7 +256,7 @@ namespace SyviVik.ViewModels
             WindowsClipboard.SetText(text);
         }
 
-        private OxyColor GetCololSignal(string string_colorARGB)
+        private OxyColor GetColorSignal(string string_colorARGB)
         {
             string_colorARGB = string_colorARGB.TrimStart('#');
 
@@ -315,7 +315,7 @@ namespace SyviVik.ViewModels
                         }
                         if (info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color != null)
                         {
-                            _color = GetCololSignal(info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color);
+                            _color = GetColorSignal(info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color);
 
                         }
                         plot = new WaveformWindowSignal(this) { Color = _color, Id = w.Header.AddressReference, Info = info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference) };
@@ -370,17 +370,17 @@ namespace SyviVik.ViewModels
         /// Оси
         /// </summary>
         ///
-        /// <param name="teir"></param>
+        /// <param name="tier"></param>
         ///
         /// <returns></returns>
-        static LinearAxis GetYAxis(int teir)
+        static LinearAxis GetYAxis(int tier)
         {
             var result = new LinearAxis();
             result.MajorGridlineStyle = LineStyle.None;
             result.MinorGridlineStyle = LineStyle.None;
             result.MinorGridlineColor = OxyColor.FromArgb(40, 0, 0, 139);
             result.MajorGridlineColor = OxyColor.FromArgb(40, 0, 0, 139);
-            result.PositionTier = teir;
+            result.PositionTier = tier;
             result.TextColor = OxyColors.Red;
             result.TickStyle = TickStyle.Outside;
             result.FontSize = 9;
@@ -405,7 +405,7 @@ namespace SyviVik.ViewModels
             linearAxis.FontSize = 9;
 
             var xAxis = linearAxis;
-            var teir = 0;
+            var tier = 0;
 
             //
             // Сгруппировать по единицам измерения
@@ -421,7 +421,7 @@ namespace SyviVik.ViewModels
                 //
                 // Создать оси
                 //
-                var yAxis = GetYAxis(teir++);
+                var yAxis = GetYAxis(tier++);
                 yAxis.Title = a.Key;
                 yAxis.Key = a.Key;
                 plot.Axes.Add(yAxis);

@@ -59,7 +59,7 @@ namespace SyviVik.Views
 
         public void OnOk(object sender, RoutedEventArgs e)
         {
-            if (!ViewModel.IsNewDevicve)
+            if (!ViewModel.IsNewDevice)
             {
                 ViewModel.OriginalDevice.Name = ViewModel.SelectedDevice.Name;
                 ViewModel.OriginalDevice.Connection = ViewModel.SelectedDevice.Connection;

@@ -467,9 +467,9 @@ namespace SyviVik.Views
 
             // The channel entry exists only if the downloaded settings already hold this slave's
             // channel. Otherwise only the flags above change.
-            if (slave.Parent.CurrentSettings.Channels.TryGetValue(slave.Channel, out var wdmChanel))
+            if (slave.Parent.CurrentSettings.Channels.TryGetValue(slave.Channel, out var wdmChannel))
             {
-                wdmChanel.IsPermanent = true;
+                wdmChannel.IsPermanent = true;
             }
         }
 
