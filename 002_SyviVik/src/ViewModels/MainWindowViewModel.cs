@@ -351,13 +351,13 @@ namespace SyviVik.ViewModels
                     await Download(SelectedDevice);
                     // Channel 65535 holds the hub's own parameters. When "Bs" is already 0,
                     // nothing is written.
-                    if (SelectedDevice.CurrentSettings.GetLong(65535, "Bs") == 0L)
+                    if (SelectedDevice.CurrentSettings.GetLong(HostDevice.COMMON, "Bs") == 0L)
                         return;
                     // "Bs" is written as 0 and then as 1, as two separate uploads, so the device
                     // sees both values.
-                    SelectedDevice.CurrentSettings.UpdateDouble(65535, "Bs", 0);
+                    SelectedDevice.CurrentSettings.UpdateDouble(HostDevice.COMMON, "Bs", 0);
                     await Upload(SelectedDevice);
-                    SelectedDevice.CurrentSettings.UpdateDouble(65535, "Bs", 1);
+                    SelectedDevice.CurrentSettings.UpdateDouble(HostDevice.COMMON, "Bs", 1);
                     await Upload(SelectedDevice);
 
                 }
@@ -472,7 +472,7 @@ namespace SyviVik.ViewModels
             {
                 IsBusy = true;
                 // 65535 is the channel of the hub's own parameters.
-                ushort channelIndex = 65535;
+                ushort channelIndex = HostDevice.COMMON;
                 await SetVersion(device, channelIndex, false, device.Type);
                 await SetMac(device, channelIndex, false, device.Type);
                 // An empty filter reports every slave; otherwise only slaves whose type is in the

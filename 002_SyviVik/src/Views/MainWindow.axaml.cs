@@ -729,7 +729,7 @@ namespace SyviVik.Views
                 {
                     // The value is read before the dialog opens and is null when CurrentSettings
                     // is null.
-                    var serial = device.CurrentSettings?.GetDouble(65535, "S");
+                    var serial = device.CurrentSettings?.GetDouble(HostDevice.COMMON, "S");
                     var dialog = new OpenFileDialog
                     {
                         Title = Resx.Resources.Save,
@@ -760,7 +760,7 @@ namespace SyviVik.Views
                     // one from another device. If the device had no current settings, the file's
                     // own value is kept.
                     if (serial != null)
-                        data.UpdateDouble(65535, "S", serial.Value);
+                        data.UpdateDouble(HostDevice.COMMON, "S", serial.Value);
                     device.CurrentSettings = data;
                     // OriginalSettings is reset to an empty dataset, so every imported parameter
                     // differs from the baseline and counts as a change to upload.
