@@ -444,13 +444,13 @@ namespace SyviVik.ViewModels
             exporter.AddParagraph($"{device.DisplayType}, {Resources.Serial}: {device.Serial} {str}", 12, JalvaRel.Reporting.ColorsEd.Black, JalvaRel.Reporting.FontWeightEd.normal, JalvaRel.Reporting.TextAlignmentEd.center);
             exporter.AddParagraph(string.Empty, 12, JalvaRel.Reporting.ColorsEd.Black, JalvaRel.Reporting.FontWeightEd.normal, JalvaRel.Reporting.TextAlignmentEd.center);
             DataTable table = new DataTable();
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.RegisterAddress, 1.0));
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.Name, 2.0));
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.ScaleA, 1.0));
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.ScaleB, 1.0));
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.ModbusType, 1.0));
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.ModbusFunction, 1.0));
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.Units, 1.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.RegisterAddress, 1.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.Name, 2.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.ScaleA, 1.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.ScaleB, 1.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.ModbusType, 1.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.ModbusFunction, 1.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.Units, 1.0));
             SignalGroup template;
             if (TemplateHelper.GetTemplateByType(device, out template))
             {
@@ -459,7 +459,7 @@ namespace SyviVik.ViewModels
                     // For the hub only template address registers are listed; for slaves, every
                     // register is listed. The function is always "03".
                     if (register.IsTemplateAddress || !(device is HostDeviceBase))
-                        table.Rows.Add((object)register.DisplayAddress, (object)register.Name, (object)register.Source.A, (object)register.Source.B, (object)register.Type.ToUpperInvariant(), (object)"03", (object)(register.Source.Units?? string.Empty));
+                        table.Rows.Add(register.DisplayAddress, register.Name, register.Source.A, register.Source.B, register.Type.ToUpperInvariant(), "03", register.Source.Units ?? string.Empty);
                 }
             }
             exporter.AddDataTable(table, true);
@@ -551,7 +551,7 @@ namespace SyviVik.ViewModels
                 var path = await pathSelector(MakeValidFileName($"{device.DisplayName}-{time:yyyyMMdd_HHmmss}.set"), "set");
                 if (string.IsNullOrEmpty(path))
                     return;
-                var dev = new ExportDevice() { Culture = Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName, Type = "MODBUS DEVICE", Name = device.DisplayName, ModbusAddress = (int)device.Connection.ModbusAddress };
+                var dev = new ExportDevice() { Culture = Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName, Type = "MODBUS DEVICE", Name = device.DisplayName, ModbusAddress = device.Connection.ModbusAddress };
                 ExportGroup rootSensors = null;
                 ExportGroup rootSelf = null;
                 // Groups are made only when there is something to put in them; the hub's own group

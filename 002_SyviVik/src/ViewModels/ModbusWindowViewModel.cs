@@ -32,7 +32,7 @@ namespace SyviVik.ViewModels
             if (slave.GetTemplateByType(out var tmp))
             {
                 Template = tmp;
-                foreach (var item in ModbusRegisterModel.GetModbusRegisters(tmp, (int)slave.StartAddressModbus))
+                foreach (var item in ModbusRegisterModel.GetModbusRegisters(tmp, slave.StartAddressModbus))
                 {
                     Registers.Add(item);
                 }
@@ -280,7 +280,7 @@ namespace SyviVik.ViewModels
                     {
                         if (device.GetTemplateByType(out var tmp))
                         {
-                            foreach (var register in ModbusRegisterModel.GetModbusRegisters(tmp, (int)device.StartAddressModbus))
+                            foreach (var register in ModbusRegisterModel.GetModbusRegisters(tmp, device.StartAddressModbus))
                             {
                                 existing.Registers.Add(new SlaveRegisterThreshold(existing, device) { Serial = device.Serial, Modbus = register });
                             }

@@ -463,7 +463,7 @@ namespace SyviVik.ViewModels
                                 // items processed before it have already been changed.
                                 throw new Exception(Resx.Resources.NoParameterSelected);
                             }
-                            item.Address = (int)so.SelectedSignal.Address;
+                            item.Address = so.SelectedSignal.Address;
                         }
                     }
                 }
