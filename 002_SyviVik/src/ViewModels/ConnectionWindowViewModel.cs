@@ -58,8 +58,7 @@ namespace SyviVik.ViewModels
                 if (SelectedDevice == null)
                     return false;
                 // Any non-empty reply to the version query counts as a working connection.
-                var response = await SelectedDevice.Connection.ConsoleAsync("VER ?;");
-                return !string.IsNullOrEmpty(response);
+                return !string.IsNullOrEmpty(await SelectedDevice.Connection.ConsoleAsync("VER ?;"));
             }
             finally { IsBusy = false; }
         }

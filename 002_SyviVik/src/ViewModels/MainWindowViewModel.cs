@@ -375,14 +375,12 @@ namespace SyviVik.ViewModels
             string invalidChars = System.Text.RegularExpressions.Regex.Escape(new string(System.IO.Path.GetInvalidFileNameChars()));
             // The first group catches invalid characters followed by trailing dots, the second any
             // run of invalid characters; each match becomes "_".
-            string invalidRegStr = string.Format(@"([{0}]*\.+$)|([{0}]+)", invalidChars);
-            return invalidRegStr;
+            return string.Format(@"([{0}]*\.+$)|([{0}]+)", invalidChars);
         }
 
         public static string MakeValidFileName(string name)
         {
-            string newName = Regex.Replace(name, INVALIDREGSTR, "_");
-            return newName;
+            return Regex.Replace(name, INVALIDREGSTR, "_");
         }
 
         public async Task ExportRegisterMap(HostDevice device, Func<string, string, Task<string>> pathSelector)

@@ -231,16 +231,14 @@ namespace SyviVik.ViewModels
                         m.Warning = true;
                     }
 
-                    var threshold = new ThresholdViewModel(m, this);
-                    Items.Add(threshold);
+                    Items.Add(new ThresholdViewModel(m, this));
                 }
 
                 group++;
             }
             // Active slaves not chosen in the template are all put into the next unused group
             // number.
-            var nsGroup = sls.Except(model.Sensors.Select(d => d.SelectedSlave));
-            foreach (var item in nsGroup)
+            foreach (var item in sls.Except(model.Sensors.Select(d => d.SelectedSlave)))
             {
                 item.Group = group;
             }

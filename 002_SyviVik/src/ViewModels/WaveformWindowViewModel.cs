@@ -460,14 +460,12 @@ namespace SyviVik.ViewModels
             try
             {
                 List<OxyColor> colors = new List<OxyColor>();
-                Type typeFromHandle = typeof(OxyColors);
-                FieldInfo[] fields = typeFromHandle.GetFields(BindingFlags.Static | BindingFlags.Public);
+                FieldInfo[] fields = typeof(OxyColors).GetFields(BindingFlags.Static | BindingFlags.Public);
                 foreach (FieldInfo fieldInfo in fields)
                 {
                     if (fieldInfo.FieldType == typeof(OxyColor))
                     {
-                        OxyColor oxyColor = (OxyColor)fieldInfo.GetValue(null);
-                        colors.Add(oxyColor);
+                        colors.Add((OxyColor)fieldInfo.GetValue(null));
                     }
                 }
                 return colors.ToArray();

@@ -418,9 +418,7 @@ namespace SyviVik.Views
                             InitialFileName = "custom-keystore" + ".drksi"
                         };
 
-                        var result = await dialog.ShowAsync(this);
-
-                        file = result;
+                        file = await dialog.ShowAsync(this);
                         if (string.IsNullOrEmpty(file))
                             return;
 
@@ -810,14 +808,11 @@ namespace SyviVik.Views
                         InitialFileName = $@"settings-{title}-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".druds"
                     };
 
-                    var result = await dialog.ShowAsync(this);
-
-                    var file = result;
+                    var file = await dialog.ShowAsync(this);
                     if (string.IsNullOrEmpty(file))
                         return;
 
-                    var settingsBytes = device.CurrentSettings.ToByteArray();
-                    File.WriteAllBytes(file, settingsBytes);
+                    File.WriteAllBytes(file, device.CurrentSettings.ToByteArray());
                 }
             }
             catch (Exception ex)
