@@ -182,12 +182,12 @@ namespace SyviVik.ViewModels
         /// </summary>
         private bool OnDeviceAdded(HostDevice device)
         {
-            var fnd = Devices.Devices.FirstOrDefault(d => d.Type == device.Type
+            var found = Devices.Devices.FirstOrDefault(d => d.Type == device.Type
                     && d.Connection.Type == JalvaRel.Wdm.DataModel.HostConnectionType.RTUM
                     && d.Connection.ModbusAddress == device.Connection.ModbusAddress
                     && d.Connection.Serial == device.Connection.Serial
                     && d.Connection.Baudrate == device.Connection.Baudrate);
-            if (fnd == null)
+            if (found == null)
             {
                 // New hubs are named after their baud rate, e.g. "Baudrate: 9600".
                 device.Name = string.Format("{0}: {1}", Resources.Baudrate, device.Connection.Baudrate);
@@ -435,11 +435,11 @@ namespace SyviVik.ViewModels
         }
         private static void AddDeviceToDocument(DocXExportDocument exporter, IDeviceBase device)
         {
-            string str = string.Empty;
+            string address = string.Empty;
             SlaveDevice slaveDevice = device as SlaveDevice;
             if (slaveDevice != null)
-                str = " (" + slaveDevice.Address.Address.ToString() + ")";
-            exporter.AddParagraph($"{device.DisplayType}, {Resources.Serial}: {device.Serial} {str}", 12, JalvaRel.Reporting.ColorsEd.Black, JalvaRel.Reporting.FontWeightEd.normal, JalvaRel.Reporting.TextAlignmentEd.center);
+                address = " (" + slaveDevice.Address.Address.ToString() + ")";
+            exporter.AddParagraph($"{device.DisplayType}, {Resources.Serial}: {device.Serial} {address}", 12, JalvaRel.Reporting.ColorsEd.Black, JalvaRel.Reporting.FontWeightEd.normal, JalvaRel.Reporting.TextAlignmentEd.center);
             exporter.AddParagraph(string.Empty, 12, JalvaRel.Reporting.ColorsEd.Black, JalvaRel.Reporting.FontWeightEd.normal, JalvaRel.Reporting.TextAlignmentEd.center);
             DataTable table = new DataTable();
             table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.RegisterAddress, 1.0));

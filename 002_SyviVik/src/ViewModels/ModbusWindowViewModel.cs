@@ -29,10 +29,10 @@ namespace SyviVik.ViewModels
             Slave = slave;
             // Registers are only built when a template is found; otherwise the constructor throws
             // below, so Template is never null on a constructed instance.
-            if (slave.GetTemplateByType(out var tmp))
+            if (slave.GetTemplateByType(out var template))
             {
-                Template = tmp;
-                foreach (var item in ModbusRegisterModel.GetModbusRegisters(tmp, slave.StartAddressModbus))
+                Template = template;
+                foreach (var item in ModbusRegisterModel.GetModbusRegisters(template, slave.StartAddressModbus))
                 {
                     Registers.Add(item);
                 }
@@ -121,16 +121,16 @@ namespace SyviVik.ViewModels
                 foreach (var signalGroup in Registers.GroupBy(r => r.ReadGroup))
                 {
                     var startAddress = (ushort)signalGroup.Min(g => g.Address);
-                    var minAddress = signalGroup.OrderBy(g => g.Address).FirstOrDefault();
-                    var lastAddress = signalGroup.OrderBy(g => g.Address).LastOrDefault();
+                    var firstRegister = signalGroup.OrderBy(g => g.Address).FirstOrDefault();
+                    var lastRegister = signalGroup.OrderBy(g => g.Address).LastOrDefault();
                     // The block spans from the lowest to the highest source address plus the width
                     // of the last register, e.g. addresses 10 and 14 with a 2-register last item
                     // give a count of 6.
-                    var count = (ushort)(lastAddress.SourceAddress - minAddress.SourceAddress + lastAddress.NumberOfRegisters);
+                    var count = (ushort)(lastRegister.SourceAddress - firstRegister.SourceAddress + lastRegister.NumberOfRegisters);
 
-                    var v = await Task.Run(() => master.ReadHoldingRegisters(Slave.Parent.Connection.ModbusAddress, startAddress, count));
+                    var words = await Task.Run(() => master.ReadHoldingRegisters(Slave.Parent.Connection.ModbusAddress, startAddress, count));
                     // An empty reply is treated as a timeout so the polling loop stops.
-                    if (v.Length == 0) throw new TimeoutException();
+                    if (words.Length == 0) throw new TimeoutException();
                     // Special registers need the template's value conversion: the raw words are
                     // wrapped as BLE signals at their source addresses and run through
                     // SignalValueProcessor, then matched back by address and rounded to 4
@@ -138,13 +138,13 @@ namespace SyviVik.ViewModels
                     if (signalGroup.Key == ModbusReadGroup.Special)
                     {
                         var set = new BleSignalSet();
-                        var dvc = new BleDevice() { Template = Template };
-                        for (int i = 0; i < v.Length; i++)
+                        var device = new BleDevice() { Template = Template };
+                        for (int i = 0; i < words.Length; i++)
                         {
-                            set.Signals.Add(new BleSignal() { Address = (ushort)(i + minAddress.SourceAddress), Value = v[i] });
+                            set.Signals.Add(new BleSignal() { Address = (ushort)(i + firstRegister.SourceAddress), Value = words[i] });
                         }
-                        SignalValueProcessor.SetValues(dvc, set, DateTime.Now);
-                        foreach (var (M, S) in signalGroup.Join(dvc.Values, a => a.SourceAddress, b => b.SourceSignal.Address, (a, b) => (a, b)))
+                        SignalValueProcessor.SetValues(device, set, DateTime.Now);
+                        foreach (var (M, S) in signalGroup.Join(device.Values, a => a.SourceAddress, b => b.SourceSignal.Address, (a, b) => (a, b)))
                         {
                             M.Value = Math.Round(S.Value, 4);
                         }
@@ -154,7 +154,7 @@ namespace SyviVik.ViewModels
                         // Plain registers take the raw word whose offset from the block start
                         // equals their source address; registers without a matching word keep
                         // their old value.
-                        foreach (var (M, V) in signalGroup.Join(v.Select((v, i) => new { Address = minAddress.SourceAddress + i, Value = v }), a => a.SourceAddress, b => b.Address, (a, b) => (a, b)))
+                        foreach (var (M, V) in signalGroup.Join(words.Select((v, i) => new { Address = firstRegister.SourceAddress + i, Value = v }), a => a.SourceAddress, b => b.Address, (a, b) => (a, b)))
                         {
                             M.Value = V.Value;
                         }
@@ -200,7 +200,7 @@ namespace SyviVik.ViewModels
             // Group numbers start at 1 and rise once per distinct group name, so same-named parent
             // groups share a number and the slaves under them are assigned that number.
             byte group = 1;
-            var sls = Device.Slaves.Where(s => !s.IsPending && s.IsNotNew).ToList();
+            var slaves = Device.Slaves.Where(s => !s.IsPending && s.IsNotNew).ToList();
             foreach (var groupName in model.Sensors.SelectMany(i => i.ParentGroups).Select(i => i.Name).Distinct())
             {
                 foreach (var sg in model.Sensors.SelectMany(i => i.ParentGroups).Where(g => g.Name == groupName).Distinct())
@@ -238,7 +238,7 @@ namespace SyviVik.ViewModels
             }
             // Active slaves not chosen in the template are all put into the next unused group
             // number.
-            foreach (var item in sls.Except(model.Sensors.Select(d => d.SelectedSlave)))
+            foreach (var item in slaves.Except(model.Sensors.Select(d => d.SelectedSlave)))
             {
                 item.Group = group;
             }
@@ -276,9 +276,9 @@ namespace SyviVik.ViewModels
                     existing = new GroupInfoModel(s.Group, threshold) { SlaveType = s.Type };
                     foreach (var device in slaves.Where(d => d.Group == existing.Group && d.Type == existing.SlaveType))
                     {
-                        if (device.GetTemplateByType(out var tmp))
+                        if (device.GetTemplateByType(out var template))
                         {
-                            foreach (var register in ModbusRegisterModel.GetModbusRegisters(tmp, device.StartAddressModbus))
+                            foreach (var register in ModbusRegisterModel.GetModbusRegisters(template, device.StartAddressModbus))
                             {
                                 existing.Registers.Add(new SlaveRegisterThreshold(existing, device) { Serial = device.Serial, Modbus = register });
                             }
@@ -306,12 +306,12 @@ namespace SyviVik.ViewModels
                 }
 
                 Device.HasSettingsChanges = true;
-                var c = new MultipurposeDatasetThresholdCollection();
+                var thresholds = new MultipurposeDatasetThresholdCollection();
                 foreach (var item in Items)
                 {
-                    c.Thresholds.Add(item.Source);
+                    thresholds.Thresholds.Add(item.Source);
                 }
-                Device.CurrentSettings.UpdateThresholds(c, ushort.MaxValue);
+                Device.CurrentSettings.UpdateThresholds(thresholds, ushort.MaxValue);
             }
             catch{}
         }

@@ -434,13 +434,13 @@ namespace SyviVik.ViewModels
         {
             // Imported templates are appended, not merged, so importing the same file twice gives
             // duplicates.
-            foreach (var tmplt in netExtensionLib.Xml.SerializationExtension.FileDeserializeAs<ObservableCollection<SlaveThresholdTemplate>>(file))
+            foreach (var template in netExtensionLib.Xml.SerializationExtension.FileDeserializeAs<ObservableCollection<SlaveThresholdTemplate>>(file))
             {
-                foreach(var item  in tmplt.Groups.SelectMany(j => j.Items))
+                foreach(var item  in template.Groups.SelectMany(j => j.Items))
                 {
                     SetOptions(item);
                 }
-                Templates.Add(tmplt);
+                Templates.Add(template);
             }
         }
         public void Save()
@@ -487,13 +487,13 @@ namespace SyviVik.ViewModels
 
             // Picks the first option, in name order, whose key is among the item's types; when
             // none matches the selection becomes null.
-            var type = options.FirstOrDefault(o => item.EnumerateTypes().Any(t => t == o.Source.TemplateKey));
-            item.SelectedOption = type;
-            if (type != null)
+            var option = options.FirstOrDefault(o => item.EnumerateTypes().Any(t => t == o.Source.TemplateKey));
+            item.SelectedOption = option;
+            if (option != null)
             {
                 // Restores the previously stored parameter by its address; null when that address
                 // is not among the signals.
-                type.SelectedSignal = type.Signals.FirstOrDefault(s => s.Address == item.Address);
+                option.SelectedSignal = option.Signals.FirstOrDefault(s => s.Address == item.Address);
             }
         }
         public void Add()
@@ -557,9 +557,9 @@ namespace SyviVik.ViewModels
             {
                 // Plugin templates come first in their own order, followed by this device type's
                 // user templates sorted by name; without a plugin template the list stays empty.
-                foreach (var tmplt in main.ThresholdTemplates.Concat(UserTemplates.Where(t=>t.Type == Device.Type).OrderBy(i=>i.Name)))
+                foreach (var template in main.ThresholdTemplates.Concat(UserTemplates.Where(t=>t.Type == Device.Type).OrderBy(i=>i.Name)))
                 {
-                    Templates.Add(tmplt);
+                    Templates.Add(template);
                 }
                 SelectedTemplate = Templates.FirstOrDefault();
             }

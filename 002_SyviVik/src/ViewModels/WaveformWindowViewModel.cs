@@ -410,7 +410,7 @@ namespace SyviVik.ViewModels
             //
             // Сгруппировать по единицам измерения
             //
-            foreach (var a in (from l in Signals
+            foreach (var unitGroup in (from l in Signals
                                where (l.IsChecked == true)
                                group l by l.Info?.Units into g
                                orderby g.Key
@@ -422,13 +422,13 @@ namespace SyviVik.ViewModels
                 // Создать оси
                 //
                 var yAxis = GetYAxis(tier++);
-                yAxis.Title = a.Key;
-                yAxis.Key = a.Key;
+                yAxis.Title = unitGroup.Key;
+                yAxis.Key = unitGroup.Key;
                 plot.Axes.Add(yAxis);
                 //
                 // Создать графики
                 //
-                foreach (var s in a.OrderBy(s => s.Name))
+                foreach (var s in unitGroup.OrderBy(s => s.Name))
                 {
                     var line = new LineSeries();
                     line.Title = s.Name;
@@ -436,16 +436,16 @@ namespace SyviVik.ViewModels
                     line.Color = s.Color;
                     line.YAxisKey = s.Info?.Units;
                     line.Tag = s.Name;
-                    double rateuV = 1;
-                    double rate_us = 1 / s.Source.Header.SamplingRate;
-                    if (rate_us * s.Source.Header.SampleCount < 0.1)
+                    double timeScale = 1;
+                    double period = 1 / s.Source.Header.SamplingRate;
+                    if (period * s.Source.Header.SampleCount < 0.1)
                     {
-                        rateuV = 1000;
+                        timeScale = 1000;
                         xAxis.Title = SyviVik.Resx.Resources.MSec;
 					}
                     for (int i = 0; i < s.Source.Samples.Length; i++)
                     {
-                        line.Points.Add(new DataPoint(i * rate_us * rateuV, s.Source.Samples[i]));
+                        line.Points.Add(new DataPoint(i * period * timeScale, s.Source.Samples[i]));
 
                     }
 

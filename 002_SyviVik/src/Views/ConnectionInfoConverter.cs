@@ -13,18 +13,18 @@ namespace SyviVik.Views
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (value is HostConnection rowIn)
+            if (value is HostConnection connection)
             {
                 // USB shows a label, IP shows address:port, serial shows the port name.
-                switch (rowIn.Type)
+                switch (connection.Type)
                 {
                     case HostConnectionType.Usb:
-                        return string.Format("{0} ({1}: {2})", Resources.Usb, Resources.ModbusAddress, rowIn.ModbusAddress);
+                        return string.Format("{0} ({1}: {2})", Resources.Usb, Resources.ModbusAddress, connection.ModbusAddress);
                     case HostConnectionType.Ip:
-                        return string.Format("{0}:{1} ({2}: {3})", rowIn.Ip, rowIn.Port, Resources.ModbusAddress, rowIn.ModbusAddress);
+                        return string.Format("{0}:{1} ({2}: {3})", connection.Ip, connection.Port, Resources.ModbusAddress, connection.ModbusAddress);
                     case HostConnectionType.Serial:
                     case HostConnectionType.RTUM:
-                        return string.Format("{0} ({1}: {2})", rowIn.Serial, Resources.ModbusAddress, rowIn.ModbusAddress);
+                        return string.Format("{0} ({1}: {2})", connection.Serial, Resources.ModbusAddress, connection.ModbusAddress);
                 }
             }
             // Any other value, or an unlisted connection type, gives null and so shows nothing.

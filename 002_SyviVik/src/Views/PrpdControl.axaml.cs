@@ -135,7 +135,7 @@ namespace SyviVik.Views
 
             model.Axes.Add(linearColorAxis);
 
-            var axis2 = new LinearAxis
+            var yAxis = new LinearAxis
             {
                 Position = AxisPosition.Left,
                 MajorGridlineStyle = LineStyle.Solid,
@@ -146,9 +146,9 @@ namespace SyviVik.Views
                 TickStyle = TickStyle.Inside
             };
 
-            model.Axes.Add(axis2);
+            model.Axes.Add(yAxis);
 
-            var axis3 = new LinearAxis
+            var xAxis = new LinearAxis
             {
                 MajorGridlineStyle = LineStyle.Solid,
                 MinorGridlineStyle = LineStyle.Solid,
@@ -166,11 +166,11 @@ namespace SyviVik.Views
                 StringFormat = "#°"
             };
 
-            model.Axes.Add(axis3);
+            model.Axes.Add(xAxis);
 
             // With Center coordinates, X0/X1 and Y0/Y1 are the centres of the first and last
             // cells, not the outer edges.
-            var series1 = new HeatMapSeries
+            var heatMap = new HeatMapSeries
             {
                 Interpolate = false,
                 CoordinateDefinition = HeatMapCoordinateDefinition.Center,
@@ -189,10 +189,10 @@ namespace SyviVik.Views
             {
                 for (int j = 0; j < prpd.My; j++)
                 {
-                    series1.Data[i, j] = prpd.Data[i, j];
+                    heatMap.Data[i, j] = prpd.Data[i, j];
                     if (prpd.Data[i, j] > 0)
                     {
-                        var v = PrpdControl.Scale(j, 0, prpd.My - 1, series1.Y0, series1.Y1);
+                        var v = PrpdControl.Scale(j, 0, prpd.My - 1, heatMap.Y0, heatMap.Y1);
                         min = Math.Min(min, v);
                         max = Math.Max(max, v);
                     }
@@ -203,10 +203,10 @@ namespace SyviVik.Views
             // its automatic range and neither the sine nor the marker is drawn.
             if (min != double.MaxValue)
             {
-                axis2.Minimum = min;
-                axis2.Maximum = max;
+                yAxis.Minimum = min;
+                yAxis.Maximum = max;
 
-                var ls = new LineSeries()
+                var sine = new LineSeries()
                 {
                     Color = OxyColors.DodgerBlue,
                     StrokeThickness = 1
@@ -218,10 +218,10 @@ namespace SyviVik.Views
                     // The constant converts degrees to radians. The sine's -1..1 is stretched onto
                     // the occupied amplitude band, so the wave spans exactly the populated rows.
                     var y = PrpdControl.Scale(Math.Sin(0.017453292519943295 * p), -1, 1, min, max);
-                    ls.Points.Add(new OxyPlot.DataPoint(p, y));
+                    sine.Points.Add(new OxyPlot.DataPoint(p, y));
                 }
 
-                model.Series.Add(ls);
+                model.Series.Add(sine);
 
                 model.Annotations.Add(new LineAnnotation
                 {
@@ -234,7 +234,7 @@ namespace SyviVik.Views
             }
 
             // The heat map is added after the sine, so it renders after the sine.
-            model.Series.Add(series1);
+            model.Series.Add(heatMap);
 
             return model;
         }

@@ -24,13 +24,13 @@ namespace SyviVik.Views
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (value is SlaveDeviceStatus rowIn)
+            if (value is SlaveDeviceStatus status)
             {
                 // With no parameter an icon is returned; any non-null parameter switches to the
                 // text.
                 if (parameter == null)
                 {
-                    switch (rowIn)
+                    switch (status)
                     {
                         case SlaveDeviceStatus.Ok:
                         case SlaveDeviceStatus.Active:
@@ -47,7 +47,7 @@ namespace SyviVik.Views
                 }
                 else
                 {
-                    switch (rowIn)
+                    switch (status)
                     {
                         case SlaveDeviceStatus.Ok:
                             return SyviVik.Resx.Resources.StatusOk;
