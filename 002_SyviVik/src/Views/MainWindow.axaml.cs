@@ -329,9 +329,7 @@ namespace SyviVik.Views
                         if (!string.IsNullOrEmpty(Manager.Default.KeystorePath) && Directory.Exists(Manager.Default.KeystorePath))
                             dialog.Directory = Manager.Default.KeystorePath;
 
-                        var result = await dialog.ShowAsync(this);
-
-                        file = result?.FirstOrDefault();
+                        file = (await dialog.ShowAsync(this))?.FirstOrDefault();
                         if (string.IsNullOrEmpty(file))
                             return;
 

@@ -158,7 +158,7 @@ namespace SyviVik.Views
                             control.SetValue(Grid.RowProperty, i);
                             control.SetValue(Grid.ColumnProperty, j);
                             Root.Children.Add(control);
-                            this.PrpdControls.Add(control.Child as PrpdControl);
+                            this.PrpdControls.Add(prpdControl);
                             rest.RemoveAt(0);
                         }
                     }
