@@ -110,7 +110,7 @@ namespace SyviVik.ViewModels
 
         }
 
-        public bool IsPollning { get; private set; }
+        public bool IsPolling { get; private set; }
 
         /// <summary>
         /// The devices whose poll loop runs.
@@ -136,7 +136,7 @@ namespace SyviVik.ViewModels
                     {
                         // Set per cycle and cleared in finally, so it is false during the one
                         // second delay; Cleanup waits on this flag.
-                        IsPollning = true;
+                        IsPolling = true;
 
                         if (device.SlavesAvailable)
                             await Download(device);
@@ -155,7 +155,7 @@ namespace SyviVik.ViewModels
                         // again.
                         break;
                     }
-                    finally { IsPollning = false; }
+                    finally { IsPolling = false; }
                 }
                 _polled.Remove(device);
             }
@@ -182,12 +182,12 @@ namespace SyviVik.ViewModels
         /// </summary>
         private bool OnDeviceAdded(HostDevice device)
         {
-            var fnd = Devices.Devices.FirstOrDefault(d => d.Type == device.Type
+            var found = Devices.Devices.FirstOrDefault(d => d.Type == device.Type
                     && d.Connection.Type == JalvaRel.Wdm.DataModel.HostConnectionType.RTUM
                     && d.Connection.ModbusAddress == device.Connection.ModbusAddress
                     && d.Connection.Serial == device.Connection.Serial
                     && d.Connection.Baudrate == device.Connection.Baudrate);
-            if (fnd == null)
+            if (found == null)
             {
                 // New hubs are named after their baud rate, e.g. "Baudrate: 9600".
                 device.Name = string.Format("{0}: {1}", Resources.Baudrate, device.Connection.Baudrate);
@@ -343,7 +343,7 @@ namespace SyviVik.ViewModels
                     // on anyway.
                     for (int i = 0; i < 5; i++)
                     {
-                        if (IsPollning == false)
+                        if (IsPolling == false)
                             break;
                         await Task.Delay(1000);
                     }
@@ -351,13 +351,13 @@ namespace SyviVik.ViewModels
                     await Download(SelectedDevice);
                     // Channel 65535 holds the hub's own parameters. When "Bs" is already 0,
                     // nothing is written.
-                    if (SelectedDevice.CurrentSettings.GetLong(65535, "Bs") == 0L)
+                    if (SelectedDevice.CurrentSettings.GetLong(HostDevice.COMMON, "Bs") == 0L)
                         return;
                     // "Bs" is written as 0 and then as 1, as two separate uploads, so the device
                     // sees both values.
-                    SelectedDevice.CurrentSettings.UpdateDouble(65535, "Bs", 0);
+                    SelectedDevice.CurrentSettings.UpdateDouble(HostDevice.COMMON, "Bs", 0);
                     await Upload(SelectedDevice);
-                    SelectedDevice.CurrentSettings.UpdateDouble(65535, "Bs", 1);
+                    SelectedDevice.CurrentSettings.UpdateDouble(HostDevice.COMMON, "Bs", 1);
                     await Upload(SelectedDevice);
 
                 }
@@ -375,14 +375,12 @@ namespace SyviVik.ViewModels
             string invalidChars = System.Text.RegularExpressions.Regex.Escape(new string(System.IO.Path.GetInvalidFileNameChars()));
             // The first group catches invalid characters followed by trailing dots, the second any
             // run of invalid characters; each match becomes "_".
-            string invalidRegStr = string.Format(@"([{0}]*\.+$)|([{0}]+)", invalidChars);
-            return invalidRegStr;
+            return string.Format(@"([{0}]*\.+$)|([{0}]+)", invalidChars);
         }
 
         public static string MakeValidFileName(string name)
         {
-            string newName = Regex.Replace(name, INVALIDREGSTR, "_");
-            return newName;
+            return Regex.Replace(name, INVALIDREGSTR, "_");
         }
 
         public async Task ExportRegisterMap(HostDevice device, Func<string, string, Task<string>> pathSelector)
@@ -417,7 +415,7 @@ namespace SyviVik.ViewModels
 
         private void ExportDeviceTo(HostDevice device, string file, DateTime time)
         {
-            using (var exporter = new DocXExportDocumentcs(file))
+            using (var exporter = new DocXExportDocument(file))
             {
                 exporter.AddParagraph($"{Resources.RegisterMap} {device.DisplayName} ({Resources.ModbusAddress}: {device.Connection.ModbusAddress})", 14, JalvaRel.Reporting.ColorsEd.Black, JalvaRel.Reporting.FontWeightEd.normal, JalvaRel.Reporting.TextAlignmentEd.center);
                 exporter.AddParagraph(string.Empty, 14, JalvaRel.Reporting.ColorsEd.Black, JalvaRel.Reporting.FontWeightEd.normal, JalvaRel.Reporting.TextAlignmentEd.center);
@@ -435,22 +433,22 @@ namespace SyviVik.ViewModels
             }             
             MonitorServer.DocumentDisplayTools.ShowDocument(file);
         }
-        private static void AddDeviceToDocument(DocXExportDocumentcs exporter, IDeviceBase device)
+        private static void AddDeviceToDocument(DocXExportDocument exporter, IDeviceBase device)
         {
-            string str = string.Empty;
+            string address = string.Empty;
             SlaveDevice slaveDevice = device as SlaveDevice;
             if (slaveDevice != null)
-                str = " (" + slaveDevice.Address.Address.ToString() + ")";
-            exporter.AddParagraph($"{device.DisplayType}, {Resources.Serial}: {device.Serial} {str}", 12, JalvaRel.Reporting.ColorsEd.Black, JalvaRel.Reporting.FontWeightEd.normal, JalvaRel.Reporting.TextAlignmentEd.center);
+                address = " (" + slaveDevice.Address.Address.ToString() + ")";
+            exporter.AddParagraph($"{device.DisplayType}, {Resources.Serial}: {device.Serial} {address}", 12, JalvaRel.Reporting.ColorsEd.Black, JalvaRel.Reporting.FontWeightEd.normal, JalvaRel.Reporting.TextAlignmentEd.center);
             exporter.AddParagraph(string.Empty, 12, JalvaRel.Reporting.ColorsEd.Black, JalvaRel.Reporting.FontWeightEd.normal, JalvaRel.Reporting.TextAlignmentEd.center);
             DataTable table = new DataTable();
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.RegisterAddress, 1.0));
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.Name, 2.0));
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.ScaleA, 1.0));
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.ScaleB, 1.0));
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.ModbusType, 1.0));
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.ModbusFunction, 1.0));
-            table.Columns.Add((DataColumn)new JalvaRel.Reporting.DataColumnExt(Resources.Units, 1.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.RegisterAddress, 1.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.Name, 2.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.ScaleA, 1.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.ScaleB, 1.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.ModbusType, 1.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.ModbusFunction, 1.0));
+            table.Columns.Add(new JalvaRel.Reporting.DataColumnExt(Resources.Units, 1.0));
             SignalGroup template;
             if (TemplateHelper.GetTemplateByType(device, out template))
             {
@@ -459,7 +457,7 @@ namespace SyviVik.ViewModels
                     // For the hub only template address registers are listed; for slaves, every
                     // register is listed. The function is always "03".
                     if (register.IsTemplateAddress || !(device is HostDeviceBase))
-                        table.Rows.Add((object)register.DisplayAddress, (object)register.Name, (object)register.Source.A, (object)register.Source.B, (object)register.Type.ToUpperInvariant(), (object)"03", (object)(register.Source.Units?? string.Empty));
+                        table.Rows.Add(register.DisplayAddress, register.Name, register.Source.A, register.Source.B, register.Type.ToUpperInvariant(), "03", register.Source.Units ?? string.Empty);
                 }
             }
             exporter.AddDataTable(table, true);
@@ -472,7 +470,7 @@ namespace SyviVik.ViewModels
             {
                 IsBusy = true;
                 // 65535 is the channel of the hub's own parameters.
-                ushort channelIndex = 65535;
+                ushort channelIndex = HostDevice.COMMON;
                 await SetVersion(device, channelIndex, false, device.Type);
                 await SetMac(device, channelIndex, false, device.Type);
                 // An empty filter reports every slave; otherwise only slaves whose type is in the
@@ -551,7 +549,7 @@ namespace SyviVik.ViewModels
                 var path = await pathSelector(MakeValidFileName($"{device.DisplayName}-{time:yyyyMMdd_HHmmss}.set"), "set");
                 if (string.IsNullOrEmpty(path))
                     return;
-                var dev = new ExportDevice() { Culture = Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName, Type = "MODBUS DEVICE", Name = device.DisplayName, ModbusAddress = (int)device.Connection.ModbusAddress };
+                var dev = new ExportDevice() { Culture = Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName, Type = "MODBUS DEVICE", Name = device.DisplayName, ModbusAddress = device.Connection.ModbusAddress };
                 ExportGroup rootSensors = null;
                 ExportGroup rootSelf = null;
                 // Groups are made only when there is something to put in them; the hub's own group

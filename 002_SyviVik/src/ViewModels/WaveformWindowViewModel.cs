@@ -103,13 +103,13 @@ namespace SyviVik.ViewModels
         /// Выделить все кнопки
         /// </summary>
         /// 
-        /// <param name="ckecked"></param>
-        private async void Select_All_Set(bool ckecked)
+        /// <param name="isChecked"></param>
+        private async void Select_All_Set(bool isChecked)
         {
             if (Signals.Count == 0 || Model == null) return;
             foreach (var item in Signals)
             {
-                item.IsChecked = ckecked;
+                item.IsChecked = isChecked;
             }
         }
 
@@ -147,7 +147,7 @@ namespace SyviVik.ViewModels
                             }
                             if (info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color != null)
                             {
-                                _color = GetCololSignal(info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color);
+                                _color = GetColorSignal(info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color);
 
                             }
                             plot = new WaveformWindowSignal(this) { Color = _color, Id = w.Header.AddressReference, Info = info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference) };
@@ -256,7 +256,7 @@ namespace SyviVik.ViewModels
             WindowsClipboard.SetText(text);
         }
 
-        private OxyColor GetCololSignal(string string_colorARGB)
+        private OxyColor GetColorSignal(string string_colorARGB)
         {
             string_colorARGB = string_colorARGB.TrimStart('#');
 
@@ -315,7 +315,7 @@ namespace SyviVik.ViewModels
                         }
                         if (info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color != null)
                         {
-                            _color = GetCololSignal(info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color);
+                            _color = GetColorSignal(info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference)?.Color);
 
                         }
                         plot = new WaveformWindowSignal(this) { Color = _color, Id = w.Header.AddressReference, Info = info.Plot.FirstOrDefault(i => i.Address == w.Header.AddressReference) };
@@ -370,17 +370,17 @@ namespace SyviVik.ViewModels
         /// Оси
         /// </summary>
         ///
-        /// <param name="teir"></param>
+        /// <param name="tier"></param>
         ///
         /// <returns></returns>
-        static LinearAxis GetYAxis(int teir)
+        static LinearAxis GetYAxis(int tier)
         {
             var result = new LinearAxis();
             result.MajorGridlineStyle = LineStyle.None;
             result.MinorGridlineStyle = LineStyle.None;
             result.MinorGridlineColor = OxyColor.FromArgb(40, 0, 0, 139);
             result.MajorGridlineColor = OxyColor.FromArgb(40, 0, 0, 139);
-            result.PositionTier = teir;
+            result.PositionTier = tier;
             result.TextColor = OxyColors.Red;
             result.TickStyle = TickStyle.Outside;
             result.FontSize = 9;
@@ -405,12 +405,12 @@ namespace SyviVik.ViewModels
             linearAxis.FontSize = 9;
 
             var xAxis = linearAxis;
-            var teir = 0;
+            var tier = 0;
 
             //
             // Сгруппировать по единицам измерения
             //
-            foreach (var a in (from l in Signals
+            foreach (var unitGroup in (from l in Signals
                                where (l.IsChecked == true)
                                group l by l.Info?.Units into g
                                orderby g.Key
@@ -421,14 +421,14 @@ namespace SyviVik.ViewModels
                 //
                 // Создать оси
                 //
-                var yAxis = GetYAxis(teir++);
-                yAxis.Title = a.Key;
-                yAxis.Key = a.Key;
+                var yAxis = GetYAxis(tier++);
+                yAxis.Title = unitGroup.Key;
+                yAxis.Key = unitGroup.Key;
                 plot.Axes.Add(yAxis);
                 //
                 // Создать графики
                 //
-                foreach (var s in a.OrderBy(s => s.Name))
+                foreach (var s in unitGroup.OrderBy(s => s.Name))
                 {
                     var line = new LineSeries();
                     line.Title = s.Name;
@@ -436,16 +436,16 @@ namespace SyviVik.ViewModels
                     line.Color = s.Color;
                     line.YAxisKey = s.Info?.Units;
                     line.Tag = s.Name;
-                    double rateuV = 1;
-                    double rate_us = 1 / s.Source.Header.SamplingRate;
-                    if (rate_us * s.Source.Header.SampleCount < 0.1)
+                    double timeScale = 1;
+                    double period = 1 / s.Source.Header.SamplingRate;
+                    if (period * s.Source.Header.SampleCount < 0.1)
                     {
-                        rateuV = 1000;
+                        timeScale = 1000;
                         xAxis.Title = SyviVik.Resx.Resources.MSec;
 					}
                     for (int i = 0; i < s.Source.Samples.Length; i++)
                     {
-                        line.Points.Add(new DataPoint(i * rate_us * rateuV, s.Source.Samples[i]));
+                        line.Points.Add(new DataPoint(i * period * timeScale, s.Source.Samples[i]));
 
                     }
 
@@ -460,14 +460,12 @@ namespace SyviVik.ViewModels
             try
             {
                 List<OxyColor> colors = new List<OxyColor>();
-                Type typeFromHandle = typeof(OxyColors);
-                FieldInfo[] fields = typeFromHandle.GetFields(BindingFlags.Static | BindingFlags.Public);
+                FieldInfo[] fields = typeof(OxyColors).GetFields(BindingFlags.Static | BindingFlags.Public);
                 foreach (FieldInfo fieldInfo in fields)
                 {
                     if (fieldInfo.FieldType == typeof(OxyColor))
                     {
-                        OxyColor oxyColor = (OxyColor)fieldInfo.GetValue(null);
-                        colors.Add(oxyColor);
+                        colors.Add((OxyColor)fieldInfo.GetValue(null));
                     }
                 }
                 return colors.ToArray();

@@ -53,11 +53,11 @@ namespace SyviVik.Views
             // views.
             ModbusRegisterModel.TimeoutRegister = Resx.Resources.TimeoutRegister;
 
-            PropertyGrid.Editors.Add(new PropertyGridBaudrateEdotor());
-            PropertyGrid.Editors.Add(new PropertyGridPEnumEdotor());
-            PropertyGrid.Editors.Add(new PropertyGridDatabitEdotor());
-            PropertyGrid.Editors.Add(new PropertyGridStopbitEdotor());
-            PropertyGrid.Editors.Add(new PropertyGridParityEdotor());
+            PropertyGrid.Editors.Add(new PropertyGridBaudrateEditor());
+            PropertyGrid.Editors.Add(new PropertyGridPEnumEditor());
+            PropertyGrid.Editors.Add(new PropertyGridDatabitEditor());
+            PropertyGrid.Editors.Add(new PropertyGridStopbitEditor());
+            PropertyGrid.Editors.Add(new PropertyGridParityEditor());
         }
 
         public PropertyGridBasic PropertyGrid { get; }
@@ -329,9 +329,7 @@ namespace SyviVik.Views
                         if (!string.IsNullOrEmpty(Manager.Default.KeystorePath) && Directory.Exists(Manager.Default.KeystorePath))
                             dialog.Directory = Manager.Default.KeystorePath;
 
-                        var result = await dialog.ShowAsync(this);
-
-                        file = result?.FirstOrDefault();
+                        file = (await dialog.ShowAsync(this))?.FirstOrDefault();
                         if (string.IsNullOrEmpty(file))
                             return;
 
@@ -418,9 +416,7 @@ namespace SyviVik.Views
                             InitialFileName = "custom-keystore" + ".drksi"
                         };
 
-                        var result = await dialog.ShowAsync(this);
-
-                        file = result;
+                        file = await dialog.ShowAsync(this);
                         if (string.IsNullOrEmpty(file))
                             return;
 
@@ -467,9 +463,9 @@ namespace SyviVik.Views
 
             // The channel entry exists only if the downloaded settings already hold this slave's
             // channel. Otherwise only the flags above change.
-            if (slave.Parent.CurrentSettings.Channels.TryGetValue(slave.Channel, out var wdmChanel))
+            if (slave.Parent.CurrentSettings.Channels.TryGetValue(slave.Channel, out var wdmChannel))
             {
-                wdmChanel.IsPermanent = true;
+                wdmChannel.IsPermanent = true;
             }
         }
 
@@ -729,7 +725,7 @@ namespace SyviVik.Views
                 {
                     // The value is read before the dialog opens and is null when CurrentSettings
                     // is null.
-                    var serial = device.CurrentSettings?.GetDouble(65535, "S");
+                    var serial = device.CurrentSettings?.GetDouble(HostDevice.COMMON, "S");
                     var dialog = new OpenFileDialog
                     {
                         Title = Resx.Resources.Save,
@@ -760,7 +756,7 @@ namespace SyviVik.Views
                     // one from another device. If the device had no current settings, the file's
                     // own value is kept.
                     if (serial != null)
-                        data.UpdateDouble(65535, "S", serial.Value);
+                        data.UpdateDouble(HostDevice.COMMON, "S", serial.Value);
                     device.CurrentSettings = data;
                     // OriginalSettings is reset to an empty dataset, so every imported parameter
                     // differs from the baseline and counts as a change to upload.
@@ -810,14 +806,11 @@ namespace SyviVik.Views
                         InitialFileName = $@"settings-{title}-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".druds"
                     };
 
-                    var result = await dialog.ShowAsync(this);
-
-                    var file = result;
+                    var file = await dialog.ShowAsync(this);
                     if (string.IsNullOrEmpty(file))
                         return;
 
-                    var settingsBytes = device.CurrentSettings.ToByteArray();
-                    File.WriteAllBytes(file, settingsBytes);
+                    File.WriteAllBytes(file, device.CurrentSettings.ToByteArray());
                 }
             }
             catch (Exception ex)
